@@ -1,0 +1,52 @@
+namespace WelteRex.Device
+{
+	/// <summary>
+	/// Device data files for this model family are named with the "EADBR_" prefix.
+	/// </summary>
+	public class Bravo : EclipseCore
+	{
+		public Bravo()
+		{
+			this.trEADPrefix = "EADBR_";
+		}
+		public Bravo(string basePath) : base(basePath)
+		{
+			this.trEADPrefix = "EADBR_";
+		}
+		public override void GETDEVICETYPE(string typeValue, ref string result)
+		{
+			string text;
+			if ((text = typeValue) != null)
+			{
+				if (text == "00")
+				{
+					result = "BRAVO_RC_NONE";
+					return;
+				}
+				if (text == "70")
+				{
+					result = "BRAVO_RC";
+					return;
+				}
+				if (text == "71")
+				{
+					result = "BRAVO_RC_11";
+					return;
+				}
+				if (text == "72")
+				{
+					result = "BRAVO_RC_21";
+					return;
+				}
+				if (text == "74")
+				{
+					result = "BRAVO_RC_42";
+					return;
+				}
+			}
+			// Null input, an unlisted code, and the explicit "00" all end here with the same
+			// "none" variant, so callers always get a non-empty result.
+			result = "BRAVO_RC_NONE";
+		}
+	}
+}

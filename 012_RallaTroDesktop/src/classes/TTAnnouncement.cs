@@ -1,0 +1,46 @@
+using System;
+using System.Xml;
+using System.Windows.Forms;
+
+namespace RallaTro.Desktop.classes
+{
+    public class TTAnnouncement
+    {
+        private string methodName;
+
+        public string Message;
+
+        public bool checkResult;
+
+        protected TTPropertyPage page;
+
+        public TTAnnouncement(TTPropertyPage aPage)
+        {
+            page = aPage;
+        }
+
+        public void ReadFromXMl(XmlNode node)
+        {
+            methodName = node.Attributes["METHODNAME"].Value.ToString();
+            Message = node.Attributes["MESSAGE"].Value.ToString();
+        }
+        /// <summary>
+        /// Same reflection pattern as integrated rules, but against IntegratedAnnouncements; the
+        /// called method sets checkResult.
+        /// </summary>
+        public bool ShouldShow()
+        {
+            IntegratedAnnouncements classWithMethod = new IntegratedAnnouncements();
+            Type typeClassWithMethod = classWithMethod.GetType();
+
+            object[] paramters = new object[2];
+            paramters[0] = page;
+            paramters[1] = this;
+
+            typeClassWithMethod.InvokeMember(methodName, System.Reflection.BindingFlags.InvokeMethod, null, null, paramters);
+
+            return checkResult;
+        }
+    }
+
+}
