@@ -95,7 +95,7 @@ namespace WelteRex.Communication
                 
                 switch (commData.Operation)
                 {
-                    case WelteRex.Interface.Operation.Read:
+                    case WelteRex.Interface.Operation.Download:
                         {
                             memOp.Connect();
                             commData.xml = memOp.ProcessReading().InnerXml.ToString();
@@ -103,7 +103,7 @@ namespace WelteRex.Communication
                             commData.result = 1;
                             break;
                         }
-                    case WelteRex.Interface.Operation.Write:
+                    case WelteRex.Interface.Operation.Upload:
                         {
                             memOp.Connect();
                             XmlDocument xmlDoc = new XmlDocument();
@@ -112,7 +112,7 @@ namespace WelteRex.Communication
                             memOp.Disconnect();
                             break;
                         }
-                    case WelteRex.Interface.Operation.Time:
+                    case WelteRex.Interface.Operation.Clock:
                         {
                             memOp.Connect();
                             memOp.ProcessTime(null);
@@ -120,7 +120,7 @@ namespace WelteRex.Communication
                             commData.result = 1;
                             break;
                         }
-                    case WelteRex.Interface.Operation.Custom:
+                    case WelteRex.Interface.Operation.CustomCommand:
                         {
                             memOp.Connect();
                             memOp.ProcessCustomCommand(null, commData.CustomCommandProperties);

@@ -36,7 +36,7 @@ namespace WelteRex.Communication
             {
                 // On Read only, a PARAM whose SHOWONREAD is "0" or "false" in any case gets no
                 // row. Without the attribute the field is always shown.
-                if (op==Operation.Read && xn.Attributes["SHOWONREAD"]!=null)
+                if (op==Operation.Download && xn.Attributes["SHOWONREAD"]!=null)
                 {
                     string showOnReadValue = xn.Attributes["SHOWONREAD"].Value.ToUpper();
                     if (showOnReadValue == "0" || showOnReadValue == "FALSE")

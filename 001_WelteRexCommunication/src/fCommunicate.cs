@@ -130,7 +130,7 @@ namespace WelteRex.Communication
 
             _InitTabTags();
             this.AddCommPorts();
-            Operation = Operation.DOWNLOAD;
+            Operation = Operation.Download;
             this.Translate();
             this.InitValues();
             InterfaceOnly = false;
@@ -604,7 +604,7 @@ namespace WelteRex.Communication
                 if ((data.exception.InnerException == null) || !(data.exception.InnerException is WelteRex.Interface.VersionMissmatchException))
                 {
                     String errstr = Translations.Translate("COMM_ERROR_OCCURRED_WHILE_COMMUNICATING_WITH_DEVICE");
-                    // The operation name forms the translation key: Operation.DOWNLOAD looks up
+                    // The operation name forms the translation key: Operation.Download looks up
                     // "COMM_DOWNLOAD".
                     errstr += "\r\n" + Translations.Translate("COMM_OPERATION") + ": " + Translations.Translate("COMM_" + data.Operation.ToString().ToUpper());
                     errstr += "\r\n" + Translations.Translate("COMM_STAGE") + ": " + err;
@@ -638,22 +638,22 @@ namespace WelteRex.Communication
                     CustomFinaliser.Invoke(this, null);
                 switch (this.Operation)
                 {
-                    case Operation.DOWNLOAD:
+                    case Operation.Download:
                         {
                             MessageBox.Show(Translations.Translate("DOWNLLOADDONE"));
                             break;
                         }
-                    case Operation.UPLOAD:
+                    case Operation.Upload:
                         {
                             MessageBox.Show(Translations.Translate("UPLOADDONE"));
                             break;
                         }
-                    case Operation.CLOCK:
+                    case Operation.Clock:
                         {
                             MessageBox.Show(Translations.Translate("CLOCKDONE"));
                             break;
                         }
-                    case Operation.CUSTOMCOMMAND:
+                    case Operation.CustomCommand:
                         {
                             MessageBox.Show(data.CustomCommandProperties.Text + ": OK");
                             break;
@@ -714,7 +714,7 @@ namespace WelteRex.Communication
             // Only direct PARAM children of the root element are counted.
             foreach (XmlNode _node in _reg.LastChild.SelectNodes("PARAM"))
             {
-                if ((op == Operation.DOWNLOAD) && (_node.Attributes["SHOWONREAD"] != null))
+                if ((op == Operation.Download) && (_node.Attributes["SHOWONREAD"] != null))
                 {
                     String _shownOnRead = _node.Attributes["SHOWONREAD"].Value.ToUpper();
                     if ((_shownOnRead == "0") || (_shownOnRead == "FALSE"))

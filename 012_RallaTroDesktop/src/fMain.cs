@@ -72,7 +72,10 @@ namespace RallaTro.Desktop
             welcome.Progress(); //Increase the value to 20
 
             if (!result)
+            {
                 Application.Exit();
+                return;
+            }
 
             Application.DoEvents();
             string err = XmlDiagnostics();

@@ -48,26 +48,10 @@ namespace WelteRex.ReadWrite
             device = (TTDevice)Activator.CreateInstance(a.GetType(l.ClassName), basePath);
             device.AdditionalValues = additionalValues;
 
-            // A commType outside 0 to 4 leaves the device's own default communication type in
-            // place.
-            switch (commType)
-            {
-                case 0:
-                    device.CommunicationType = TTCommunicationType.Serial;
-                    break;
-                case 1:
-                    device.CommunicationType = TTCommunicationType.Network;
-                    break;
-                case 2:
-                    device.CommunicationType = TTCommunicationType.FirstAvailable;
-                    break;
-                case 3:
-                    device.CommunicationType = TTCommunicationType.USBCOM;
-                    break;
-                case 4:
-                    device.CommunicationType = TTCommunicationType.RS232COM;
-                    break;
-            }
+            // The commType is the communication form's tab code (0 RS232, 1 Modem, 2 USB, 3 TCP),
+            // which equals the enum value; any other leaves the device's own default in place.
+            if (commType >= 0 && commType <= 3)
+                device.CommunicationType = (TTCommunicationType)commType;
 
 
             connectionProperties = cProps;

@@ -143,7 +143,7 @@ namespace RallaTro.Desktop.classes
             if (Node != null)
             {
                 this.ID = Node.Attributes["ID"].Value;
-                if (Node.Attributes["EXPORT"] != null) this.ExportType = Node.Attributes["EXPORT"].Value == "1" ? ExportType.ExportEnabled : ExportType.ExportDisabled; else this.ExportType = ExportType.NotSpecified;
+                if (Node.Attributes["EXPORT"] != null) this.ExportType = Node.Attributes["EXPORT"].Value == "1" ? ExportType.On : ExportType.Off; else this.ExportType = ExportType.NotSpecified;
                 // SIZE defaults to 1 byte, overriding a zero set in a constructor.
                 if (Node.Attributes["SIZE"] != null) this.Size = Convert.ToInt32(Node.Attributes["SIZE"].Value); else this.Size = 1;
                 if (Node.Attributes["TEXT"] != null) this.Text = Node.Attributes["TEXT"].Value; else this.Text = "";

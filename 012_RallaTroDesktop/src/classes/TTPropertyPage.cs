@@ -6,7 +6,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 using WelteRex.Language;
-using WelteRex.classes;
 
 namespace RallaTro.Desktop.classes
 {

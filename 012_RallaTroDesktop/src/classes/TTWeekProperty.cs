@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using System.Drawing;
 
 using WelteRex.Language;
-using XLSExport;
+using static RallaTro.Desktop.XLSExport;
 
 namespace RallaTro.Desktop.classes
 {

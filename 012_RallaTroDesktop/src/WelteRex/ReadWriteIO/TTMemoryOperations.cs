@@ -65,23 +65,7 @@ namespace WelteRex.ReadWriteIO
         public void initDevice(XmlDocument cProps, int commType, XmlDocument additionalValues, List<ChangeDic> SwapDics)
         {
             device.AdditionalValues = additionalValues;
-            switch (commType)
-            {
-                case 0:
-                    device.CommunicationType = TTCommunicationType.Serial;
-                    break;
-                case 1:
-                    device.CommunicationType = TTCommunicationType.TCPIP;
-                    break;
-                case 2:
-                    device.CommunicationType = TTCommunicationType.COM;
-                    break;
-                case 3:
-                    device.CommunicationType = TTCommunicationType.USB;
-                    break;
-                default:
-                    break;
-            }
+            device.CommunicationType = (TTCommunicationType)commType;
             this.SwapDics = SwapDics;
 
             connectionProperties = cProps;
@@ -191,15 +175,15 @@ namespace WelteRex.ReadWriteIO
         {
             switch (op)
             {
-                case Operation.READ:
+                case Operation.Download:
                     return readConfig;
-                case Operation.WRITE:
+                case Operation.Upload:
                     return writeConfig;
-                case Operation.LOG:
+                case Operation.Log:
                     return logConfig;
-                case Operation.TIME:
+                case Operation.Clock:
                     return timeConfig;
-                case Operation.CUSTOMCOMMAND:
+                case Operation.CustomCommand:
                     return customCommandConfig;
                 default:
                     return readConfig;
@@ -691,13 +675,13 @@ namespace WelteRex.ReadWriteIO
                 throw new ConnectException(Translations.Translate("RW_DEVICE_IS_NOT_CONNECTED"));
             }
 
-            ProcessPreOperations(Operation.READ);
+            ProcessPreOperations(Operation.Download);
             // InitBases is called only after the pre-operations have run, so it sees any
             // version-specific config that was swapped in.
             device.InitBases(readConfig);
             XmlDocument result = new XmlDocument();
             result.AppendChild(GetSubElelemnts(readConfig.LastChild.SelectSingleNode("ELEMENTS"), result, null));
-            ProcessPostOperations(Operation.READ);
+            ProcessPostOperations(Operation.Download);
 
             return result;
         }
@@ -916,7 +900,7 @@ namespace WelteRex.ReadWriteIO
                 throw new ConnectException(Translations.Translate("RW_DEVICE_IS_NOT_CONNECTED"));
             }
 
-            ProcessPreOperations(Operation.WRITE);
+            ProcessPreOperations(Operation.Upload);
 
             string panelId = inDoc.FirstChild.Attributes["ID"].Value;
             // Panels that are not in newPanels use legacy writing. In that mode, values longer
@@ -934,7 +918,7 @@ namespace WelteRex.ReadWriteIO
             // The write cache is committed only after every write operation has succeeded. An
             // exception partway through skips both the commit and the post-operations.
             CommitWriteCache();
-            ProcessPostOperations(Operation.WRITE);
+            ProcessPostOperations(Operation.Upload);
         }
 
         #endregion
@@ -947,13 +931,13 @@ namespace WelteRex.ReadWriteIO
                 throw new ConnectException(Translations.Translate("RW_DEVICE_IS_NOT_CONNECTED"));
             }
 
-            ProcessPreOperations(Operation.TIME);
+            ProcessPreOperations(Operation.Clock);
             foreach (XmlNode nodeCommand in timeConfig.LastChild.SelectNodes("SETOPERATIONS/OPERATION"))
             {
                 // Time commands always use legacy length handling, whatever panel is connected.
                 WriteOneCommand(nodeCommand, inDoc, true);
             }
-            ProcessPostOperations(Operation.TIME);
+            ProcessPostOperations(Operation.Clock);
         }
         #endregion
 
@@ -965,7 +949,7 @@ namespace WelteRex.ReadWriteIO
                 throw new ConnectException(Translations.Translate("RW_DEVICE_IS_NOT_CONNECTED"));
             }
 
-            ProcessPreOperations(Operation.CUSTOMCOMMAND);
+            ProcessPreOperations(Operation.CustomCommand);
             XmlNode command = customCommandConfig.LastChild.SelectSingleNode(
                 String.Format("SETOPERATIONS/OPERATION[@ID='{0}']", props.Id));
 
@@ -975,7 +959,7 @@ namespace WelteRex.ReadWriteIO
             {
                 ProcessCommands(command);
             }
-            ProcessPostOperations(Operation.CUSTOMCOMMAND);
+            ProcessPostOperations(Operation.CustomCommand);
         }
         #endregion
 
@@ -987,14 +971,14 @@ namespace WelteRex.ReadWriteIO
                 throw new ConnectException(Translations.Translate("RW_DEVICE_IS_NOT_CONNECTED"));
             }
 
-            ProcessPreOperations(Operation.LOG);
+            ProcessPreOperations(Operation.Log);
             StringBuilder sb = new StringBuilder();
             string log_operation = logConfig.LastChild.SelectSingleNode("LOGOPERATIONS").Attributes["LOG_FUNCTION"].Value;
             // The log function fills sb through the shared options array, and its return value is
             // ignored.
             Object[] options = { device, sb };
             InvokeCommand(log_operation, options);
-            ProcessPostOperations(Operation.LOG);
+            ProcessPostOperations(Operation.Log);
 
             return sb.ToString();
         }
