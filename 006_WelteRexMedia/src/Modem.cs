@@ -217,7 +217,6 @@ namespace WelteRex.Media
 				}
 			}
 			this.port.DtrEnable = true;
-			this.port.DiscardNull = false;
 			this.port.RtsEnable = true;
 			// WriteLine ends each AT command with a carriage return only.
 			this.port.NewLine = "\r";

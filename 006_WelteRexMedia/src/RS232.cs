@@ -72,7 +72,6 @@ namespace WelteRex.Media
 					break;
 			}
 			port.DtrEnable = false;
-			port.DiscardNull = false;
 			port.RtsEnable = false;
 			port.BaudRate = Convert.ToInt32(connectionProperties.LastChild.Attributes["BAUDRATE"].Value);
 			port.DataBits = Convert.ToInt32(connectionProperties.LastChild.Attributes["DATABITS"].Value);

@@ -1,0 +1,225 @@
+#!/usr/bin/env python3
+# Stand-in for the alarm panels (TP2000, VEGA6, Ajax; other families add a handler below) on a virtual serial
+# line: it opens a pseudo-terminal, links it as /dev/ttyUSB9 and as <workdir>/COM/dev/ttyUSB9 (the path the
+# program opens under Mono), holds each family's memory, log and clock, and answers in the device's own framing.
+# It also answers a modem's AT commands (OK, CONNECT on ATD) so the Modem tab runs.
+#   python3 stubs/panel/panel.py <workdir> [--family tp2000|vega6|ajax] [--name ttyUSB9]
+# Lines on stdin change the panel behind the program's back:
+#   poke <family> <addr> <hex> (memory)   event <family> <code> (log entry)   show <family>; each prints the state.
+#   family <family> (this family answers the frames that start with its byte, e.g. vega6 instead of tp2000)
+# To add a family: a Panel subclass with start (first byte of its frames), take(buf) -> (bytes used, reply) or None
+# while the frame is incomplete, and mem (bytearray); add one line to FAMILIES.
+import datetime, os, pty, select, signal, struct, sys, tty
+
+
+class Panel:
+    def __init__(self):
+        self.clock_offset = datetime.timedelta(0)
+        self.log = []  # (code, zone, user, time)
+
+    @property
+    def clock(self):
+        return datetime.datetime.now() + self.clock_offset
+
+    def set_clock(self, when):
+        self.clock_offset = when - datetime.datetime.now()
+
+    def add_event(self, code, zone=0, user=0):
+        self.log.append((code, zone, user, self.clock))
+
+
+class StxPanel(Panel):
+    """TP2000 / VEGA6: 02, ASCII hex of (payload + XOR), 03; payload = cmd, 1D, args; memory image of 111 bytes."""
+    start = 0x02
+
+    def __init__(self, probe):
+        super().__init__()
+        self.probe = probe  # TP2000 answers its 94 "8x" probe; VEGA6 never sends it
+        self.mem = bytearray(111)
+        self.mem[65:73] = bytes([1, 2, 3, 4, 5, 6, 7, 8])   # K1..K8
+        self.mem[52:60] = bytes([0x11] * 8)                 # Z1..Z8
+        self.mem[46], self.mem[60] = 0x05, 3 * 36
+        self.condition = 0
+        self.add_event(38)  # system reset
+
+    def take(self, buf):
+        start = buf.find(b'\x02')
+        end = buf.find(b'\x03', start + 1)
+        if start < 0 or end < 0:
+            return None
+        raw = bytes.fromhex(buf[start + 1:end].decode('ascii'))
+        p, x = raw[:-1], 0
+        for b in p:
+            x ^= b
+        if x != raw[-1]:
+            return end + 1, b''
+        return end + 1, self.frame(self.answer(p))
+
+    @staticmethod
+    def frame(p):
+        x = 0
+        for b in p:
+            x ^= b
+        return b'\x02' + (bytes(p) + bytes([x])).hex().upper().encode('ascii') + b'\x03'
+
+    def answer(self, p):
+        cmd = p[0]
+        if cmd == 0x24:
+            return bytes([0x24, 0x1D]) + self.mem[2:]
+        if cmd == 0x25:
+            self.mem[2:len(p)] = p[2:]
+            self.add_event(28)  # programming
+            return [0x25, 0x1D, 0x00]
+        if cmd == 0x15:
+            return [0x15, 0x1D, self.condition]
+        if cmd == 0x56:
+            return [0x56, 0x1D] + [0] * 8
+        if cmd == 0x17:
+            return [0x17, 0x1D, len(self.log)]
+        if cmd == 0x19:
+            code, zone, user, t = self.log[p[2]]
+            return [0x19, 0x1D, code, zone, user, 0, t.month, t.day, t.hour, t.minute]
+        if cmd == 0x94 and self.probe:
+            return [0x94, 0x1D, 0x01]
+        return b''
+
+
+class AjaxPanel(Panel):
+    """Ajax: request 01, len16 LE, payload; reply 01, 00 (status), len16 LE, body. Memory is files (file 1: settings)."""
+    start = 0x01
+
+    def __init__(self):
+        super().__init__()
+        self.files = {1: bytearray(b'AJAX PANEL'.ljust(16, b'\0') + bytes([0x10, 0x27, 0, 0, 3, 1, 2, 3]) + bytes(40))}
+        self.add_event(0x26)  # system reset
+
+    @property
+    def mem(self):
+        return self.files[1]
+
+    def take(self, buf):
+        if len(buf) < 3:
+            return None
+        n = struct.unpack_from('<H', buf, 1)[0]
+        if len(buf) < 3 + n:
+            return None
+        body = self.answer(bytes(buf[3:3 + n]))
+        return 3 + n, bytes([0x01, 0x00]) + struct.pack('<H', len(body)) + bytes(body)
+
+    def answer(self, p):
+        if p[0] in (0x83, 0x84):
+            return bytes([0, 0, 0, p[0] + 0x40]) + struct.pack('<H', len(self.log))
+        if p[0] == 0x85:
+            code, zone, user, t = self.log[struct.unpack_from('<H', p, 1)[0]]
+            return bytes([0, 0, 0, 0xC5, code, zone, user, 1, t.day, t.month, t.hour, t.minute])
+        op, fid = p[3], p[6]
+        head = bytes(p[:8])
+        if op == 0x30:  # new size
+            self.files[fid] = bytearray(struct.unpack_from('<i', p, 8)[0])
+            self.add_event(0x1C)  # engineer
+        elif op == 0x31:  # part at address
+            addr = struct.unpack_from('<i', p, 8)[0]
+            self.files[fid][addr:addr + len(p) - 12] = p[12:]
+        elif op == 0x32:
+            self.files.pop(fid, None)
+        elif op == 0x33:
+            return head + struct.pack('<i', len(self.files[fid]) if fid in self.files else -1)
+        elif op == 0x34:
+            addr, size = struct.unpack_from('<i', p, 8)[0], 512
+            return head + p[8:12] + bytes(self.files[fid][addr:addr + size])
+        return head
+
+
+FAMILIES = {'tp2000': StxPanel(probe=True), 'vega6': StxPanel(probe=False), 'ajax': AjaxPanel()}
+ACTIVE = {}  # first frame byte -> the family that answers it (the first listed, or as chosen)
+for _name in reversed(list(FAMILIES)):
+    ACTIVE[FAMILIES[_name].start] = _name
+
+
+def modem(buf):
+    """AT commands of a modem: OK, CONNECT on ATD; '+++' goes back to command mode."""
+    if buf.startswith(b'+++'):
+        return 3, b''
+    end = buf.find(b'\r')
+    if end < 0:
+        return None
+    line = buf[:end].strip().upper()
+    return end + 1, b'\r\nCONNECT 9600\r\n' if line.startswith(b'ATD') else b'\r\nOK\r\n'
+
+
+def control(line):
+    w = line.split()
+    if not w:
+        return
+    panel = FAMILIES[w[1]]
+    if w[0] == 'poke':
+        data = bytes.fromhex(w[3])
+        panel.mem[int(w[2]):int(w[2]) + len(data)] = data
+    elif w[0] == 'family':
+        ACTIVE[panel.start] = w[1]
+    elif w[0] == 'event':
+        panel.add_event(int(w[2]))
+    print(w[1], 'mem', panel.mem.hex(), 'clock', panel.clock.strftime('%Y-%m-%d %H:%M:%S'), 'log', len(panel.log), flush=True)
+
+
+def main():
+    workdir, name = sys.argv[1], 'ttyUSB9'
+    if '--name' in sys.argv:
+        name = sys.argv[sys.argv.index('--name') + 1]
+    if '--family' in sys.argv:
+        control('family ' + sys.argv[sys.argv.index('--family') + 1])
+    master, slave = pty.openpty()
+    tty.setraw(slave)
+    links = [os.path.join(workdir, 'COM', 'dev', name), '/dev/' + name]
+    os.makedirs(os.path.dirname(links[0]), exist_ok=True)
+    for link in links:
+        try:
+            if os.path.lexists(link):
+                os.remove(link)
+            os.symlink(os.ttyname(slave), link)
+        except OSError as e:
+            print('cannot link', link, e, flush=True)
+
+    def stop(*_):
+        for link in links:
+            if os.path.islink(link):
+                os.remove(link)
+        sys.exit(0)
+    signal.signal(signal.SIGTERM, stop)
+    signal.signal(signal.SIGINT, stop)
+    print('ready', os.ttyname(slave), flush=True)
+    buf, inputs = b'', [master, sys.stdin]
+    while True:
+        for r in select.select(inputs, [], [])[0]:
+            if r is sys.stdin:
+                line = sys.stdin.readline()
+                if line:
+                    control(line)
+                else:
+                    inputs.remove(sys.stdin)
+                continue
+            buf += os.read(master, 4096)
+            while buf:
+                if buf[:1] in (b'A', b'+'):
+                    handler, fam = modem, 'modem'
+                elif buf[0] in ACTIVE:
+                    fam = ACTIVE[buf[0]]
+                    handler = FAMILIES[fam].take
+                else:
+                    buf = buf[1:]
+                    continue
+                try:
+                    got = handler(buf)
+                except Exception as e:
+                    print(fam, 'error', e, flush=True)
+                    got = len(buf), b''
+                if got is None:
+                    break
+                used, reply = got
+                print(fam, 'rx', buf[:used].hex(), 'tx', reply.hex(), flush=True)
+                buf = buf[used:]
+                os.write(master, reply)
+
+
+if __name__ == '__main__':
+    main()
