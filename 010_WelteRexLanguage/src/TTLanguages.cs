@@ -64,17 +64,17 @@ namespace WelteRex.Language {
                 Microsoft.Win32.RegistryKey regKey1 = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software");
                 Microsoft.Win32.RegistryKey regKey2 = regKey1.CreateSubKey("WELTEREX");
                 // A missing value makes ToString throw, which lands in the catch and selects the
-                // first language.
+                // default language; a value not in the list also asks for one.
                 string language = regKey2.GetValue("Language").ToString();
                 TTLanguages.SetSelectedLanguage(language);
             } catch {
                 if (Languages.Count > 0) {
-                    CurrentLanguage = Languages[0];
+                    CurrentLanguage = Languages[SelectedIndex];
                 }
                 return false;
             }
 
-            return true;
+            return CurrentLanguage != null;
         }
 
         /// <summary>

@@ -181,6 +181,7 @@ namespace RallaTro.Desktop
                 }
                 // This branch is overwritten just below, because "??" also fails the integer parse
                 // and ends up as -1 there anyway.
+                sensor.DustValue = dustVal;
                 if (dustVal == "??")
                 {
                     sensor.DustSortValue = -1;

@@ -185,7 +185,8 @@ namespace RallaTro.Desktop
             {
                 string v = (node.Attributes["XMLVERSION"] != null ? node.Attributes["XMLVERSION"].Value : "");
                 string id = node.Attributes["ID"].Value;
-                if (this.SupportedVersions[id] != v)
+                string supported;
+                if (!this.SupportedVersions.TryGetValue(id, out supported) || supported != v)
                 {
                     return false;
                 }
@@ -461,10 +462,13 @@ namespace RallaTro.Desktop
         void ChangeItemClick(object sender, EventArgs e)
         {
             TTTreeElement el = (TTTreeElement)this.tvNetwork.SelectedNode.Tag;
-            el.ID = (string)((ToolStripMenuItem)sender).Tag;
-            TTTreeElement ell = TTObjectFactory.GetElementById(el.ID, false);
-            el.PRODUCTNAME = ell.PRODUCTNAME;
-            el.treeNode.Text = el.PRODUCTNAME;
+            TTTreeElement ell = TTObjectFactory.GetElementById((string)((ToolStripMenuItem)sender).Tag, true);
+            int index = el.treeNode.Index;
+            TreeNode parent = el.treeNode.Parent;
+            el.treeNode.Remove();
+            parent.Nodes.Insert(index, ell.treeNode);
+            ell.NumerateName();
+            tvNetwork.SelectedNode = ell.treeNode;
         }
 
         void AddItemClick(object sender, EventArgs e)
@@ -948,10 +952,13 @@ namespace RallaTro.Desktop
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
             }
             finally
             {
                 Cursor.Current = Cursors.Default;
+                // The export loaded other nodes' values into the shared pages.
+                DisplayProperPage();
             }
 
             SaveFileDialog sfd = new SaveFileDialog();
@@ -998,13 +1005,13 @@ namespace RallaTro.Desktop
                     if (res == DialogResult.Yes)
                     {
                         ApplyPropertyChanges();
-                        e.Cancel = false;
+                        e.Cancel = tab.IsChanged();
                         return;
                     }
+                    tab.NotChanged();
                 }
                 else
                 {
-                    tab.NotChanged();
                     e.Cancel = true;
                 }
             }
@@ -1030,7 +1037,7 @@ namespace RallaTro.Desktop
             string id = treeEl.ID;
 
             fSelectNodesProperties fs = new fSelectNodesProperties();
-            foreach (TreeNode n in tvNetwork.SelectedNode.Parent.Nodes)
+            foreach (TreeNode n in tvNetwork.SelectedNode.Parent != null ? tvNetwork.SelectedNode.Parent.Nodes : tvNetwork.Nodes)
             {
                 if (((TTTreeElement)n.Tag).ID == id)
                     fs.AddNode(n);
@@ -1194,6 +1201,7 @@ namespace RallaTro.Desktop
                     return;
                 TTTreeElement el = (TTTreeElement)selTreeNode.Tag;
                 var node = GetNodeSearch(Tabs, tvNetwork.SelectedNode, el.searchId, searchTxt);
+                DisplayProperPage();
                 if (node != null)
                     tvNetwork.SelectedNode = node;
                 else

@@ -133,9 +133,8 @@ namespace RallaTro.Desktop.classes
                 return;
             }
 
-            // Count must be strictly greater than the group number, so the last group always
-            // fails; group 3 of 3 fails, group 3 of 4 reads Nodes[2].
-            if (position.Nodes.Count <= INGROUPNumber)
+            // Group N reads Nodes[N-1], so it needs at least N nodes.
+            if (position.Nodes.Count < INGROUPNumber)
             {
                 rule.checkResult = false;
                 return;
@@ -251,8 +250,8 @@ namespace RallaTro.Desktop.classes
                 return;
             }
 
-            // Same strict comparison as for inputs: group N needs more than N nodes.
-            if (position.Nodes.Count <= OutGROUPNumber)
+            // As for inputs: group N needs at least N nodes.
+            if (position.Nodes.Count < OutGROUPNumber)
             {
                 rule.checkResult = false;
                 return;

@@ -62,7 +62,7 @@ namespace RallaTro.Desktop.classes
         /// <summary>
         /// Merges the ELEMENT nodes from every configuration\&lt;system&gt;\config folder under one
         /// ELEMENTS root. Each imported node records its system folder in BASEPATH, always with a
-        /// trailing backslash.
+        /// trailing backslash, and its file's XMLVERSION.
         /// </summary>
         private static void LoadFromNetworkSpecification()
         {
@@ -111,6 +111,8 @@ namespace RallaTro.Desktop.classes
                     var xAttr = Doc.CreateAttribute("BASEPATH");
                     xAttr.Value = sysdir.EndsWith("\\") ? sysdir : sysdir + "\\";
                     nn.Attributes.Append(xAttr);
+                    if (x.LastChild.Attributes["XMLVERSION"] != null)
+                        ((XmlElement)nn).SetAttribute("XMLVERSION", x.LastChild.Attributes["XMLVERSION"].Value);
                 }
             }
         }
@@ -128,12 +130,11 @@ namespace RallaTro.Desktop.classes
         }
 
         /// <summary>
-        /// helpFile and basePath are ignored. The topic always opens in help\help.chm relative to
-        /// the working directory.
+        /// Opens the topic in basePath\help\helpFile (its language version when there is one).
         /// </summary>
         public static void ShowHelp(string theme, string helpFile, string basePath)
         {
-            ShowHelp(theme);
+            System.Windows.Forms.Help.ShowHelp(null, TTLanguages.LangFile(basePath + "help\\" + helpFile), HelpNavigator.Topic, theme);
         }
 
         static void ShowHelp(string topicStr)
@@ -186,7 +187,7 @@ namespace RallaTro.Desktop.classes
                             FoundProperty = GetPropertyById(((TTANDProperty)p).GetSubProperties(), id);
                             break;
                         case "ttgroupproperty":
-                            FoundProperty = GetPropertyById(((TTANDProperty)p).GetSubProperties(), id);
+                            FoundProperty = GetPropertyById(((TTGROUPProperty)p).GetSubProperties(), id);
                             break;
                     }
                     if (FoundProperty != null)
@@ -629,7 +630,7 @@ namespace RallaTro.Desktop.classes
             {
                 string ChildID = node.Attributes["ID"].Value;
                 TreeNode newTmpNode = TTTreeElement.FillTreeNodeWithDefaultTDFOrXML(retVal.treeNode, ChildID);
-                ((TTTreeElement)retVal.treeNode.Tag).NumerateName();
+                ((TTTreeElement)newTmpNode.Tag).NumerateName();
 
                 XmlDocument tmpdoc = new XmlDocument();
                 tmpdoc.LoadXml(node.OuterXml);

@@ -304,9 +304,8 @@ namespace RallaTro.Desktop.classes
         {
             TreeNode root = node;
             // Climbs to the node just below the tree's top node, so the groups come from that
-            // element and not from the top node itself. node must sit at least two levels deep, or
-            // Parent.Parent throws.
-            while (root.Parent.Parent != null)
+            // element and not from the top node itself; the top node keeps its own groups.
+            while (root.Parent != null && root.Parent.Parent != null)
             {
                 root = root.Parent;
             }
