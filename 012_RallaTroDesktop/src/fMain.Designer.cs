@@ -143,7 +143,6 @@ namespace RallaTro.Desktop
             this.bAdd.Name = "bAdd";
             this.bAdd.Size = new System.Drawing.Size(69, 28);
             this.bAdd.Text = "Add";
-            this.bAdd.Visible = false;
             // 
             // bDelete
             // 
@@ -152,7 +151,6 @@ namespace RallaTro.Desktop
             this.bDelete.Name = "bDelete";
             this.bDelete.Size = new System.Drawing.Size(74, 28);
             this.bDelete.Text = "Delete";
-            this.bDelete.Visible = false;
             this.bDelete.Click += new System.EventHandler(this.bDelete_Click);
             // 
             // bSwap
@@ -162,7 +160,6 @@ namespace RallaTro.Desktop
             this.bSwap.Name = "bSwap";
             this.bSwap.Size = new System.Drawing.Size(109, 28);
             this.bSwap.Text = "Change to";
-            this.bSwap.Visible = false;
             // 
             // bLog
             // 

@@ -442,7 +442,7 @@ namespace RallaTro.Desktop
 
             foreach (TTContainRestriction restr in el.Restrictions)
             {
-                ToolStripMenuItem item = new ToolStripMenuItem(restr.ID);
+                ToolStripMenuItem item = new ToolStripMenuItem(TTObjectFactory.GetElementAttribute(restr.ID, "PRODUCTNAME", restr.ID));
                 bAdd.DropDownItems.Add(item);
                 item.Click += AddItemClick;
                 item.Tag = restr.ID;
@@ -452,7 +452,7 @@ namespace RallaTro.Desktop
             bSwap.DropDownItems.Clear();
             foreach (string id in el.CanChangeTo)
             {
-                ToolStripMenuItem item = new ToolStripMenuItem(id);
+                ToolStripMenuItem item = new ToolStripMenuItem(TTObjectFactory.GetElementAttribute(id, "PRODUCTNAME", id));
                 bSwap.DropDownItems.Add(item);
                 item.Click += ChangeItemClick;
                 item.Tag = id;
@@ -475,6 +475,7 @@ namespace RallaTro.Desktop
         {
             TTTreeElement el = TTObjectFactory.GetElementById(((ToolStripMenuItem)sender).Tag.ToString(), true);
             this.tvNetwork.SelectedNode.Nodes.Add(el.treeNode);
+            el.NumerateName();
             this.tvNetwork.SelectedNode.Expand();
         }
 
