@@ -5,7 +5,8 @@
 # It also answers a modem's AT commands (OK, CONNECT on ATD) so the Modem tab runs.
 #   python3 stubs/panel/panel.py <workdir> [--family tp2000|vega6|ajax] [--name ttyUSB9]
 # Lines on stdin change the panel behind the program's back:
-#   poke <family> <addr> <hex> (memory)   event <family> <code> (log entry)   show <family>; each prints the state.
+#   poke <family> <addr> <hex> (memory), event <family> <code> (log entry), clock <family> <YYYY-mm-ddTHH:MM>,
+#   show <family>; each prints the family's state.
 #   family <family> (this family answers the frames that start with its byte, e.g. vega6 instead of tp2000)
 # To add a family: a Panel subclass with start (first byte of its frames), take(buf) -> (bytes used, reply) or None
 # while the frame is incomplete, and mem (bytearray); add one line to FAMILIES.
@@ -90,7 +91,12 @@ class AjaxPanel(Panel):
 
     def __init__(self):
         super().__init__()
-        self.files = {1: bytearray(b'AJAX PANEL'.ljust(16, b'\0') + bytes([0x10, 0x27, 0, 0, 3, 1, 2, 3]) + bytes(40))}
+        settings = (b'AJAX PANEL'.ljust(16, b'\0') + bytes([3, 1, 2, 3]).ljust(17, b'\0') + bytes(4) + struct.pack('<H', 5000)
+                    + bytes(16) + bytes([1] * 4 + [2] * 4 + [3] * 4 + [4] * 4) + bytes([0x6F, 12, 0]) + struct.pack('<H', 2027) + bytes([1, 1]))
+        self.files = {0: bytearray([1, 2, 30]), 1: bytearray(settings)}  # 0 firmware version, 1 settings, 2 clock, 3 voice
+        for i in (1, 2):
+            self.files[0x10 + i] = bytearray(b'Group %d' % i).ljust(44, b'\0')  # groups: name, weekly schedule
+            self.files[0x20 + i] = bytearray(b'Device %d' % i).ljust(16, b'\0') + bytearray([1, 0, 1, 1])
         self.add_event(0x26)  # system reset
 
     @property
@@ -120,6 +126,9 @@ class AjaxPanel(Panel):
         elif op == 0x31:  # part at address
             addr = struct.unpack_from('<i', p, 8)[0]
             self.files[fid][addr:addr + len(p) - 12] = p[12:]
+            if fid == 2:  # the clock: YY MM DD hh mm ss
+                y, mo, d, h, mi, sec = self.files[2][:6]
+                self.set_clock(datetime.datetime(2000 + y, mo, d, h, mi, sec))
         elif op == 0x32:
             self.files.pop(fid, None)
         elif op == 0x33:
@@ -157,6 +166,8 @@ def control(line):
         panel.mem[int(w[2]):int(w[2]) + len(data)] = data
     elif w[0] == 'family':
         ACTIVE[panel.start] = w[1]
+    elif w[0] == 'clock':
+        panel.set_clock(datetime.datetime.strptime(w[2], '%Y-%m-%dT%H:%M'))
     elif w[0] == 'event':
         panel.add_event(int(w[2]))
     print(w[1], 'mem', panel.mem.hex(), 'clock', panel.clock.strftime('%Y-%m-%d %H:%M:%S'), 'log', len(panel.log), flush=True)

@@ -46,17 +46,19 @@ namespace RallaTro.Desktop.Tests
         readonly PanelFixture panel;
         public CommunicationTests(PanelFixture p) { panel = p; }
 
-        static XmlDocument Config(string sys, string file)
-        {
-            string path = Path.Combine("configuration", sys, "readwrite", file);
-            if (!File.Exists(path)) return null;
-            var d = new XmlDocument(); d.Load(path); return d;
-        }
-
+        /// <summary>Runs one job as fCommunicate's worker does, with the configs the family's spec names.</summary>
         static CommunicationData Run(string sys, Operation op, string xml = null, string port = PanelFixture.Port, string custom = null)
         {
-            var memOp = new TTMemoryOperations("configuration\\" + sys + "\\", Config(sys, "read.xml"), Config(sys, "write.xml"),
-                Config(sys, "log.xml"), Config(sys, "time.xml"), Config(sys, "custom.xml"), "x|1.0.0.0|WelteRex.Device." + sys + "|");
+            var spec = new XmlDocument();
+            spec.Load(Path.Combine("configuration", sys, "config", sys + ".xml"));
+            var el = (XmlElement)spec.LastChild.SelectSingleNode("ELEMENT[@DEVICECLASS]");
+            Func<string, XmlDocument> config = a =>
+            {
+                if (el.GetAttribute(a) == "") return null;
+                var d = new XmlDocument(); d.Load(Path.Combine("configuration", sys, "readwrite", el.GetAttribute(a))); return d;
+            };
+            var memOp = new TTMemoryOperations("configuration\\" + sys + "\\", config("READXML"), config("WRITEXML"), config("LOGXML"),
+                config("TIMEXML"), config("CUSTOMXML"), el.GetAttribute("DEVICECLASS"));
             var cp = new XmlDocument();
             cp.LoadXml($"<MEDIACONFIGURATION TYPE=\"RS232\" COM=\"{port}\" PARITY=\"None\" BAUDRATE=\"9600\" STOPBITS=\"1\" DATABITS=\"8\"/>");
             var data = new CommunicationData { Operation = op, xml = xml, ConnectionProperties = cp, CommType = 0,
@@ -67,73 +69,86 @@ namespace RallaTro.Desktop.Tests
 
         static string Ok(CommunicationData d) { Assert.True(d.result == 1, d.exception?.ToString()); return d.xml; }
 
-        static string Value(string xml, string id)
+        static string Value(string xml, string path)
         {
             var d = new XmlDocument(); d.LoadXml(xml);
-            return d.LastChild.SelectSingleNode($"PROPERTIES/PROPERTY[@ID='{id}']/@VALUE").Value;
+            return d.LastChild.SelectSingleNode(path + "/@VALUE").Value;
+        }
+
+        const string Codes = "PROPERTIES/PROPERTY[@ID='CODES']", Name = "PROPERTIES/PROPERTY[@ID='NAME']";
+
+        [Theory]
+        [InlineData("tp2000", 65, Codes, "21")]
+        [InlineData("vega6", 65, Codes, "21")]
+        [InlineData("ajax", 0, Name, "2100")]
+        public void DownloadShowsPanelMemory(string sys, int addr, string path, string value)
+        {
+            panel.Control($"family {sys}");
+            panel.Control($"poke {sys} {addr} 21");
+            Assert.StartsWith(value, Value(Ok(Run(sys, Operation.Download)), path));
         }
 
         [Theory]
-        [InlineData("TP2000", "tp2000", 65, "K1")]
-        [InlineData("VEGA6", "vega6", 65, "K1")]
-        [InlineData("Ajax", "ajax", 16, "NUMBER")]
-        public void DownloadShowsPanelMemory(string sys, string family, int addr, string prop)
+        [InlineData("tp2000", "ELEMENTS/ELEMENT[2]/PROPERTIES/PROPERTY[@ID='PULSE']", "07")]
+        [InlineData("vega6", Codes, "0A0B0C0D0E0F1011")]
+        [InlineData("ajax", "ELEMENTS/ELEMENT[4]/" + Name, "4E0045005700")]
+        public void UploadComesBackInDownload(string sys, string path, string value)
         {
-            panel.Control($"family {family}");
-            panel.Control($"poke {family} {addr} 21");
-            Assert.Equal("21", Value(Ok(Run(sys, Operation.Download)), prop));
-        }
-
-        [Theory]
-        [InlineData("TP2000", "tp2000", "K2")]
-        [InlineData("VEGA6", "vega6", "K2")]
-        [InlineData("Ajax", "ajax", "NAME")]
-        public void UploadComesBackInDownload(string sys, string family, string prop)
-        {
-            panel.Control($"family {family}");
+            panel.Control($"family {sys}");
             var tree = new XmlDocument();
             tree.LoadXml(Ok(Run(sys, Operation.Download)));
-            string value = prop == "NAME" ? "4E0045005700" : "0D";
-            tree.LastChild.SelectSingleNode($"PROPERTIES/PROPERTY[@ID='{prop}']/@VALUE").Value = value;
+            tree.LastChild.SelectSingleNode(path + "/@VALUE").Value = value;
             Ok(Run(sys, Operation.Upload, tree.OuterXml));
-            Assert.StartsWith(value, Value(Ok(Run(sys, Operation.Download)), prop));
+            Assert.StartsWith(value, Value(Ok(Run(sys, Operation.Download)), path));
         }
 
         [Fact]
         public void VerifyListsValueChangedInPanelOnly()
         {
             panel.Control("family vega6");
-            string tree = Ok(Run("VEGA6", Operation.Download));
+            string tree = Ok(Run("vega6", Operation.Download));
             var spec = new XmlDocument(); spec.LoadXml("<ELEMENTS/>");
-            Assert.Empty(new RallaTro.Desktop.classes.TTCompareXml().CompareXml(Ok(Run("VEGA6", Operation.Download)), tree, spec, new List<string>()));
+            Assert.Empty(new RallaTro.Desktop.classes.TTCompareXml().CompareXml(Ok(Run("vega6", Operation.Download)), tree, spec, new List<string>()));
             panel.Control("poke vega6 68 3F");
             var diffs = new List<string>();
-            new RallaTro.Desktop.classes.TTCompareXml().CompareXml(Ok(Run("VEGA6", Operation.Download)), tree, spec, diffs);
-            Assert.Equal(new[] { "K4" }, diffs);
+            new RallaTro.Desktop.classes.TTCompareXml().CompareXml(Ok(Run("vega6", Operation.Download)), tree, spec, diffs);
+            Assert.Equal(new[] { "CODES" }, diffs);
         }
 
         [Theory]
-        [InlineData("TP2000", "tp2000", "EV_BAT_LOW")]
-        [InlineData("VEGA6", "vega6", "Низкий уровень заряда аккумулятора")]
-        [InlineData("Ajax", "ajax", "BATT_LOW_EVENT")]
-        public void LogListsPanelEntries(string sys, string family, string text)
+        [InlineData("tp2000", "EV_BAT_LOW")]
+        [InlineData("vega6", "Низкий уровень заряда аккумулятора")]
+        [InlineData("ajax", "BATT_LOW_EVENT")]
+        public void LogListsPanelEntries(string sys, string text)
         {
-            panel.Control($"family {family}");
-            panel.Control($"event {family} 41");
+            panel.Control($"family {sys}");
+            panel.Control($"event {sys} 41");
             Assert.Contains(text, Ok(Run(sys, Operation.Log)));
         }
 
         [Fact]
-        public void CustomCommandRuns()
+        public void ClockSetsPanelClock()
         {
-            panel.Control("family tp2000");
-            Ok(Run("TP2000", Operation.CustomCommand, custom: "CONDITION"));
+            panel.Control("clock ajax 2001-02-03T04:05");
+            Ok(Run("ajax", Operation.Clock));
+            Assert.Contains(" clock " + DateTime.Now.ToString("yyyy-MM-dd HH:mm"), panel.Control("show ajax"));
+        }
+
+        [Fact]
+        public void CustomCommandDeletesVoiceMessage()
+        {
+            var tree = new XmlDocument();
+            tree.LoadXml(Ok(Run("ajax", Operation.Download)));
+            tree.LastChild.SelectSingleNode("PROPERTIES/PROPERTY[@ID='VOICE']/@VALUE").Value = "52494646";
+            Ok(Run("ajax", Operation.Upload, tree.OuterXml));
+            Ok(Run("ajax", Operation.CustomCommand, custom: "DELETEVOICE"));
+            Assert.Equal("00", Value(Ok(Run("ajax", Operation.Download)), "PROPERTIES/PROPERTY[@ID='VOICE']"));
         }
 
         [Fact]
         public void DownloadWithoutPanelGivesConnectError()
         {
-            var d = Run("Ajax", Operation.Download, port: "COM/dev/ttyUSB7");
+            var d = Run("ajax", Operation.Download, port: "COM/dev/ttyUSB7");
             Assert.Equal(2, d.result);
             Assert.IsType<WelteRex.Media.ConnectException>(d.exception);
         }
