@@ -1,9 +1,9 @@
 #!/usr/bin/env python3
-# Stand-in for the alarm panels (TP2000, VEGA6, Ajax; other families add a handler below) on a virtual serial
+# Stand-in for the alarm panels (TP2000, VEGA6, Ajax, IRIS; other families add a handler below) on a virtual serial
 # line: it opens a pseudo-terminal, links it as /dev/ttyUSB9 and as <workdir>/COM/dev/ttyUSB9 (the path the
 # program opens under Mono), holds each family's memory, log and clock, and answers in the device's own framing.
 # It also answers a modem's AT commands (OK, CONNECT on ATD) so the Modem tab runs.
-#   python3 stubs/panel/panel.py <workdir> [--family tp2000|vega6|ajax] [--name ttyUSB9]
+#   python3 stubs/panel/panel.py <workdir> [--family tp2000|vega6|ajax|iris] [--name ttyUSB9]
 # Lines on stdin change the panel behind the program's back:
 #   poke <family> <addr> <hex> (memory), event <family> <code> (log entry), clock <family> <YYYY-mm-ddTHH:MM>,
 #   show <family>; each prints the family's state.
@@ -139,7 +139,54 @@ class AjaxPanel(Panel):
         return head
 
 
-FAMILIES = {'tp2000': StxPanel(probe=True), 'vega6': StxPanel(probe=False), 'ajax': AjaxPanel()}
+class IrisPanel(Panel):
+    """IRIS: AA 55, payload with AA doubled, AA 03; payload = cmd, args; reply cmd, status (00 OK), data.
+    10 addr16 len reads memory, 11 addr16 len data writes it, 21 idx16 LE gives a log entry, 30 YY MM DD hh mm ss sets
+    the clock. Memory: panel name at 0, zone names at 100 + 10*z, device records of 20 bytes (type, name 16, zone,
+    zonal address, dust level, serial 8) at 1000 + 100*loop + 20*slot for the TTE loops, 1200 sensors, 1300 modules."""
+    start = 0xAA
+
+    def __init__(self):
+        super().__init__()
+        self.mem = bytearray(0x1400)
+        self.mem[0:5] = b'IRIS1'
+        for addr, typ, name, zone, dust, serial in ((0x1000, 0x28, b'Kitchen', 1, 12, b'SN100001'), (0x1020, 0x26, b'Hall', 2, 45, b'SN100002'),
+                                                    (0x1040, 0x20, b'Exit', 1, 0, b'SN100003'), (0x1100, 0x27, b'Store', 1, 7, b'SN100004'),
+                                                    (0x1200, 0x01, b'Office', 2, 0, b''), (0x1300, 0x0E, b'Bell', 1, 0, b'')):
+            self.mem[addr:addr + 28] = bytes([typ]) + name.ljust(16, b'\0') + bytes([zone, 1, dust]) + serial.ljust(8, b'\0')
+        self.mem[0x100:0x104], self.mem[0x110:0x114] = b'West', b'East'
+        self.add_event(1)  # power on
+
+    def take(self, buf):
+        p, i = [], 2
+        while i + 1 < len(buf):
+            if buf[i] != 0xAA:
+                p.append(buf[i])
+                i += 1
+            elif buf[i + 1] == 0x03:
+                return i + 2, b'\xaa\x55' + bytes(self.answer(bytes(p))).replace(b'\xaa', b'\xaa\xaa') + b'\xaa\x03'
+            else:
+                p.append(buf[i + 1])
+                i += 2
+        return None
+
+    def answer(self, p):
+        cmd, addr = p[0], int.from_bytes(p[1:3], 'big')
+        if cmd == 0x10:
+            return [cmd, 0] + list(self.mem[addr:addr + p[3]])
+        if cmd == 0x11:
+            self.mem[addr:addr + p[3]] = p[4:4 + p[3]]
+            return [cmd, 0]
+        if cmd == 0x21 and p[1] + 256 * p[2] < len(self.log):
+            code, zone, user, t = self.log[p[1] + 256 * p[2]]
+            return [cmd, 0, t.year - 2000, t.month, t.day, t.hour, t.minute, code, zone, user]
+        if cmd == 0x30:
+            self.set_clock(datetime.datetime(2000 + p[1], *p[2:7]))
+            return [cmd, 0]
+        return [cmd, 1]
+
+
+FAMILIES = {'tp2000': StxPanel(probe=True), 'vega6': StxPanel(probe=False), 'ajax': AjaxPanel(), 'iris': IrisPanel()}
 ACTIVE = {}  # first frame byte -> the family that answers it (the first listed, or as chosen)
 for _name in reversed(list(FAMILIES)):
     ACTIVE[FAMILIES[_name].start] = _name
