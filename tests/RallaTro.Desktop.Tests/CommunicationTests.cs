@@ -17,13 +17,16 @@ namespace RallaTro.Desktop.Tests
         public const string Port = "COM/dev/ttyUSB8";
         Process panel;
 
-        public PanelFixture()
+        public PanelFixture() : this("ttyUSB8") { }
+
+        /// <summary>A stand-in of its own on /dev/name (a test class running beside this one's).</summary>
+        protected PanelFixture(string name)
         {
             AppDomain.CurrentDomain.AssemblyResolve += (ResolveEventHandler)Delegate.CreateDelegate(typeof(ResolveEventHandler),
                 typeof(fMain).Assembly.GetType("RallaTro.Desktop.Program").GetMethod("ResolveOwnAssembly", BindingFlags.Static | BindingFlags.NonPublic));
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "stubs/panel/panel.py"))) root = Path.GetDirectoryName(root);
-            var psi = new ProcessStartInfo("python3", $"stubs/panel/panel.py \"{Environment.CurrentDirectory}\" --name ttyUSB8")
+            var psi = new ProcessStartInfo("python3", $"stubs/panel/panel.py \"{Environment.CurrentDirectory}\" --name {name}")
             { WorkingDirectory = root, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
             panel = Process.Start(psi);
             while (!panel.StandardOutput.ReadLine().StartsWith("ready")) { }
