@@ -100,7 +100,6 @@ namespace WelteRex.Communication
                             memOp.Connect();
                             commData.xml = memOp.ProcessReading().InnerXml.ToString();
                             memOp.Disconnect();
-                            commData.result = 1;
                             break;
                         }
                     case WelteRex.Interface.Operation.Upload:
@@ -117,7 +116,6 @@ namespace WelteRex.Communication
                             memOp.Connect();
                             memOp.ProcessTime(null);
                             memOp.Disconnect();
-                            commData.result = 1;
                             break;
                         }
                     case WelteRex.Interface.Operation.CustomCommand:
@@ -125,7 +123,6 @@ namespace WelteRex.Communication
                             memOp.Connect();
                             memOp.ProcessCustomCommand(null, commData.CustomCommandProperties);
                             memOp.Disconnect();
-                            commData.result = 1;
                             break;
                         }
                     case WelteRex.Interface.Operation.Log:
@@ -133,13 +130,12 @@ namespace WelteRex.Communication
                             memOp.Connect();
                             commData.xml = memOp.ProcessLog();
                             memOp.Disconnect();
-                            commData.result = 1;
                             break;
                         }
                     
                 } 
-                // Write never sets result itself, so a write only counts as success through this
-                // check when the device reported no warnings.
+                // No case sets result itself: an operation counts as success only through this
+                // check, when the device reported no warnings.
                 if (memOp.DeviceWarnings.Count == 0)
                 {
                     commData.result = 1;

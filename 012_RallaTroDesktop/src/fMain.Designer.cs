@@ -297,6 +297,7 @@ namespace RallaTro.Desktop
             this.tvNetwork.Size = new System.Drawing.Size(425, 914);
             this.tvNetwork.TabIndex = 0;
             this.tvNetwork.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.tvNetwork_AfterSelect);
+            this.tvNetwork.ContextMenuStrip = this.contextMenuStrip1;
             this.tvNetwork.BeforeSelect += new System.Windows.Forms.TreeViewCancelEventHandler(this.tvNetwork_BeforeSelect);
             // 
             // ilElements
@@ -389,16 +390,19 @@ namespace RallaTro.Desktop
             // 
             this.contextMenuStrip1.Name = "contextMenuStrip1";
             this.contextMenuStrip1.Size = new System.Drawing.Size(61, 4);
+            this.contextMenuStrip1.Opening += new System.ComponentModel.CancelEventHandler(this.contextMenuStrip1_Opening);
             // 
             // aaaaaToolStripMenuItem
             // 
             this.aaaaaToolStripMenuItem.Name = "aaaaaToolStripMenuItem";
             this.aaaaaToolStripMenuItem.Size = new System.Drawing.Size(32, 19);
+            this.aaaaaToolStripMenuItem.Click += new System.EventHandler(this.DUSTClick);
             // 
             // bbbbToolStripMenuItem
             // 
             this.bbbbToolStripMenuItem.Name = "bbbbToolStripMenuItem";
             this.bbbbToolStripMenuItem.Size = new System.Drawing.Size(32, 19);
+            this.bbbbToolStripMenuItem.Click += new System.EventHandler(this.NatronRepClick);
             // 
             // sdMain
             // 

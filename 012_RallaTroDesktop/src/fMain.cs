@@ -433,8 +433,8 @@ namespace RallaTro.Desktop
             bDownLoad.Enabled = el.CANCOMMUNICATE && !string.IsNullOrEmpty(el.ReadXml);
             bUpload.Enabled = el.CANCOMMUNICATE && !string.IsNullOrEmpty(el.WriteXml);
             bVerify.Enabled = el.CANCOMMUNICATE;
-            bClock.Enabled = el.TimeXml != "";
-            bLog.Enabled = el.LogXml != "";
+            bClock.Enabled = !string.IsNullOrEmpty(el.TimeXml);
+            bLog.Enabled = !string.IsNullOrEmpty(el.LogXml);
             bAdd.Enabled = el.Restrictions.Count > 0;
             bSearch.Visible = !string.IsNullOrEmpty(el.searchId);
 
@@ -795,6 +795,45 @@ namespace RallaTro.Desktop
             Dictionary<string, TTPropertyPage> tabs = Tabs;
             if (el.AllowOperation())
                 el.NatronReportA(tabs);
+        }
+
+        /// <summary>
+        /// The tree's menu for the selected element: the reports that apply to it, its custom commands
+        /// and its device screens.
+        /// </summary>
+        private void contextMenuStrip1_Opening(object sender, CancelEventArgs e)
+        {
+            contextMenuStrip1.Items.Clear();
+            if (tvNetwork.SelectedNode == null)
+            {
+                e.Cancel = true;
+                return;
+            }
+            TTTreeElement el = (TTTreeElement)tvNetwork.SelectedNode.Tag;
+            // The dust report reads the detectors of the IRIS panels (DustReport.cs).
+            for (TreeNode n = tvNetwork.SelectedNode; n != null; n = n.Parent)
+                if (Array.IndexOf(new[] { "IRIS_PANEL", "IRIS8_PANEL", "IRIS4_PANEL" }, ((TTTreeElement)n.Tag).ID) >= 0)
+                {
+                    aaaaaToolStripMenuItem.Text = Translations.Translate("DUSTREPORT");
+                    contextMenuStrip1.Items.Add(aaaaaToolStripMenuItem);
+                    break;
+                }
+            if (el.ID == "NATRON")
+            {
+                bbbbToolStripMenuItem.Text = Translations.Translate("NATRONREPORT");
+                contextMenuStrip1.Items.Add(bbbbToolStripMenuItem);
+            }
+            foreach (XmlNode op in el.GetCustomCommands())
+            {
+                string id = op.Attributes["ID"].Value, text = op.Attributes["TEXT"] != null ? op.Attributes["TEXT"].Value : id;
+                contextMenuStrip1.Items.Add(text, null, (s, a) => { if (el.AllowOperation()) el.RunCustomCommand(id, text); });
+            }
+            foreach (XmlNode screen in el.GetScreens())
+            {
+                string cls = screen.Attributes["CLASS"].Value;
+                contextMenuStrip1.Items.Add(screen.Attributes["TEXT"].Value, null, (s, a) => el.ShowScreen(cls));
+            }
+            e.Cancel = contextMenuStrip1.Items.Count == 0;
         }
 
         public void DUSTClick(object sender, EventArgs e)

@@ -414,6 +414,51 @@ namespace RallaTro.Desktop.classes
             NewCommunicate(Operation.Clock).ShowDialog();
         }
 
+        /// <summary>
+        /// The OPERATIONs (ID, TEXT) of the element's custom-command config; none without CUSTOMXML.
+        /// </summary>
+        public List<XmlNode> GetCustomCommands()
+        {
+            XmlDocument doc = LoadConfig(Attr("CUSTOMXML", ""));
+            return doc == null ? new List<XmlNode>() : doc.LastChild.SelectNodes("SETOPERATIONS/OPERATION").Cast<XmlNode>().ToList();
+        }
+
+        public void RunCustomCommand(string id, string text)
+        {
+            fCommunicate f = NewCommunicate(Operation.CustomCommand);
+            f.CustomCommandProperties = new CustomCommandProperties { Id = id, Text = text };
+            f.ShowDialog();
+        }
+
+        /// <summary>
+        /// The device screens (SCREEN CLASS, TEXT) the element's specification names.
+        /// </summary>
+        public List<XmlNode> GetScreens()
+        {
+            return spec.SelectNodes("SCREENS/SCREEN").Cast<XmlNode>().ToList();
+        }
+
+        /// <summary>
+        /// Creates the screen (a TTCustomForm) by its class as device classes are loaded, fills the
+        /// fields the host fills, and shows it.
+        /// </summary>
+        public void ShowScreen(string screenClass)
+        {
+            WelteRex.Device.DynamicLoaderBits ldr = new WelteRex.Device.DynamicLoaderBits(screenClass);
+            WelteRex.Device.UI.TTCustomForm f = (WelteRex.Device.UI.TTCustomForm)Activator.CreateInstance(
+                System.Reflection.Assembly.Load(ldr.ClassName).GetType(ldr.ClassName));
+            XmlNode media = spec.SelectSingleNode("MEDIA");
+            f.BasePath = BasePath;
+            f.HelpFile = GetHelpFile();
+            f.DeviceClass = Attr("DEVICECLASS", "");
+            f.WorkingDir = Application.StartupPath;
+            f.Media = media != null ? media.OuterXml : null;
+            f.ProjectKey = treeNode.FullPath;
+            f.DeviceID = ID;
+            f.DeviceName = ID;
+            f.Show();
+        }
+
         #endregion
 
         #region reports
