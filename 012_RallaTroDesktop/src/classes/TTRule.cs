@@ -104,9 +104,7 @@ namespace RallaTro.Desktop.classes
             day = pDayProp.GetText();
             try
             {
-                // Parsed with the current culture, so the day.month.year order only parses as
-                // intended under cultures that accept it.
-                Convert.ToDateTime(day + "." + month + "." + year);
+                DateTime.ParseExact(day + "." + month + "." + year, new[] { "d.M.yyyy", "d.M.yy" }, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None);
             }
             catch
             {
