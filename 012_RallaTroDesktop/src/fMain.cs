@@ -948,6 +948,7 @@ namespace RallaTro.Desktop
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
             }
             finally
             {
