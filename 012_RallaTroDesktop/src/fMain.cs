@@ -185,7 +185,8 @@ namespace RallaTro.Desktop
             {
                 string v = (node.Attributes["XMLVERSION"] != null ? node.Attributes["XMLVERSION"].Value : "");
                 string id = node.Attributes["ID"].Value;
-                if (this.SupportedVersions[id] != v)
+                string supported;
+                if (!this.SupportedVersions.TryGetValue(id, out supported) || supported != v)
                 {
                     return false;
                 }
@@ -441,7 +442,7 @@ namespace RallaTro.Desktop
 
             foreach (TTContainRestriction restr in el.Restrictions)
             {
-                ToolStripMenuItem item = new ToolStripMenuItem(restr.ID);
+                ToolStripMenuItem item = new ToolStripMenuItem(TTObjectFactory.GetElementAttribute(restr.ID, "PRODUCTNAME", restr.ID));
                 bAdd.DropDownItems.Add(item);
                 item.Click += AddItemClick;
                 item.Tag = restr.ID;
@@ -451,7 +452,7 @@ namespace RallaTro.Desktop
             bSwap.DropDownItems.Clear();
             foreach (string id in el.CanChangeTo)
             {
-                ToolStripMenuItem item = new ToolStripMenuItem(id);
+                ToolStripMenuItem item = new ToolStripMenuItem(TTObjectFactory.GetElementAttribute(id, "PRODUCTNAME", id));
                 bSwap.DropDownItems.Add(item);
                 item.Click += ChangeItemClick;
                 item.Tag = id;
@@ -461,16 +462,20 @@ namespace RallaTro.Desktop
         void ChangeItemClick(object sender, EventArgs e)
         {
             TTTreeElement el = (TTTreeElement)this.tvNetwork.SelectedNode.Tag;
-            el.ID = (string)((ToolStripMenuItem)sender).Tag;
-            TTTreeElement ell = TTObjectFactory.GetElementById(el.ID, false);
-            el.PRODUCTNAME = ell.PRODUCTNAME;
-            el.treeNode.Text = el.PRODUCTNAME;
+            TTTreeElement ell = TTObjectFactory.GetElementById((string)((ToolStripMenuItem)sender).Tag, true);
+            int index = el.treeNode.Index;
+            TreeNode parent = el.treeNode.Parent;
+            el.treeNode.Remove();
+            parent.Nodes.Insert(index, ell.treeNode);
+            ell.NumerateName();
+            tvNetwork.SelectedNode = ell.treeNode;
         }
 
         void AddItemClick(object sender, EventArgs e)
         {
             TTTreeElement el = TTObjectFactory.GetElementById(((ToolStripMenuItem)sender).Tag.ToString(), true);
             this.tvNetwork.SelectedNode.Nodes.Add(el.treeNode);
+            el.NumerateName();
             this.tvNetwork.SelectedNode.Expand();
         }
 
@@ -953,6 +958,8 @@ namespace RallaTro.Desktop
             finally
             {
                 Cursor.Current = Cursors.Default;
+                // The export loaded other nodes' values into the shared pages.
+                DisplayProperPage();
             }
 
             SaveFileDialog sfd = new SaveFileDialog();
@@ -999,13 +1006,13 @@ namespace RallaTro.Desktop
                     if (res == DialogResult.Yes)
                     {
                         ApplyPropertyChanges();
-                        e.Cancel = false;
+                        e.Cancel = tab.IsChanged();
                         return;
                     }
+                    tab.NotChanged();
                 }
                 else
                 {
-                    tab.NotChanged();
                     e.Cancel = true;
                 }
             }
@@ -1031,7 +1038,7 @@ namespace RallaTro.Desktop
             string id = treeEl.ID;
 
             fSelectNodesProperties fs = new fSelectNodesProperties();
-            foreach (TreeNode n in tvNetwork.SelectedNode.Parent.Nodes)
+            foreach (TreeNode n in tvNetwork.SelectedNode.Parent != null ? tvNetwork.SelectedNode.Parent.Nodes : tvNetwork.Nodes)
             {
                 if (((TTTreeElement)n.Tag).ID == id)
                     fs.AddNode(n);
@@ -1195,6 +1202,7 @@ namespace RallaTro.Desktop
                     return;
                 TTTreeElement el = (TTTreeElement)selTreeNode.Tag;
                 var node = GetNodeSearch(Tabs, tvNetwork.SelectedNode, el.searchId, searchTxt);
+                DisplayProperPage();
                 if (node != null)
                     tvNetwork.SelectedNode = node;
                 else
