@@ -193,7 +193,7 @@ def main():
 
     def stop(*_):
         for link in links:
-            if os.path.islink(link):
+            if os.path.islink(link) and os.readlink(link) == os.ttyname(slave):
                 os.remove(link)
         sys.exit(0)
     signal.signal(signal.SIGTERM, stop)
