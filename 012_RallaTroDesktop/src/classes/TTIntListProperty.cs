@@ -114,9 +114,10 @@ namespace RallaTro.Desktop.classes
             {
                 try //Control de error
                 {
-                    // A value outside 0..65535 throws here. The catch then leaves both bytes of
-                    // that element at 0.
-                    ushort val = Convert.ToUInt16(_element[i].Value);
+                    // Read from Text, which SetValue fills (Mono does not parse that Text into
+                    // Value). A value outside 0..65535 throws here. The catch then leaves both
+                    // bytes of that element at 0.
+                    ushort val = Convert.ToUInt16(_element[i].Text);
                     result[i] = (byte)(val & 0xFF);
                     if (ElementSize == 2) result[i + _length] = (byte)((val >> 8) & 0xFF);
                 }
