@@ -391,8 +391,10 @@ namespace RallaTro.Desktop.classes
             if (f.ShowDialog() != DialogResult.OK)
                 return;
             string html = f.xml ?? "";
-            string text = Regex.Replace(html, "</t[dh]>", "\t", RegexOptions.IgnoreCase);
-            text = Regex.Replace(text, "</tr>", Environment.NewLine, RegexOptions.IgnoreCase);
+            // One line per row: the devices' tables break lines inside rows (Ajax) or leave rows
+            // unclosed (TP2000, VEGA6), so rows are split where they open.
+            string text = Regex.Replace(html.Replace("\r", "").Replace("\n", ""), "</t[dh]>", "\t", RegexOptions.IgnoreCase);
+            text = Regex.Replace(text, "<tr>", Environment.NewLine, RegexOptions.IgnoreCase).TrimStart();
             text = System.Net.WebUtility.HtmlDecode(Regex.Replace(text, "<[^>]*>", ""));
 
             Form log = new Form { Text = Translations.Translate("LOG"), Width = 700, Height = 500, StartPosition = FormStartPosition.CenterParent };
