@@ -441,7 +441,7 @@ namespace RallaTro.Desktop.classes
                 sensor.Add(ReportRow("Zone", s.Zone, 2));
                 sensor.Add(ReportRow("Serial Id", s.Serial, 2));
             }
-            SaveReport(report);
+            SaveReport(report, Translations.Translate("DUSTREPORT"));
         }
 
         /// <summary>
@@ -453,10 +453,10 @@ namespace RallaTro.Desktop.classes
             RedisplayPages(tabs);
             if (!report.HasExportedProperties)
             {
-                MessageBox.Show(Translations.Translate("EXPORT_NOT_SUPPORTED"), Translations.Translate("EXPORT_TO_EXCEL"));
+                MessageBox.Show(Translations.Translate("EXPORT_NOT_SUPPORTED"), Translations.Translate("NATRONREPORT"));
                 return;
             }
-            SaveReport(report);
+            SaveReport(report, Translations.Translate("NATRONREPORT"));
         }
 
         static XLSExport.ExportEntry ReportRow(string key, string value, int level)
@@ -464,9 +464,9 @@ namespace RallaTro.Desktop.classes
             return new XLSExport.ExportEntry { Key = key, Value = value, Level = level, NodeType = XLSExport.ExportNodeType.Property, ExportType = ExportType.On };
         }
 
-        static void SaveReport(XLSExport.ExportEntry report)
+        static void SaveReport(XLSExport.ExportEntry report, string title)
         {
-            SaveFileDialog sfd = new SaveFileDialog { Filter = "Excel files|*.xls", Title = Translations.Translate("EXPORT_TO_EXCEL") };
+            SaveFileDialog sfd = new SaveFileDialog { Filter = "Excel files|*.xls", Title = title };
             if (sfd.ShowDialog() == DialogResult.OK)
                 XLSExport.SaveExport(sfd.FileName, report);
         }
