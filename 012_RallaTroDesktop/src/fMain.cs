@@ -1153,7 +1153,7 @@ namespace RallaTro.Desktop
             return siteVer > myVer;
         }
 
-        void CheckForUpdate(bool ShowInfo)
+        internal void CheckForUpdate(bool ShowInfo)
         {
             Version myVer = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
             string siteVer = "";
