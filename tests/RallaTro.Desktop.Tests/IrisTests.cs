@@ -19,7 +19,12 @@ namespace RallaTro.Desktop.Tests
         public IrisFixture() : base("ttyUSB4") { }
     }
 
+    /// <summary>Answers the dialogs of every open form, so it runs alone, after the tests that run side by side.</summary>
+    [CollectionDefinition("IRIS dialogs", DisableParallelization = true)]
+    public class IrisDialogs { }
+
     /// <summary>IRIS panels through the tree element's jobs, as fMain's buttons start them, against the stand-in.</summary>
+    [Collection("IRIS dialogs")]
     public class IrisTests : IClassFixture<IrisFixture>
     {
         readonly IrisFixture panel;
