@@ -14,7 +14,11 @@ namespace WelteRex.Device
     /// </summary>
     public abstract class IRISCore : TTDevice
     {
-        public int Timeout = 0;
+        /// <summary>
+        /// How long USB waits for each report of the reply. The serial media would sleep this long
+        /// before reading; their chunked reads wait for the bytes by themselves, so they get 0.
+        /// </summary>
+        const int UsbReportTimeout = 1000;
 
         public IRISCore()
             : base()
@@ -99,7 +103,7 @@ namespace WelteRex.Device
             frame.Add(0xAA);
             frame.Add(0x03);
 
-            byte[] res = media.SendCommand(frame.ToArray(), Timeout);
+            byte[] res = media.SendCommand(frame.ToArray(), CommunicationType == TTCommunicationType.USB ? UsbReportTimeout : 0);
             if (res == null)
                 throw new InvalidAnswerException(Translations.Translate("DEVICE_NO_RESPONSE_FROM_MEDIA"));
             List<byte> payload = new List<byte>();
