@@ -364,6 +364,7 @@ namespace RallaTro.Desktop
             this.tvNetwork.Nodes.Clear();
             this.tvNetwork.Nodes.Add(TTObjectFactory.GetRootElement(TTContainRestriction.RootElementRestrictions).treeNode);
             // Selecting the new root shows its page and buttons instead of the old tree's.
+            this.tcProperties.TabPages.Clear();
             this.tvNetwork.SelectedNode = this.tvNetwork.Nodes[0];
             FileName = "";
         }
