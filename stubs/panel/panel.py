@@ -122,7 +122,8 @@ class AjaxPanel(Panel):
         head = bytes(p[:8])
         if op == 0x30:  # new size
             self.files[fid] = bytearray(struct.unpack_from('<i', p, 8)[0])
-            self.add_event(0x1C)  # engineer
+            if fid != 2:
+                self.add_event(0x1C)  # engineer
         elif op == 0x31:  # part at address
             addr = struct.unpack_from('<i', p, 8)[0]
             self.files[fid][addr:addr + len(p) - 12] = p[12:]
