@@ -146,6 +146,17 @@ namespace RallaTro.Desktop.Tests
         }
 
         [Fact]
+        public void PageGivesBackDownloadedEventCodesForUpload()
+        {
+            var page = new RallaTro.Desktop.classes.TTPropertyPage(RallaTro.Desktop.classes.TTObjectFactory.GetSpecification().LastChild
+                .SelectSingleNode("ELEMENT[@ID='TP2000_PANEL']").OuterXml);
+            page.CreateInterface();
+            var codes = page.GetPropertyById("CODES");
+            codes.SetValue(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 });
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }, codes.GetValue());
+        }
+
+        [Fact]
         public void DownloadWithoutPanelGivesConnectError()
         {
             var d = Run("ajax", Operation.Download, port: "COM/dev/ttyUSB7");
