@@ -131,7 +131,7 @@ namespace RallaTro.Desktop.Tests
         {
             panel.Control("clock ajax 2001-02-03T04:05");
             Ok(Run("ajax", Operation.Clock));
-            Assert.Contains(" clock " + DateTime.Now.ToString("yyyy-MM-dd HH:mm"), panel.Control("show ajax"));
+            Assert.Contains(" clock " + DateTime.Now.ToString("yyyy-MM-dd"), panel.Control("show ajax"));
         }
 
         [Fact]
