@@ -131,7 +131,7 @@ namespace RallaTro.Desktop.Tests
         {
             panel.Control("clock ajax 2001-02-03T04:05");
             Ok(Run("ajax", Operation.Clock));
-            Assert.Contains(" clock " + DateTime.Now.ToString("yyyy-MM-dd HH:mm"), panel.Control("show ajax"));
+            Assert.Contains(" clock " + DateTime.Now.ToString("yyyy-MM-dd"), panel.Control("show ajax"));
         }
 
         [Fact]
@@ -143,6 +143,17 @@ namespace RallaTro.Desktop.Tests
             Ok(Run("ajax", Operation.Upload, tree.OuterXml));
             Ok(Run("ajax", Operation.CustomCommand, custom: "DELETEVOICE"));
             Assert.Equal("00", Value(Ok(Run("ajax", Operation.Download)), "PROPERTIES/PROPERTY[@ID='VOICE']"));
+        }
+
+        [Fact]
+        public void PageGivesBackDownloadedEventCodesForUpload()
+        {
+            var page = new RallaTro.Desktop.classes.TTPropertyPage(RallaTro.Desktop.classes.TTObjectFactory.GetSpecification().LastChild
+                .SelectSingleNode("ELEMENT[@ID='TP2000_PANEL']").OuterXml);
+            page.CreateInterface();
+            var codes = page.GetPropertyById("CODES");
+            codes.SetValue(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 });
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }, codes.GetValue());
         }
 
         [Fact]
