@@ -1,0 +1,42 @@
+using log4net;
+using System;
+using System.IO.Ports;
+using System.Runtime.InteropServices;
+
+namespace WelteRex.Device.UI
+{
+    /// <summary>
+    /// Base of the chip flashers of the firmware tools: the steps the tool calls in turn, progress, and the
+    /// RESET/BOOT lines, which are GPIO pins of the USB-UART bridge (CP210x) set through the open COM handle.
+    /// </summary>
+    public abstract class FlashBase
+    {
+        public event EventHandler<ProgressEventArgs> ProgressEvent;
+
+        protected void OnRaiseProgressEvent(ProgressEventArgs e)
+        {
+            EventHandler<ProgressEventArgs> handler = ProgressEvent;
+            if (handler != null)
+                handler(this, e);
+        }
+
+        [DllImport("CP210xRuntime.dll")]
+        private static extern int CP210xRT_WriteLatch(IntPtr cyHandle, ushort mask, ushort latch);
+
+        /// <summary>
+        /// Sets GPIO pin (0 RESET, 1 BOOT, 2 ...) of the bridge behind comHandle to level.
+        /// </summary>
+        protected static void SetGPIO(IntPtr comHandle, int pin, bool level)
+        {
+            ushort mask = (ushort)(1 << pin);
+            CP210xRT_WriteLatch(comHandle, mask, level ? mask : (ushort)0);
+        }
+
+        public abstract int InitCommunication(SerialPort myPort);
+        public abstract void GPIOForStart(SerialPort myPort, ILog logger);
+        public abstract int flashErase(SerialPort myPort, uint memSize);
+        public abstract int flashWrite(SerialPort myPort, byte[] pvWrite);
+        public abstract void GPIOForFinish(SerialPort myPort);
+        public abstract void restoreRestart(SerialPort myPort);
+    }
+}
