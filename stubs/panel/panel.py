@@ -1,9 +1,10 @@
 #!/usr/bin/env python3
-# Stand-in for the alarm panels (TP2000, VEGA6, Ajax; other families add a handler below) on a virtual serial
-# line: it opens a pseudo-terminal, links it as /dev/ttyUSB9 and as <workdir>/COM/dev/ttyUSB9 (the path the
-# program opens under Mono), holds each family's memory, log and clock, and answers in the device's own framing.
+# Stand-in for the alarm panels (TP2000, VEGA6, Ajax) and the Natron device (its type query; other families add a
+# handler below) on a virtual serial line: it opens a pseudo-terminal, links it as /dev/ttyUSB9 and as
+# <workdir>/COM/dev/ttyUSB9 (the path the program opens under Mono), holds each family's memory, log and clock, and
+# answers in the device's own framing.
 # It also answers a modem's AT commands (OK, CONNECT on ATD) so the Modem tab runs.
-#   python3 stubs/panel/panel.py <workdir> [--family tp2000|vega6|ajax] [--name ttyUSB9]
+#   python3 stubs/panel/panel.py <workdir> [--family tp2000|vega6|ajax] [--name ttyUSB9] [--natron-type 24|25|26]
 # Lines on stdin change the panel behind the program's back:
 #   poke <family> <addr> <hex> (memory)   event <family> <code> (log entry)   show <family>; each prints the state.
 #   family <family> (this family answers the frames that start with its byte, e.g. vega6 instead of tp2000)
@@ -130,7 +131,38 @@ class AjaxPanel(Panel):
         return head
 
 
-FAMILIES = {'tp2000': StxPanel(probe=True), 'vega6': StxPanel(probe=False), 'ajax': AjaxPanel()}
+class NatronPanel(Panel):
+    """Natron: AC, cmd, frame length, ..., CRC16 (Modbus, low byte first); the answer carries status 00, 00 00 and its
+    data from offset 6. 0F (device type) answers mem: the type in two ASCII hex chars, zero filled to 8 bytes."""
+    start = 0xAC
+
+    def __init__(self, device_type=24):
+        super().__init__()
+        self.mem = bytearray(b'%02X' % device_type + bytes(6))
+
+    @staticmethod
+    def crc(data):
+        c = 0xFFFF
+        for b in data:
+            c ^= b
+            for _ in range(8):
+                c = (c >> 1) ^ 0xA001 if c & 1 else c >> 1
+        return bytes([c & 0xFF, c >> 8])
+
+    def frame(self, cmd, data):
+        f = bytes([0xAC, cmd, 8 + len(data), 0, 0, 0]) + bytes(data)
+        return f + self.crc(f)
+
+    def take(self, buf):
+        if len(buf) < 3 or len(buf) < buf[2]:
+            return None
+        n = buf[2]
+        if n < 5 or self.crc(buf[:n - 2]) != bytes(buf[n - 2:n]):
+            return 1, b''
+        return n, self.frame(0x0F, self.mem) if buf[1] == 0x0F else b''
+
+
+FAMILIES = {'tp2000': StxPanel(probe=True), 'vega6': StxPanel(probe=False), 'ajax': AjaxPanel(), 'natron': NatronPanel()}
 ACTIVE = {}  # first frame byte -> the family that answers it (the first listed, or as chosen)
 for _name in reversed(list(FAMILIES)):
     ACTIVE[FAMILIES[_name].start] = _name
@@ -166,6 +198,8 @@ def main():
     workdir, name = sys.argv[1], 'ttyUSB9'
     if '--name' in sys.argv:
         name = sys.argv[sys.argv.index('--name') + 1]
+    if '--natron-type' in sys.argv:
+        FAMILIES['natron'] = NatronPanel(int(sys.argv[sys.argv.index('--natron-type') + 1]))
     if '--family' in sys.argv:
         control('family ' + sys.argv[sys.argv.index('--family') + 1])
     master, slave = pty.openpty()
