@@ -24,7 +24,7 @@ namespace WelteRex.Device.UI
         private static extern int CP210xRT_WriteLatch(IntPtr cyHandle, ushort mask, ushort latch);
 
         /// <summary>
-        /// Sets GPIO pin (0 RESET, 1 BOOT, 2 ...) of the bridge behind comHandle to level.
+        /// Sets GPIO pin (0 RESET, 1 BOOT, 2 as STM32L031Flash.restoreRestart uses it) of the bridge behind comHandle to level.
         /// </summary>
         protected static void SetGPIO(IntPtr comHandle, int pin, bool level)
         {
