@@ -8,10 +8,7 @@ using System.Text;
 using System.Windows.Forms;
 using WelteRex.Language;
 using WelteRex.Media;
-using WelteRex.Media.UI;
 using System.Threading;
-using WelteRex.UI;
-using WelteRex.Utils;
 using log4net;
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
@@ -147,6 +144,7 @@ namespace WelteRex.Device.UI
 
                         break;
                 }
+                textBoxMessage.AppendText(Environment.NewLine + "Device type " + devType + ": " + string.Join(", ", namesOfBinaries));
 
 
                 _inWite = true;
