@@ -1481,7 +1481,7 @@ namespace WelteRex.Device.UI
                     device.CommunicationType = TTCommunicationType.RS232;
                     break;
                 case "MODEM":
-                    device.CommunicationType = TTCommunicationType.Modem;
+                    device.CommunicationType = TTCommunicationType.MODEM;
                     break;
                 default:
                     device.CommunicationType = TTCommunicationType.RS232;
@@ -1942,7 +1942,7 @@ namespace WelteRex.Device.UI
             {
                 tErrorCheck.Enabled = false;
                 _StopRefreshLoopThread();
-                if (device.CommunicationType == TTCommunicationType.Modem)
+                if (device.CommunicationType == TTCommunicationType.MODEM)
                     Thread.Sleep(3000);
                 Thread.Sleep(500);
                 if (device != null)
