@@ -185,7 +185,7 @@ namespace WelteRex.Device
             {
                 case StatusArmed: throw new DisarmFirstException(Translations.Translate("EADC_DISARM_FIRST"));
                 case StatusLocalSession: throw new PanelIsInLocalSessionException(Translations.Translate("EADC_OTHERSET"));
-                case StatusForbidden: throw new WriteException(Translations.Translate("DEVICE_FORBIDDEN_OPERATION"));
+                case StatusForbidden: throw new WriteException(Translations.Translate("EADC_FORBIDDEN"));
             }
             return res;
         }
