@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text;
 using System.Xml;
 using WelteRex.Language;
 using WelteRex.Media;
@@ -143,6 +144,29 @@ namespace WelteRex.Device
                         throw new WriteException(Translations.Translate("DEVICE_INVALID_PACKET_RECEIVED_FROM_MEDIA"));
                 }
             changedBases.Clear();
+        }
+
+        /// <summary>
+        /// Log function of the log config: the panel's log is memory base 0F, a count byte at 0000
+        /// and 8-byte entries from 0001 (event, zone, user, yy, mm, dd, hh, mi); event texts are the
+        /// model's "&lt;trEADPrefix&gt;EVxx" translations.
+        /// </summary>
+        public static void ECLIPSE_LOG(TTDevice device, StringBuilder result)
+        {
+            string prefix = ((EclipseCore)device).trEADPrefix;
+            result.Append("<html><head><meta http-equiv=\"Content-Type\" content=\"text/html;charset=UTF-8\"></head><body><table width=\"100%\">");
+            result.Append(string.Format("<tr><td>{0}</td><td>{1}</td><td>{2}</td><td>{3}</td></tr>", Translations.Translate("EADL_TIME"),
+                Translations.Translate("EADL_EVENT"), Translations.Translate("EADL_ZONE"), Translations.Translate("EADL_USER")));
+            int count = device.SendCommand(new byte[] { 0x10, 0x0F, 0, 0, 1 })[2];
+            for (int i = 0; i < count; i++)
+            {
+                byte[] cmd = new byte[] { 0x10, 0x0F, 0, 0, 8 };
+                BitConverter.GetBytes((ushort)(1 + 8 * i)).CopyTo(cmd, 2);
+                byte[] e = device.SendCommand(cmd);
+                result.Append(string.Format("<tr><td>{0:00}.{1:00}.{2:0000} {3:00}:{4:00}</td><td>{5}</td><td>{6}</td><td>{7}</td></tr>",
+                    e[7], e[6], 2000 + e[5], e[8], e[9], Translations.Translate(prefix + "EV" + e[2].ToString("X2")), e[3], e[4]));
+            }
+            result.Append("</table></body></html>");
         }
 
         /// <summary>
