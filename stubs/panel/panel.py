@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-# Stand-in for the alarm panels (TP2000, VEGA6, Ajax; other families add a handler below) on a virtual serial
+# Stand-in for the alarm panels (TP2000, VEGA6, Ajax, Eclipse/Bravo; other families add a handler below) on a virtual serial
 # line: it opens a pseudo-terminal, links it as /dev/ttyUSB9 and as <workdir>/COM/dev/ttyUSB9 (the path the
 # program opens under Mono), holds each family's memory, log and clock, and answers in the device's own framing.
 # It also answers a modem's AT commands (OK, CONNECT on ATD) so the Modem tab runs.
@@ -130,10 +130,122 @@ class AjaxPanel(Panel):
         return head
 
 
-FAMILIES = {'tp2000': StxPanel(probe=True), 'vega6': StxPanel(probe=False), 'ajax': AjaxPanel()}
+class EclipsePanel(Panel):
+    """Eclipse / Bravo (EclipseCore): commands go unframed, one per write; reply cmd, status (0 OK, 1 refused), data.
+    Memory bases 10/11 (base 0F is the log), the keypad's commands on areas, zones and outputs, 7E: GPRS text."""
+    start, starts = 0x10, b'\x10\x11\x12\x13\x14\x21\x31\x33\x35\x37\x40\x42\x44\x70\x71\x72\x7e['
+    pcid, code = '1234', bytes([0x12, 0x34, 0x00])
+
+    def __init__(self):
+        super().__init__()
+        self.areas = [1, 1, 0, 0]                       # low 3 bits: 0 unused, 1 disarmed, 3 full, 4 stay, 5 sleep
+        self.zones = [0x81] * 6 + [0x01, 0x03]          # 1 closed, 3 tamper, 4 bypassed; 80 may be bypassed
+        self.pgms = [0x81, 0x82, 0x01]                  # 1 off, 2 on; 80 may be switched
+        self.names = {0x42: ['Office', 'Store'], 0x40: ['Door', 'Hall', 'Window', 'Garage', 'Kitchen', 'Roof', 'Fire', 'Gate']}
+        self.login = self.rights = False
+        self.gprs = False                               # after 7E until [RST]: the GPRS communicator's text
+        self.bases = {0: bytearray(0x100)}
+        self.mem[:18] = bytes([10, 20]) + b'ECLIPSE'.ljust(16, b'\0')
+        self.mem[0x20:0x22] = bytes([0x98, 0x22])                # module slots: main board, wireless expander
+        self.mem[0x30:0x32] = bytes([0x70, 0x74])                # Bravo remote slots
+        self.mem_at(1, 0)[:2] = bytes([0x60, 0x50])              # wireless slots: PIR, contact
+        self.mem_at(1, 0x10)[:1] = bytes([0x70])                 # remote slots: remote control
+        self.add_event(0x26)
+
+    def mem_at(self, base, addr):
+        return memoryview(self.bases.setdefault(base, bytearray(0x100)))[addr:]
+
+    @property
+    def mem(self):
+        return self.bases[0]
+
+    def stream(self):
+        """While in GPRS mode, the communicator's text, one line a call."""
+        if not self.gprs:
+            return b''
+        code, zone, user, t = self.log[-1]
+        return ('%s GPRS: areas %s, last event %02X zone %d sent\r\n' % (
+            self.clock.strftime('%H:%M:%S'), bytes(self.areas).hex(), code, zone)).encode('ascii')
+
+    def take(self, buf):
+        if self.gprs:
+            end = buf.find(b']')
+            if end < 0:
+                return None
+            if buf[:end + 1] == b'[RST]':
+                self.gprs = False
+            return end + 1, b'GPRS status: registered, signal 21\r\n' if buf[:end + 1] == b'[RSTS]' else b''
+        p = bytes(buf)
+        ok, data = self.answer(p)
+        return len(p), bytes([p[0], 0 if ok else 1]) + bytes(data)
+
+    def answer(self, p):
+        cmd, arg = p[0], p[1:]
+        if cmd == 0x10 and arg[0] == 0x0F:
+            log = bytes([len(self.log)]) + b''.join(bytes([c, z, u, t.year - 2000, t.month, t.day, t.hour, t.minute])
+                                                   for c, z, u, t in self.log)
+            a = struct.unpack_from('<H', arg, 1)[0]
+            return True, log[a:a + arg[3]].ljust(arg[3], b'\0')
+        if cmd == 0x10:
+            a = struct.unpack_from('<H', arg, 1)[0]
+            return True, self.mem_at(arg[0], a)[:arg[3]].tobytes()
+        if cmd == 0x11:
+            a = struct.unpack_from('<H', arg, 1)[0]
+            self.mem_at(arg[0], a)[:arg[3]] = arg[4:4 + arg[3]]
+            self.add_event(0x28)
+            return True, b''
+        if cmd == 0x12:
+            t = self.clock
+            return True, [t.year - 2000, t.month, t.day, t.isoweekday(), t.hour, t.minute]
+        if cmd == 0x71:
+            return True, [0, 0, 0, 0, len(self.areas), len(self.zones), len(self.pgms)]
+        if cmd == 0x72:
+            self.login = ''.join(str(d) for d in reversed(arg)) == self.pcid
+            return self.login, b''
+        if cmd == 0x44:
+            self.rights = self.login and arg[:3] == self.code
+            return self.rights, [0, 0, 0x3F, 0, 0xFF, 0xFF, 0xFF, 0xFF] if self.rights else []
+        if cmd == 0x70:
+            self.login = self.rights = False
+            return True, b''
+        if cmd == 0x7E:
+            self.gprs = True
+            return True, b''
+        if cmd in (0x40, 0x42):
+            names = self.names[cmd][arg[0]:arg[0] + 4]
+            return True, b'\0' + b''.join(n.encode('ascii').ljust(16, b'\0') for n in names).ljust(64, b'\0')
+        if cmd == 0x14:
+            page = self.areas if arg[0] == 0x20 else self.pgms if arg[0] >= 0x40 else self.zones[32 * arg[0]:]
+            return True, bytes(19) + bytes(page[:32])
+        if cmd == 0x21:
+            return True, b''
+        if (not self.rights and cmd != 0x13) or arg[:8] != b'\x11' * 8:
+            return False, b''
+        arg = arg[8:]
+        if cmd == 0x13:
+            self.set_clock(datetime.datetime(2000 + arg[0], arg[1], arg[2], arg[3], arg[4]))
+        elif cmd == 0x31:
+            mask = struct.unpack_from('<I', arg, 1)[0]
+            self.areas = [[3, 4, 5][arg[0]] if mask >> i & 1 and s else s for i, s in enumerate(self.areas)]
+        elif cmd == 0x33:
+            mask = struct.unpack_from('<I', arg)[0]
+            self.areas = [1 if mask >> i & 1 and s else s for i, s in enumerate(self.areas)]
+        elif cmd == 0x35:
+            z = self.zones[arg[0]]
+            self.zones[arg[0]] = z & 0xF8 | (1 if z & 7 == 4 else 4)
+        elif cmd == 0x37:
+            o = self.pgms[arg[0]]
+            self.pgms[arg[0]] = o & 0xFC | (1 if o & 3 == 2 else 2)
+        print('eclipse areas', bytes(self.areas).hex(), 'zones', bytes(self.zones).hex(), 'pgms', bytes(self.pgms).hex(),
+              'clock', self.clock.strftime('%Y-%m-%d %H:%M'), flush=True)
+        return True, b''
+
+
+FAMILIES = {'tp2000': StxPanel(probe=True), 'vega6': StxPanel(probe=False), 'ajax': AjaxPanel(), 'eclipse': EclipsePanel()}
 ACTIVE = {}  # first frame byte -> the family that answers it (the first listed, or as chosen)
 for _name in reversed(list(FAMILIES)):
-    ACTIVE[FAMILIES[_name].start] = _name
+    for _start in getattr(FAMILIES[_name], 'starts', [FAMILIES[_name].start]):
+        ACTIVE[_start] = _name
 
 
 def modem(buf):
@@ -190,7 +302,9 @@ def main():
     print('ready', os.ttyname(slave), flush=True)
     buf, inputs = b'', [master, sys.stdin]
     while True:
-        for r in select.select(inputs, [], [])[0]:
+        ready = select.select(inputs, [], [], 1)[0]
+        os.write(master, b''.join(getattr(p, 'stream', bytes)() for p in FAMILIES.values()))
+        for r in ready:
             if r is sys.stdin:
                 line = sys.stdin.readline()
                 if line:
