@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using WelteRex.Communication;
+using WelteRex.Device;
+using WelteRex.Interface;
+using WelteRex.ReadWriteIO;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RallaTro.Desktop.Tests
+{
+    /// <summary>Eclipse and Bravo panels (EclipseCore) against the stand-in's eclipse family.</summary>
+    public class EclipseTests : IClassFixture<PanelFixture>
+    {
+        readonly PanelFixture panel;
+        public EclipseTests(PanelFixture p) { panel = p; }
+
+        [System.Runtime.InteropServices.DllImport("__Internal")] static extern void mono_runtime_set_main_args(int argc, string[] argv);
+
+        /// <summary>The program finds its data beside Application.ExecutablePath: the program's exe in the test output.</summary>
+        static EclipseTests()
+        {
+            mono_runtime_set_main_args(1, new[] { System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RallaTro.Desktop.exe") });
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+        }
+
+        static XmlDocument Props(string type = "RS232")
+        {
+            var cp = new XmlDocument();
+            cp.LoadXml($"<MEDIACONFIGURATION TYPE=\"{type}\" COM=\"{PanelFixture.Port}\" PARITY=\"None\" BAUDRATE=\"9600\" STOPBITS=\"1\" DATABITS=\"8\"/>");
+            return cp;
+        }
+
+        /// <summary>An element's BASEPATH as the program sets it (absolute, Windows separators).</summary>
+        static string Base(string sys) { return System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "configuration") + "\\" + sys + "\\"; }
+
+        static XmlDocument Config(string sys, string file)
+        {
+            var d = new XmlDocument(); d.Load(System.IO.Path.Combine("configuration", sys, "readwrite", file)); return d;
+        }
+
+        static string Run(string sys, string cls, Operation op, string xml = null)
+        {
+            var memOp = new TTMemoryOperations(Base(sys), Config(sys, "read.xml"), Config(sys, "write.xml"),
+                Config(sys, "log.xml"), Config(sys, "time.xml"), null, "x|1.0.0.0|WelteRex.Device." + cls + "|");
+            var data = new CommunicationData { Operation = op, xml = xml, ConnectionProperties = Props(), CommType = 0, swapDics = new List<ChangeDic>() };
+            new Communication { memOp = memOp }.Communicate(data);
+            Assert.True(data.result == 1, data.exception?.ToString());
+            return data.xml;
+        }
+
+        static EclipseCore Device()
+        {
+            var d = new Eclipse(Base("eclipse"));
+            d.Connect(Props());
+            return d;
+        }
+
+        static string Value(string xml, string id)
+        {
+            var d = new XmlDocument(); d.LoadXml(xml);
+            return d.LastChild.SelectSingleNode($"PROPERTIES/PROPERTY[@ID='{id}']/@VALUE").Value;
+        }
+
+        [Theory]
+        [InlineData("eclipse", "Eclipse", "ECLIPSE_WL_PAX_PIR")]
+        [InlineData("bravo", "Bravo", "BRAVO_RC_42")]
+        public void DownloadShowsPanelValuesAndSlotTypes(string sys, string cls, string slot)
+        {
+            panel.Control("poke eclipse 0 07");
+            string xml = Run(sys, cls, Operation.Download);
+            Assert.Equal("07", Value(xml, "ENTRY"));
+            Assert.Contains($"ID=\"{slot}\"", xml);
+        }
+
+        [Theory]
+        [InlineData("eclipse", "Eclipse")]
+        [InlineData("bravo", "Bravo")]
+        public void UploadComesBackInDownload(string sys, string cls)
+        {
+            var tree = new XmlDocument();
+            tree.LoadXml(Run(sys, cls, Operation.Download));
+            tree.LastChild.SelectSingleNode("PROPERTIES/PROPERTY[@ID='NAME']/@VALUE").Value = "16042304410041004100"; // "ЖУAAA"
+            Run(sys, cls, Operation.Upload, tree.OuterXml);
+            Assert.Contains("a3a9414141000000", panel.Control("show eclipse"));
+            Assert.Equal("16042304410041004100", Value(Run(sys, cls, Operation.Download), "NAME"));
+        }
+
+        [Fact]
+        public void VerifyListsValueChangedInPanelOnly()
+        {
+            string tree = Run("eclipse", "Eclipse", Operation.Download);
+            panel.Control("poke eclipse 1 2A");
+            var diffs = new List<string>();
+            var spec = new XmlDocument(); spec.LoadXml("<ELEMENTS/>");
+            new RallaTro.Desktop.classes.TTCompareXml().CompareXml(Run("eclipse", "Eclipse", Operation.Download), tree, spec, diffs);
+            Assert.Equal(new[] { "EXIT" }, diffs);
+        }
+
+        [Theory]
+        [InlineData("eclipse", "Eclipse", "EAD_EV29")]
+        [InlineData("bravo", "Bravo", "EADBR_EV29")]
+        public void LogListsPanelEntries(string sys, string cls, string text)
+        {
+            panel.Control("event eclipse 41");
+            Assert.Contains(text, Run(sys, cls, Operation.Log));
+        }
+
+        [Fact]
+        public void ClockSetsPanelClock()
+        {
+            var d = Device();
+            d.SendCommand(new byte[] { 0x13, 0x11, 0x11, 0x11, 0x11, 0x11, 0x11, 0x11, 0x11, 30, 1, 2, 3, 4, 0 });
+            d.Disconnect();
+            Assert.Contains("clock 2030-01-02 03:04", panel.Control("show eclipse"));
+            Run("eclipse", "Eclipse", Operation.Clock);
+            Assert.Contains("clock " + DateTime.Now.ToString("yyyy-MM-dd HH"), panel.Control("show eclipse"));
+        }
+
+        [Fact]
+        public void GprsViewerSwitchGetsTextStream()
+        {
+            var d = Device();
+            Assert.Equal(0, d.SendCommand(new byte[] { 0x7E })[1]);
+            var port = ((WelteRex.Media.RS232)d.Media).Port;
+            System.Threading.Thread.Sleep(1500);
+            string text = port.ReadExisting();
+            port.Write("[RST]");
+            d.Disconnect();
+            Assert.Contains("GPRS:", text);
+        }
+    }
+}
