@@ -120,6 +120,39 @@ namespace RallaTro.Desktop.Tests
         }
 
         [Fact]
+        public void KeypadLogsInAndControlsThePanel()
+        {
+            var f = new WelteRex.Device.UI.fEclipseArmDisarm();
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            Func<string, object[], object> call = (m, a) => f.GetType().GetMethod(m, flags).Invoke(f, a);
+            Func<string, object> field = n => f.GetType().GetField(n, flags).GetValue(f);
+            f.GetType().GetField("device", flags).SetValue(f, Device());
+            Assert.NotNull(call("SendCommand", new object[] { new byte[] { 0x72, 4, 3, 2, 1 }, 3 }));
+            Assert.False((bool)call("SetRights", new object[] { "9999" }));
+            f.GetType().GetField("error", flags).SetValue(f, false);
+            Assert.True((bool)call("SetRights", new object[] { "1234" }));
+            byte[] counts = (byte[])call("SendCommand", new object[] { new byte[] { 0x71 }, 3 });
+            foreach (var c in new[] { "areaCount", "zoneCount", "pgmCount" })
+                f.GetType().GetField(c, flags).SetValue(f, (int)counts[6 + Array.IndexOf(new[] { "areaCount", "zoneCount", "pgmCount" }, c)]);
+            call("_CreateAll", null); call("_RefreshAll", null); call("_CreateInterfaceAll", null);
+            var areas = (List<WelteRex.Device.EclipseEntities.AreaInfo>)field("_Areas");
+            Assert.Equal("Door", ((List<WelteRex.Device.EclipseEntities.ZoneInfo>)field("_Zones"))[0].Name);
+            var first = new object[] { new System.Windows.Forms.Button { Tag = 0 }, EventArgs.Empty };
+            call("bAreaFull_Click", first);
+            Assert.Equal(WelteRex.Device.EclipseEntities.AreaStates.FULL_ARMED, areas[0].State);
+            call("bAreaDisarm_Click", first);
+            Assert.Equal(WelteRex.Device.EclipseEntities.AreaStates.DISARMED, areas[0].State);
+            call("bZoneBypass_Click", first);
+            Assert.True(((List<WelteRex.Device.EclipseEntities.ZoneInfo>)field("_Zones"))[0].Bypassed);
+            call("bPGMEnable_Click", first);
+            Assert.True(((List<WelteRex.Device.EclipseEntities.PGMInfo>)field("_PGMs"))[0].Enabled);
+            ((System.Windows.Forms.DateTimePicker)field("dtpDate")).Value = new DateTime(2031, 5, 6);
+            call("SetClock", null);
+            Assert.Contains("clock 2031-05-06", panel.Control("show eclipse"));
+            ((EclipseCore)field("device")).Disconnect();
+        }
+
+        [Fact]
         public void GprsViewerSwitchGetsTextStream()
         {
             var d = Device();
