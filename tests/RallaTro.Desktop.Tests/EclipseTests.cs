@@ -75,6 +75,17 @@ namespace RallaTro.Desktop.Tests
             Assert.Contains($"ID=\"{slot}\"", xml);
         }
 
+        [Fact]
+        public void LoadTurnsSlotsIntoTheSavedTypes()
+        {
+            string panelXml = Run("eclipse", "Eclipse", Operation.Download);
+            var root = RallaTro.Desktop.classes.TTObjectFactory.LoadTreeXmlR("<ELEMENT ID=\"SYSTEM\"><ELEMENTS>" + panelXml + "</ELEMENTS></ELEMENT>");
+            var expander = root.Nodes[0].Nodes[1];
+            Assert.Equal("ECLIPSE_Wireless Expander", ((RallaTro.Desktop.classes.TTTreeElement)expander.Tag).ID);
+            Assert.Equal("ECLIPSE_WL_PAX_PIR", ((RallaTro.Desktop.classes.TTTreeElement)expander.Nodes[0].Nodes[0].Tag).ID);
+            Assert.Equal("ECLIPSE_WL_PAX_RC", ((RallaTro.Desktop.classes.TTTreeElement)expander.Nodes[1].Nodes[0].Tag).ID);
+        }
+
         [Theory]
         [InlineData("eclipse", "Eclipse")]
         [InlineData("bravo", "Bravo")]
