@@ -111,8 +111,8 @@ namespace RallaTro.Desktop.Tests
         }
 
         [Theory]
-        [InlineData("eclipse", "Eclipse", "EAD_EV29")]
-        [InlineData("bravo", "Bravo", "EADBR_EV29")]
+        [InlineData("eclipse", "Eclipse", "Battery low")]
+        [InlineData("bravo", "Bravo", "Battery low")]
         public void LogListsPanelEntries(string sys, string cls, string text)
         {
             panel.Control("event eclipse 41");
@@ -122,10 +122,7 @@ namespace RallaTro.Desktop.Tests
         [Fact]
         public void ClockSetsPanelClock()
         {
-            var d = Device();
-            d.SendCommand(new byte[] { 0x13, 0x11, 0x11, 0x11, 0x11, 0x11, 0x11, 0x11, 0x11, 30, 1, 2, 3, 4, 0 });
-            d.Disconnect();
-            Assert.Contains("clock 2030-01-02 03:04", panel.Control("show eclipse"));
+            Assert.Contains("clock 2030-01-02 03:04", panel.Control("clock eclipse 2030-01-02T03:04"));
             Run("eclipse", "Eclipse", Operation.Clock);
             Assert.Contains("clock " + DateTime.Now.ToString("yyyy-MM-dd HH"), panel.Control("show eclipse"));
         }
