@@ -177,13 +177,13 @@ class EclipsePanel(Panel):
             self.clock.strftime('%H:%M:%S'), bytes(self.areas).hex(), code, zone)).encode('ascii')
 
     def take(self, buf):
-        if self.gprs:
+        if buf[:1] == b'[':                             # the GPRS viewer's [RSTS] (status) and [RST] (end)
             end = buf.find(b']')
             if end < 0:
                 return None
             if buf[:end + 1] == b'[RST]':
                 self.gprs = False
-            return end + 1, b'GPRS status: registered, signal 21\r\n' if buf[:end + 1] == b'[RSTS]' else b''
+            return end + 1, b'GPRS status: registered, signal 21\r\n' if self.gprs and buf[:end + 1] == b'[RSTS]' else b''
         p = bytes(buf)
         ok, data = self.answer(p)
         return len(p), bytes([p[0], 0 if ok else 1]) + bytes(data)

@@ -1,11 +1,15 @@
 /* Stand-in for a real serial line's modem-control lines: LD_PRELOAD shim that lets the modem-line ioctls
    (TIOCMGET, TIOCMSET, TIOCMBIS, TIOCMBIC) succeed on a pseudo-terminal, which refuses them. Mono's SerialPort sets
-   DTR/RTS with them when it opens the stand-in panel's pty (stubs/panel). Every other call goes to the real ioctl.
+   DTR/RTS with them when it opens the stand-in panel's pty (stubs/panel). A non-standard baud rate (the GPRS viewer's
+   250000) is set through the serial driver's custom divisor (TIOCGSERIAL, TIOCSSERIAL), which a pty has not either:
+   those succeed too, the divisor is dropped. Every other call goes to the real ioctl.
    Build: gcc -shared -fPIC -o stubs/ptyshim/ptyshim.so stubs/ptyshim/ptyshim.c -ldl */
 #define _GNU_SOURCE
 #include <dlfcn.h>
 #include <stdarg.h>
+#include <string.h>
 #include <sys/ioctl.h>
+#include <linux/serial.h>
 
 int ioctl(int fd, unsigned long req, ...)
 {
@@ -20,6 +24,11 @@ int ioctl(int fd, unsigned long req, ...)
     if (r != 0 && (req == TIOCMGET || req == TIOCMSET || req == TIOCMBIS || req == TIOCMBIC)) {
         if (req == TIOCMGET)
             *(int *)arg = TIOCM_DSR | TIOCM_CTS | TIOCM_CAR;
+        return 0;
+    }
+    if (r != 0 && (req == TIOCGSERIAL || req == TIOCSSERIAL)) {
+        if (req == TIOCGSERIAL)
+            memset(arg, 0, sizeof(struct serial_struct));
         return 0;
     }
     return r;
