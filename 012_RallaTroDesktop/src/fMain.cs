@@ -363,6 +363,9 @@ namespace RallaTro.Desktop
         {
             this.tvNetwork.Nodes.Clear();
             this.tvNetwork.Nodes.Add(TTObjectFactory.GetRootElement(TTContainRestriction.RootElementRestrictions).treeNode);
+            // Selecting the new root shows its page and buttons instead of the old tree's.
+            this.tcProperties.TabPages.Clear();
+            this.tvNetwork.SelectedNode = this.tvNetwork.Nodes[0];
             FileName = "";
         }
 
@@ -1151,7 +1154,7 @@ namespace RallaTro.Desktop
             return siteVer > myVer;
         }
 
-        void CheckForUpdate(bool ShowInfo)
+        internal void CheckForUpdate(bool ShowInfo)
         {
             Version myVer = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
             string siteVer = "";
