@@ -7,29 +7,22 @@ using WelteRex.Interface;
 using WelteRex.ReadWriteIO;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace RallaTro.Desktop.Tests
 {
-    /// <summary>Eclipse and Bravo panels (EclipseCore) against the stand-in's eclipse family.</summary>
+    [CollectionDefinition("Eclipse", DisableParallelization = true)]
+    public class EclipseCollection { }
+
+    /// <summary>Eclipse and Bravo panels (EclipseCore) against the stand-in's eclipse family (alone: its stand-in takes the same pty name).</summary>
+    [Collection("Eclipse")]
     public class EclipseTests : IClassFixture<PanelFixture>
     {
         readonly PanelFixture panel;
         public EclipseTests(PanelFixture p) { panel = p; }
 
-        [System.Runtime.InteropServices.DllImport("__Internal")] static extern void mono_runtime_set_main_args(int argc, string[] argv);
-
-        /// <summary>The program finds its data beside Application.ExecutablePath: the program's exe in the test output.</summary>
-        static EclipseTests()
-        {
-            mono_runtime_set_main_args(1, new[] { System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RallaTro.Desktop.exe") });
-            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-        }
-
-        static XmlDocument Props(string type = "RS232")
+        static XmlDocument Props()
         {
             var cp = new XmlDocument();
-            cp.LoadXml($"<MEDIACONFIGURATION TYPE=\"{type}\" COM=\"{PanelFixture.Port}\" PARITY=\"None\" BAUDRATE=\"9600\" STOPBITS=\"1\" DATABITS=\"8\"/>");
+            cp.LoadXml($"<MEDIACONFIGURATION TYPE=\"RS232\" COM=\"{PanelFixture.Port}\" PARITY=\"None\" BAUDRATE=\"9600\" STOPBITS=\"1\" DATABITS=\"8\"/>");
             return cp;
         }
 
