@@ -10,8 +10,9 @@ namespace WelteRex.Device
     /// <summary>
     /// Shared driver of the Eclipse and Bravo panels. Commands go to the panel as they are, and
     /// byte 1 of a reply is the panel's status (0 = OK). Memory reads "10 base addrLo addrHi len"
-    /// named in the read config are cached per base (Base.cs); writes "11 base addrLo addrHi len
-    /// data" into a cached base change the cache, and CommitWriteCache sends the changed bases back.
+    /// named in the read config are cached per base (Base.cs). Writes "11 base addrLo addrHi len
+    /// data" change the cache (a base not known yet is made from the write), and CommitWriteCache
+    /// sends the changed bases, so an upload reaches the panel once all its writes were taken.
     /// </summary>
     public abstract class EclipseCore : TTDevice
     {
@@ -96,8 +97,17 @@ namespace WelteRex.Device
                 Array.Copy(b.BaseBuffer, BitConverter.ToUInt16(command, 2) - b.MinAddress, res, 2, command[4]);
                 return res;
             }
-            if (b != null && command[0] == 0x11 && b.IsInitialized)
+            if (b == null && command[0] == 0x11 && command.Length >= 5 && !bases.ContainsKey(command[1]))
             {
+                b = new Base { BaseIndex = command[1], MinAddress = BitConverter.ToUInt16(command, 2), IsInitialized = true };
+                b.MaxAddress = b.MinAddress + command[4] - 1;
+                b.CreateBaseBuffer();
+                bases[b.BaseIndex] = b;
+            }
+            if (b != null && command[0] == 0x11)
+            {
+                if (!b.IsInitialized)
+                    ReadBase(b);
                 Array.Copy(command, 5, b.BaseBuffer, BitConverter.ToUInt16(command, 2) - b.MinAddress, command[4]);
                 changedBases.Add(b);
                 return new byte[] { 0x11, 0 };
