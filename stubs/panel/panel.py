@@ -141,7 +141,7 @@ class AjaxPanel(Panel):
 
 
 class EclipsePanel(Panel):
-    """Eclipse / Bravo (EclipseCore): commands go unframed, one per write; reply cmd, status (0 OK, 1 refused), data.
+    """Eclipse / Bravo (EclipseCore): commands go unframed, one per write; reply cmd, status (0 OK, 1 refused, 2 armed), data.
     Memory bases 10/11 (base 0F is the log), the keypad's commands on areas, zones and outputs, 7E: GPRS text."""
     start, starts = 0x10, b'\x10\x11\x12\x13\x14\x21\x31\x33\x35\x37\x40\x42\x44\x70\x71\x72\x7e['
     pcid, code = '1234', bytes([0x12, 0x34, 0x00])
@@ -187,7 +187,7 @@ class EclipsePanel(Panel):
             return end + 1, b'GPRS status: registered, signal 21\r\n' if self.gprs and buf[:end + 1] == b'[RSTS]' else b''
         p = bytes(buf)
         ok, data = self.answer(p)
-        return len(p), bytes([p[0], 0 if ok else 1]) + bytes(data)
+        return len(p), bytes([p[0], 0 if ok is True else 1 if ok is False else ok]) + bytes(data)
 
     def answer(self, p):
         cmd, arg = p[0], p[1:]
@@ -241,6 +241,8 @@ class EclipsePanel(Panel):
             mask = struct.unpack_from('<I', arg)[0]
             self.areas = [1 if mask >> i & 1 and s else s for i, s in enumerate(self.areas)]
         elif cmd == 0x35:
+            if any(a & 7 in (3, 4, 5) for a in self.areas):
+                return 2, b''                           # armed: disarm first
             z = self.zones[arg[0]]
             self.zones[arg[0]] = z & 0xF8 | (1 if z & 7 == 4 else 4)
         elif cmd == 0x37:

@@ -141,6 +141,9 @@ namespace RallaTro.Desktop.Tests
             var first = new object[] { new System.Windows.Forms.Button { Tag = 0 }, EventArgs.Empty };
             call("bAreaFull_Click", first);
             Assert.Equal(WelteRex.Device.EclipseEntities.AreaStates.FULL_ARMED, areas[0].State);
+            call("bZoneBypass_Click", first);
+            Assert.Equal(WelteRex.Device.EclipseEntities.ErrorTypes.Armed, field("errorType"));
+            f.GetType().GetField("error", flags).SetValue(f, false);
             call("bAreaDisarm_Click", first);
             Assert.Equal(WelteRex.Device.EclipseEntities.AreaStates.DISARMED, areas[0].State);
             call("bZoneBypass_Click", first);
