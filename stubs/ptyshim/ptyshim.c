@@ -1,8 +1,8 @@
 /* Stand-in for a real serial line's modem-control lines: LD_PRELOAD shim that lets the modem-line ioctls
    (TIOCMGET, TIOCMSET, TIOCMBIS, TIOCMBIC) succeed on a pseudo-terminal, which refuses them. Mono's SerialPort sets
    DTR/RTS with them when it opens the stand-in panel's pty (stubs/panel). A UART's serial settings (TIOCGSERIAL,
-   TIOCSSERIAL), which Mono uses for a baud rate termios does not list (the Natron tool's 96000), read as a 16550's
-   and are accepted. Every other call goes to the real ioctl.
+   TIOCSSERIAL), which Mono uses for a baud rate termios does not list (the Natron tool's 96000, the GPRS viewer's
+   250000), read as a 16550's and are accepted. Every other call goes to the real ioctl.
    Build: gcc -shared -fPIC -o stubs/ptyshim/ptyshim.so stubs/ptyshim/ptyshim.c -ldl */
 #define _GNU_SOURCE
 #include <dlfcn.h>
