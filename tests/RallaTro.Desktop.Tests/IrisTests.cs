@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using System.Xml;
 using RallaTro.Desktop.classes;
 using WelteRex.Communication;
-using WelteRex.Language;
 using Xunit;
 
 namespace RallaTro.Desktop.Tests

@@ -1,0 +1,42 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Ports;
+using System.Reflection;
+using WelteRex.Device;
+using WelteRex.Device.UI;
+using Xunit;
+namespace RallaTro.Desktop.Tests
+{
+    public class NatronTests
+    {
+        [Fact]
+        public void TypeQueryFrameRoundTrips()
+        {
+            // the tool's query: AddCrc fills the last two bytes, ParseResult finds the frame in noise; a bad CRC is dropped
+            byte[] buf = { 0xAC, 0x0F, 0x05, 0x00, 0x00 };
+            Natron.AddCrc(buf, buf.Length);
+            byte[] read = { 0x00, buf[0], buf[1], buf[2], buf[3], buf[4], 0xAC, 0x0F, 0x05, buf[3], (byte)(buf[4] ^ 1) };
+            var frames = Natron.ParseResult(read);
+            Assert.Single(frames);
+            Assert.Equal(buf, frames[0]);
+        }
+
+        [Fact]
+        public void ToolQueriesTheDeviceType()
+        {
+            // the stand-in (stubs/panel, own pty; needs LD_PRELOAD of stubs/ptyshim) set to type 26 answers "1A"
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "stubs/panel/panel.py"))) root = Path.GetDirectoryName(root);
+            var panel = Process.Start(new ProcessStartInfo("python3", $"stubs/panel/panel.py \"{Environment.CurrentDirectory}\" --name ttyUSB5 --natron-type 26")
+            { WorkingDirectory = root, UseShellExecute = false, RedirectStandardOutput = true });
+            try
+            {
+                while (!panel.StandardOutput.ReadLine().StartsWith("ready")) { }
+                var getDevType = typeof(fNatronFirmwareTool).GetMethod("getDevType", BindingFlags.NonPublic | BindingFlags.Instance);
+                Assert.Equal((byte)26, getDevType.Invoke(new fNatronFirmwareTool(), new object[] { new SerialPort("COM/dev/ttyUSB5") }));
+            }
+            finally { Process.Start("kill", panel.Id.ToString()).WaitForExit(); panel.WaitForExit(); }
+        }
+    }
+}
