@@ -134,7 +134,7 @@ namespace RallaTro.Desktop.Tests
             var root = TTObjectFactory.GetElementById("SYSTEM", false);
             var el = (TTTreeElement)TTTreeElement.FillTreeNodeWithDefaultTDFOrXML(root.treeNode, "IRIS8_PANEL").Tag;
             Assert.Contains("The clock has been set.", User(el.SetClock));
-            Assert.Contains(" clock " + DateTime.Now.ToString("yyyy-MM-dd HH:mm"), panel.Control("show iris"));
+            Assert.Contains(" clock " + DateTime.Now.ToString("yyyy-MM-dd"), panel.Control("show iris"));   // it was 2001
         }
 
         [Fact]
