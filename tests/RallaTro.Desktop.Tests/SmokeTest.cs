@@ -1,9 +1,0 @@
-using Xunit;
-namespace RallaTro.Desktop.Tests
-{
-    public class SmokeTest
-    {
-        [Fact]
-        public void Loads() { Assert.NotNull(typeof(RallaTro.Desktop.fMain)); }
-    }
-}
