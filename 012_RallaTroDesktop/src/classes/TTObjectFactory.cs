@@ -137,13 +137,6 @@ namespace RallaTro.Desktop.classes
             System.Windows.Forms.Help.ShowHelp(null, TTLanguages.LangFile(basePath + "help\\" + helpFile), HelpNavigator.Topic, theme);
         }
 
-        static void ShowHelp(string topicStr)
-        {
-            string path = Path.Combine(".\\help\\", "help.chm");
-            System.Windows.Forms.Help.ShowHelp(null, path, HelpNavigator.Topic, topicStr);
-
-        }
-
         /// <summary>
         /// Returns dflt when the element or the attribute is missing, because of the null
         /// dereference inside the try.
