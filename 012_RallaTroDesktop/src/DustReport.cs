@@ -179,9 +179,9 @@ namespace RallaTro.Desktop
                     if (p.ID == "SERIAL_ID") sensor.Serial = getPropertyValue(Tabs, element, p.ID).Replace("\0", " ");
                     if (p.ID == "DUST_LEVEL") dustVal = getPropertyValue(Tabs, element, p.ID);
                 }
+                sensor.DustValue = dustVal;
                 // This branch is overwritten just below, because "??" also fails the integer parse
                 // and ends up as -1 there anyway.
-                sensor.DustValue = dustVal;
                 if (dustVal == "??")
                 {
                     sensor.DustSortValue = -1;
