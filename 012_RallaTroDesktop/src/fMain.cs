@@ -465,13 +465,7 @@ namespace RallaTro.Desktop
         void ChangeItemClick(object sender, EventArgs e)
         {
             TTTreeElement el = (TTTreeElement)this.tvNetwork.SelectedNode.Tag;
-            TTTreeElement ell = TTObjectFactory.GetElementById((string)((ToolStripMenuItem)sender).Tag, true);
-            int index = el.treeNode.Index;
-            TreeNode parent = el.treeNode.Parent;
-            el.treeNode.Remove();
-            parent.Nodes.Insert(index, ell.treeNode);
-            ell.NumerateName();
-            tvNetwork.SelectedNode = ell.treeNode;
+            el.ReplaceBy(TTObjectFactory.GetElementById((string)((ToolStripMenuItem)sender).Tag, true).treeNode);
         }
 
         void AddItemClick(object sender, EventArgs e)

@@ -350,14 +350,21 @@ namespace RallaTro.Desktop.classes
             fCommunicate f = NewCommunicate(Operation.Download);
             if (f.ShowDialog() != DialogResult.OK)
                 return;
-            TreeNode n = TTObjectFactory.LoadTreeXml(f.xml, true);
+            ReplaceBy(TTObjectFactory.LoadTreeXml(f.xml, true));
+        }
+
+        /// <summary>
+        /// Puts n in this node's place, numbers it among its siblings and selects it, which shows
+        /// its page with its values.
+        /// </summary>
+        public void ReplaceBy(TreeNode n)
+        {
             TreeNode parent = treeNode.Parent;
             TreeView tree = treeNode.TreeView;
             int index = treeNode.Index;
             treeNode.Remove();
             parent.Nodes.Insert(index, n);
             ((TTTreeElement)n.Tag).NumerateName();
-            // Selecting the new node shows its page with the values read.
             tree.SelectedNode = n;
         }
 
