@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Reflection;
 using System.Xml;
 using WelteRex.Communication;
 using WelteRex.Interface;
@@ -22,8 +21,7 @@ namespace RallaTro.Desktop.Tests
         /// <summary>A stand-in of its own on /dev/name (a test class running beside this one's).</summary>
         protected PanelFixture(string name)
         {
-            AppDomain.CurrentDomain.AssemblyResolve += (ResolveEventHandler)Delegate.CreateDelegate(typeof(ResolveEventHandler),
-                typeof(fMain).Assembly.GetType("RallaTro.Desktop.Program").GetMethod("ResolveOwnAssembly", BindingFlags.Static | BindingFlags.NonPublic));
+            AppDomain.CurrentDomain.AssemblyResolve += RallaTro.Desktop.Program.ResolveOwnAssembly;
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "stubs/panel/panel.py"))) root = Path.GetDirectoryName(root);
             var psi = new ProcessStartInfo("python3", $"stubs/panel/panel.py \"{Environment.CurrentDirectory}\" --name {name}")
