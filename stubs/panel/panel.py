@@ -144,8 +144,8 @@ class AjaxPanel(Panel):
 class IrisPanel(Panel):
     """IRIS: AA 55, payload with AA doubled, AA 03; payload = cmd, args; reply cmd, status (00 OK), data.
     10 addr16 len reads memory, 11 addr16 len data writes it, 21 idx16 LE gives a log entry, 30 YY MM DD hh mm ss sets
-    the clock. Memory: panel name at 0, zone names at 100 + 10*z, device records of 20 bytes (type, name 16, zone,
-    zonal address, dust level, serial 8) at 1000 + 100*loop + 20*slot for the TTE loops, 1200 sensors, 1300 modules."""
+    the clock. Memory: panel name at 0, zone names at 0x100 + 0x10*z, device records of 0x20 bytes (type, name 16, zone,
+    zonal address, dust level, serial 8) at 0x1000 + 0x100*loop + 0x20*slot for the TTE loops, 0x1200 sensors, 0x1300 modules."""
     start = 0xAA
 
     def __init__(self):
