@@ -36,6 +36,7 @@ namespace RallaTro.Desktop.Tests
         static string User(Action job, string file = null)
         {
             string seen = "";
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));   // Mono's save dialog opens it first and warns where a new machine has none
             var timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
