@@ -76,7 +76,7 @@ namespace WelteRex.Communication
         /// <summary>
         /// Result from the communication.
         /// </summary>
-        /// <value>The worker's result: 1 success, 2 failure.</value>
+        /// <value>Possible values from <see cref="WelteRex.Interface.Operation"/> enum.</value>
         /// <remarks>Retreived reference to xml to be saved and used later. Also raised event 
         /// depending on the operation.</remarks>
         public int result;
@@ -629,9 +629,8 @@ namespace WelteRex.Communication
                 // change settings and retry.
                 DialogResult = DialogResult.None;
             }
-            // The device XML and the result are taken back from the worker whether the run succeeded or failed.
+            // The device XML is taken back from the worker whether the run succeeded or failed.
             xml = data.xml;
-            result = data.result;
             if (data.result != 2)
             {
                 // CustomFinaliser runs only on success, before the completion message.

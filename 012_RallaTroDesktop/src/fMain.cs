@@ -436,8 +436,8 @@ namespace RallaTro.Desktop
             bDownLoad.Enabled = el.CANCOMMUNICATE && !string.IsNullOrEmpty(el.ReadXml);
             bUpload.Enabled = el.CANCOMMUNICATE && !string.IsNullOrEmpty(el.WriteXml);
             bVerify.Enabled = el.CANCOMMUNICATE;
-            bClock.Enabled = !string.IsNullOrEmpty(el.TimeXml);
-            bLog.Enabled = !string.IsNullOrEmpty(el.LogXml);
+            bClock.Enabled = el.TimeXml != "";
+            bLog.Enabled = el.LogXml != "";
             bAdd.Enabled = el.Restrictions.Count > 0;
             bSearch.Visible = !string.IsNullOrEmpty(el.searchId);
 
@@ -445,7 +445,7 @@ namespace RallaTro.Desktop
 
             foreach (TTContainRestriction restr in el.Restrictions)
             {
-                ToolStripMenuItem item = new ToolStripMenuItem(TTObjectFactory.GetElementAttribute(restr.ID, "PRODUCTNAME", restr.ID));
+                ToolStripMenuItem item = new ToolStripMenuItem(restr.ID);
                 bAdd.DropDownItems.Add(item);
                 item.Click += AddItemClick;
                 item.Tag = restr.ID;
@@ -455,7 +455,7 @@ namespace RallaTro.Desktop
             bSwap.DropDownItems.Clear();
             foreach (string id in el.CanChangeTo)
             {
-                ToolStripMenuItem item = new ToolStripMenuItem(TTObjectFactory.GetElementAttribute(id, "PRODUCTNAME", id));
+                ToolStripMenuItem item = new ToolStripMenuItem(id);
                 bSwap.DropDownItems.Add(item);
                 item.Click += ChangeItemClick;
                 item.Tag = id;
@@ -807,19 +807,16 @@ namespace RallaTro.Desktop
                 return;
             }
             TTTreeElement el = (TTTreeElement)tvNetwork.SelectedNode.Tag;
-            // The dust report reads the detectors of the IRIS panels (DustReport.cs).
+            // The dust and Natron reports are offered on the IRIS panels and the nodes below them.
             for (TreeNode n = tvNetwork.SelectedNode; n != null; n = n.Parent)
                 if (Array.IndexOf(new[] { "IRIS_PANEL", "IRIS8_PANEL", "IRIS4_PANEL" }, ((TTTreeElement)n.Tag).ID) >= 0)
                 {
-                    aaaaaToolStripMenuItem.Text = Translations.Translate("DUSTREPORT");
+                    aaaaaToolStripMenuItem.Text = Language.Translations.Translate("DUSTREPORT");
                     contextMenuStrip1.Items.Add(aaaaaToolStripMenuItem);
+                    bbbbToolStripMenuItem.Text = Language.Translations.Translate("NATRONREPORT");
+                    contextMenuStrip1.Items.Add(bbbbToolStripMenuItem);
                     break;
                 }
-            if (el.ID == "NATRON")
-            {
-                bbbbToolStripMenuItem.Text = Translations.Translate("NATRONREPORT");
-                contextMenuStrip1.Items.Add(bbbbToolStripMenuItem);
-            }
             foreach (XmlNode op in el.GetCustomCommands())
             {
                 string id = op.Attributes["ID"].Value, text = op.Attributes["TEXT"] != null ? op.Attributes["TEXT"].Value : id;

@@ -4,14 +4,15 @@
 # <workdir>/COM/dev/ttyUSB9 (the path the program opens under Mono), holds each family's memory, log and clock, and
 # answers in the device's own framing.
 # It also answers a modem's AT commands (OK, CONNECT on ATD) so the Modem tab runs.
-#   python3 stubs/panel/panel.py <workdir> [--family tp2000|vega6|ajax|iris] [--name ttyUSB9] [--natron-type 24|25|26]
+#   python3 stubs/panel/panel.py <workdir> [--family tp2000|vega6|ajax|eclipse|iris] [--name ttyUSB9] [--natron-type 24|25|26]
+#   (the Natron device answers its type query with the --natron-type value)
 # Lines on stdin change the panel behind the program's back:
 #   poke <family> <addr> <hex> (memory), event <family> <code> (log entry), clock <family> <YYYY-mm-ddTHH:MM>,
 #   show <family>; each prints the family's state.
 #   family <family> (this family answers the frames that start with its byte, e.g. vega6 instead of tp2000)
 # To add a family: a Panel subclass with start (first byte of its frames), take(buf) -> (bytes used, reply) or None
 # while the frame is incomplete, and mem (bytearray); add one line to FAMILIES.
-import datetime, os, pty, select, signal, struct, sys, tty
+import datetime, os, pty, select, signal, struct, sys, termios, tty
 
 
 class Panel:
@@ -263,6 +264,7 @@ class EclipsePanel(Panel):
                 return None
             if buf[:end + 1] == b'[RST]':
                 self.gprs = False
+                self.drop_unread = True                 # the viewer closes the port: text it did not read is gone
             return end + 1, b'GPRS status: registered, signal 21\r\n' if self.gprs and buf[:end + 1] == b'[RSTS]' else b''
         p = bytes(buf)
         ok, data = self.answer(p)
@@ -429,6 +431,9 @@ def main():
                 print(fam, 'rx', buf[:used].hex(), 'tx', reply.hex(), flush=True)
                 buf = buf[used:]
                 os.write(master, reply)
+                if getattr(FAMILIES.get(fam), 'drop_unread', False):
+                    termios.tcflush(slave, termios.TCIFLUSH)
+                    FAMILIES[fam].drop_unread = False
 
 
 if __name__ == '__main__':

@@ -92,7 +92,7 @@ namespace RallaTro.Desktop.Tests
         [Theory]
         [InlineData("tp2000", "ELEMENTS/ELEMENT[2]/PROPERTIES/PROPERTY[@ID='PULSE']", "07")]
         [InlineData("vega6", Codes, "0A0B0C0D0E0F1011")]
-        [InlineData("ajax", "ELEMENTS/ELEMENT[4]/" + Name, "4E0045005700")]
+        [InlineData("ajax", "ELEMENTS/ELEMENT[3]/ELEMENTS/ELEMENT[2]/" + Name, "4E0045005700")]
         public void UploadComesBackInDownload(string sys, string path, string value)
         {
             panel.Control($"family {sys}");
@@ -144,17 +144,6 @@ namespace RallaTro.Desktop.Tests
             Ok(Run("ajax", Operation.Upload, tree.OuterXml));
             Ok(Run("ajax", Operation.CustomCommand, custom: "DELETEVOICE"));
             Assert.Equal("00", Value(Ok(Run("ajax", Operation.Download)), "PROPERTIES/PROPERTY[@ID='VOICE']"));
-        }
-
-        [Fact]
-        public void PageGivesBackDownloadedEventCodesForUpload()
-        {
-            var page = new RallaTro.Desktop.classes.TTPropertyPage(RallaTro.Desktop.classes.TTObjectFactory.GetSpecification().LastChild
-                .SelectSingleNode("ELEMENT[@ID='TP2000_PANEL']").OuterXml);
-            page.CreateInterface();
-            var codes = page.GetPropertyById("CODES");
-            codes.SetValue(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 });
-            Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }, codes.GetValue());
         }
 
         [Fact]

@@ -61,6 +61,31 @@ namespace RallaTro.Desktop.Tests
 
         static byte[] Text(string s) => Encoding.Unicode.GetBytes(s);
 
+        /// <summary>Runs job on the program's window as Program.Main starts it, shown, with the language chosen before.</summary>
+        internal static void WithMain(Action<fMain> job)
+        {
+            var key = Registry.CurrentUser.CreateSubKey(@"Software\WELTEREX");
+            object old = key.GetValue("Language");
+            key.SetValue("Language", TTLanguages.CurrentLanguage.ShortName);
+            var main = new fMain(new string[0]);
+            try
+            {
+                main.Show();
+                job(main);
+            }
+            finally
+            {
+                main.Dispose();
+                if (old == null) key.DeleteValue("Language"); else key.SetValue("Language", old);
+            }
+        }
+
+        internal static T Member<T>(fMain main, string name) => (T)typeof(fMain).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main);
+
+        /// <summary>Clicks the item of the toolbar's Add or Change-to menu that stands for the element id.</summary>
+        static void Choose(fMain main, string button, string id) =>
+            Member<ToolStripDropDownButton>(main, button).DropDownItems.Cast<ToolStripItem>().First(i => (string)i.Tag == id).PerformClick();
+
         [Fact]
         public void SelectNodesAppliesCheckedPropertiesToCheckedNodes()
         {
@@ -82,6 +107,49 @@ namespace RallaTro.Desktop.Tests
             var second = (TTTreeElement)panels[1].Tag;
             Assert.Equal("Alpha", Encoding.Unicode.GetString(second.GetElementByID("NAME").data).TrimEnd('\0'));
             Assert.Equal(new byte[] { 1, 0 }, second.GetElementByID("PASSWORD2").data);
+        }
+
+        [Fact]
+        public void SavedFileOpensWithTheAjaxDevicesAndTheNatron()
+        {
+            WithMain(main =>
+            {
+                var tree = Member<TreeView>(main, "tvNetwork");
+                Choose(main, "bAdd", "AJAX_PANEL");
+                Choose(main, "bAdd", "NATRON");
+                TreeNode device = tree.Nodes[0].Nodes[0].Nodes[2].Nodes[0];
+                tree.SelectedNode = device;
+                var tabs = Member<Dictionary<string, TTPropertyPage>>(main, "Tabs");
+                Edit(tabs, device, "NAME", Text("Hall"));
+                Edit(tabs, device, "DEVICETYPE", new byte[] { 2 });
+                string file = Path.GetTempFileName();
+                typeof(fMain).GetField("FileName", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(main, file);
+                typeof(fMain).GetMethod("SaveFile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, null);
+
+                tree.SelectedNode = tree.Nodes[0];
+                Choose(main, "bAdd", "AJAX_PANEL");   // changed after the save: Open brings the file back
+                Assert.Equal("", TreeTests.ClosingDialogs(() => typeof(fMain).GetMethod("_LoadTDFFile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { file })));
+                File.Delete(file);
+                Assert.Equal(new[] { "AJAX_PANEL", "NATRON" }, tree.Nodes[0].Nodes.Cast<TreeNode>().Select(n => ((TTTreeElement)n.Tag).ID));
+                device = tree.Nodes[0].Nodes[0].Nodes[2].Nodes[0];
+                Assert.Equal("Device 1 - Hall", device.Text);
+                Assert.Equal(new byte[] { 2 }, ((TTTreeElement)device.Tag).GetElementByID("DEVICETYPE").data);
+            });
+        }
+
+        [Fact]
+        public void ChangeToPutsTheChosenElementInTheSlotsPlace()
+        {
+            WithMain(main =>
+            {
+                var tree = Member<TreeView>(main, "tvNetwork");
+                Choose(main, "bAdd", "ECLIPSE32_ECLIPSE32");
+                tree.SelectedNode = tree.Nodes[0].Nodes[0].Nodes[1];
+                Choose(main, "bSwap", "ECLIPSE_Wireless Expander");
+                Assert.Same(tree.SelectedNode, tree.Nodes[0].Nodes[0].Nodes[1]);
+                Assert.Equal("ECLIPSE_Wireless Expander", ((TTTreeElement)tree.SelectedNode.Tag).ID);
+                Assert.Equal(2, tree.SelectedNode.Nodes.Count);   // its auto-created wireless devices and remote controls
+            });
         }
 
         [Fact]

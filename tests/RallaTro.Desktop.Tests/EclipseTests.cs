@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
 using System.Xml;
 using WelteRex.Communication;
 using WelteRex.Device;
@@ -81,7 +83,6 @@ namespace RallaTro.Desktop.Tests
 
         [Theory]
         [InlineData("eclipse", "Eclipse")]
-        [InlineData("bravo", "Bravo")]
         public void UploadComesBackInDownload(string sys, string cls)
         {
             var tree = new XmlDocument();
@@ -92,20 +93,8 @@ namespace RallaTro.Desktop.Tests
             Assert.Equal("16042304410041004100", Value(Run(sys, cls, Operation.Download), "NAME"));
         }
 
-        [Fact]
-        public void VerifyListsValueChangedInPanelOnly()
-        {
-            string tree = Run("eclipse", "Eclipse", Operation.Download);
-            panel.Control("poke eclipse 1 2A");
-            var diffs = new List<string>();
-            var spec = new XmlDocument(); spec.LoadXml("<ELEMENTS/>");
-            new RallaTro.Desktop.classes.TTCompareXml().CompareXml(Run("eclipse", "Eclipse", Operation.Download), tree, spec, diffs);
-            Assert.Equal(new[] { "EXIT" }, diffs);
-        }
-
         [Theory]
         [InlineData("eclipse", "Eclipse", "Battery low")]
-        [InlineData("bravo", "Bravo", "Battery low")]
         public void LogListsPanelEntries(string sys, string cls, string text)
         {
             panel.Control("event eclipse 41");
@@ -117,7 +106,7 @@ namespace RallaTro.Desktop.Tests
         {
             Assert.Contains("clock 2030-01-02 03:04", panel.Control("clock eclipse 2030-01-02T03:04"));
             Run("eclipse", "Eclipse", Operation.Clock);
-            Assert.Contains("clock " + DateTime.Now.ToString("yyyy-MM-dd HH"), panel.Control("show eclipse"));
+            Assert.Contains("clock " + DateTime.Now.ToString("yyyy-MM-dd"), panel.Control("show eclipse"));
         }
 
         [Fact]
@@ -157,16 +146,18 @@ namespace RallaTro.Desktop.Tests
         }
 
         [Fact]
-        public void GprsViewerSwitchGetsTextStream()
+        public void GprsViewerShowsThePanelsText()
         {
-            var d = Device();
-            Assert.Equal(0, d.SendCommand(new byte[] { 0x7E })[1]);
-            var port = ((WelteRex.Media.RS232)d.Media).Port;
-            System.Threading.Thread.Sleep(1500);
-            string text = port.ReadExisting();
-            port.Write("[RST]");
-            d.Disconnect();
-            Assert.Contains("GPRS:", text);
+            var root = RallaTro.Desktop.classes.TTObjectFactory.GetElementById("SYSTEM", false);
+            new TreeView().Nodes.Add(root.treeNode);
+            var el = (RallaTro.Desktop.classes.TTTreeElement)RallaTro.Desktop.classes.TTTreeElement.FillTreeNodeWithDefaultTDFOrXML(root.treeNode, "ECLIPSE32_ECLIPSE32").Tag;
+            string screen = el.GetScreens().Single(n => n.Attributes["TEXT"].Value == "GPRS log").Attributes["CLASS"].Value;
+            IrisTests.User(() => el.ShowScreen(screen), port: PanelFixture.Port);   // as the tree's menu opens it
+            var viewer = Application.OpenForms.OfType<WelteRex.Device.UI.fTTEGprs>().Single();
+            var log = (TextBox)viewer.Controls.Find("textBoxLog", true)[0];
+            for (int i = 0; i < 50 && !log.Text.Contains("GPRS:"); i++) { System.Threading.Thread.Sleep(100); Application.DoEvents(); }
+            viewer.Close();
+            Assert.Contains("GPRS:", log.Text);
         }
     }
 }

@@ -33,7 +33,7 @@ namespace RallaTro.Desktop.Tests
         /// Runs job with a user at its dialogs: fCommunicate gets the stand-in's port and OK, a save dialog the file
         /// name; every other dialog is read and closed. Returns the texts read.
         /// </summary>
-        static string User(Action job, string file = null)
+        internal static string User(Action job, string file = null, string port = "COM/dev/ttyUSB4")
         {
             string seen = "";
             Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));   // Mono's save dialog opens it first and warns where a new machine has none
@@ -46,7 +46,7 @@ namespace RallaTro.Desktop.Tests
                     var controls = All(f).ToList();
                     Button ok = (Button)controls.FirstOrDefault(c => c.Name == "bDownload" || c.Text == "Save" && file != null);
                     if (f is fCommunicate)
-                        ((fCommunicate)f).SetConnectionProperties("<MEDIACONFIGURATION TYPE=\"RS232\" COM=\"COM/dev/ttyUSB4\" PARITY=\"None\" BAUDRATE=\"9600\" STOPBITS=\"1\" DATABITS=\"8\"/>");
+                        ((fCommunicate)f).SetConnectionProperties($"<MEDIACONFIGURATION TYPE=\"RS232\" COM=\"{port}\" PARITY=\"None\" BAUDRATE=\"9600\" STOPBITS=\"1\" DATABITS=\"8\"/>");
                     else if (ok != null)
                         controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
                     if (ok != null)
@@ -160,14 +160,22 @@ namespace RallaTro.Desktop.Tests
             Assert.Contains("No detectors found.", User(() => ((TTTreeElement)el.treeNode.Nodes[0].Tag).DustReportA(tabs)));
         }
 
-        /// <summary>The Natron report writes the node as the Excel export does (XLSExport), loop sheet included.</summary>
+        /// <summary>The Natron report, from the tree's menu on the panel, writes the node as the Excel export does (loop sheet included).</summary>
         [Fact]
-        public void NatronReportAndExportWriteTheLoopSheet()
+        public void NatronReportFromThePanelsMenuWritesTheLoopSheet()
         {
-            var el = Downloaded("IRIS8_PANEL");
             string file = Path.GetTempFileName();
             File.Delete(file);
-            User(() => el.NatronReportA(Tabs("IRIS8")), file);
+            DesktopJobsTests.WithMain(main =>
+            {
+                var tree = DesktopJobsTests.Member<TreeView>(main, "tvNetwork");
+                User(((TTTreeElement)TTTreeElement.FillTreeNodeWithDefaultTDFOrXML(tree.Nodes[0], "IRIS8_PANEL").Tag).DownLoad);   // selects the panel
+                var menu = tree.ContextMenuStrip;
+                menu.Show(tree, 0, 0);
+                ToolStripItem report = menu.Items.Cast<ToolStripItem>().Single(i => i.Text == WelteRex.Language.Translations.Translate("NATRONREPORT"));
+                menu.Close();
+                User(report.PerformClick, file);
+            });
             string xls = File.ReadAllText(file).Replace("\n", " ");
             Assert.Contains("Dust Level", xls);
             Assert.Matches("1</Data>\\s*</Cell>\\s*<Cell[^>]*>\\s*<Data[^>]*>2</Data>.*S130.*SN100002.*Hall.*East.*45", xls);

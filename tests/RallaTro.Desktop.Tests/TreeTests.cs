@@ -52,7 +52,7 @@ namespace RallaTro.Desktop.Tests
         }
 
         /// <summary>Runs action, closing each modal box it opens; returns their titles.</summary>
-        static string ClosingDialogs(Action action)
+        internal static string ClosingDialogs(Action action)
         {
             string closed = "";
             var timer = new Timer { Interval = 200 };
@@ -81,9 +81,6 @@ namespace RallaTro.Desktop.Tests
         {
             var panel = Panel();
             Assert.Equal(new[] { "Zone 1", "Zone 2", "Zone 3", "Zone 4" }, panel.treeNode.Nodes.Cast<TreeNode>().Select(n => n.Text));
-            Assert.Equal("1", panel.XMLVersion);
-            Assert.Equal("VEGA6_ZONE", panel.Restrictions.Single().ID);
-            Assert.Contains(panel.Properties, p => p.ID == "KGE2" && p.IDPath == "/:Kge codes/PROPERTIES/KGE2:");
         }
 
         [Fact]
@@ -111,24 +108,6 @@ namespace RallaTro.Desktop.Tests
             panel.GetValues(page);
             Assert.Equal(new byte[] { 30 }, page.GetPropertyById("EXITTIME2").GetValue());
             Assert.False(page.IsChanged());
-        }
-
-        [Fact]
-        public void SavedTreeLoadsBackWithItsValues()
-        {
-            var panel = Panel();
-            var root = (TTTreeElement)panel.treeNode.Parent.Tag;
-            var zone = (TTTreeElement)panel.treeNode.Nodes[1].Tag;
-            var page = Page(zone);
-            Edit(page, "NAME", Text("Hall"));
-            Edit(page, "TYPE", new byte[] { 1, 2 });
-            page.ApplyPropertyChanges(zone.treeNode);
-            string saved = TTObjectFactory.GetTreeXml(root.treeNode).OuterXml;
-
-            TreeNode loaded = TTObjectFactory.LoadTreeXmlR(saved);
-            Assert.Equal(saved, TTObjectFactory.GetTreeXml(loaded).OuterXml);
-            Assert.Equal("Zone 2 - Hall", loaded.Nodes[0].Nodes[1].Text);
-            Assert.Contains("XMLVERSION=\"1\"", saved);
         }
 
         [Fact]

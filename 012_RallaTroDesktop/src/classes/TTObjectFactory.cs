@@ -62,7 +62,7 @@ namespace RallaTro.Desktop.classes
         /// <summary>
         /// Merges the ELEMENT nodes from every configuration\&lt;system&gt;\config folder under one
         /// ELEMENTS root. Each imported node records its system folder in BASEPATH, always with a
-        /// trailing backslash, and its file's XMLVERSION.
+        /// trailing backslash.
         /// </summary>
         private static void LoadFromNetworkSpecification()
         {
@@ -111,8 +111,6 @@ namespace RallaTro.Desktop.classes
                     var xAttr = Doc.CreateAttribute("BASEPATH");
                     xAttr.Value = sysdir.EndsWith("\\") ? sysdir : sysdir + "\\";
                     nn.Attributes.Append(xAttr);
-                    if (x.LastChild.Attributes["XMLVERSION"] != null)
-                        ((XmlElement)nn).SetAttribute("XMLVERSION", x.LastChild.Attributes["XMLVERSION"].Value);
                 }
             }
         }

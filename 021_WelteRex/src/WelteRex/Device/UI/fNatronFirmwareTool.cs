@@ -144,7 +144,6 @@ namespace WelteRex.Device.UI
 
                         break;
                 }
-                textBoxMessage.AppendText(Environment.NewLine + "Device type " + devType + ": " + string.Join(", ", namesOfBinaries));
 
 
                 _inWite = true;
