@@ -435,7 +435,7 @@ namespace RallaTro.Desktop
             bDelete.Enabled = el.CANDEL;
             bDownLoad.Enabled = el.CANCOMMUNICATE && !string.IsNullOrEmpty(el.ReadXml);
             bUpload.Enabled = el.CANCOMMUNICATE && !string.IsNullOrEmpty(el.WriteXml);
-            bVerify.Enabled = el.CANCOMMUNICATE;
+            bVerify.Enabled = el.CANCOMMUNICATE && !string.IsNullOrEmpty(el.ReadXml);
             bClock.Enabled = el.TimeXml != "";
             bLog.Enabled = el.LogXml != "";
             bAdd.Enabled = el.Restrictions.Count > 0;

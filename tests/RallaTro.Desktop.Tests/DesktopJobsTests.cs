@@ -134,6 +134,8 @@ namespace RallaTro.Desktop.Tests
                 device = tree.Nodes[0].Nodes[0].Nodes[2].Nodes[0];
                 Assert.Equal("Device 1 - Hall", device.Text);
                 Assert.Equal(new byte[] { 2 }, ((TTTreeElement)device.Tag).GetElementByID("DEVICETYPE").data);
+                tree.SelectedNode = tree.Nodes[0].Nodes[1];
+                Assert.False(Member<ToolStripButton>(main, "bVerify").Enabled);   // the Natron has no read config to verify against
             });
         }
 
