@@ -67,14 +67,14 @@ namespace RallaTro.Desktop.Tests
 
         static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
 
-        /// <summary>A panel under the system root as New and Add build it, downloaded from the stand-in.</summary>
-        static TTTreeElement Downloaded(string id)
+        /// <summary>A panel under the system root (a new one, or the given tree's) as New and Add build it, downloaded from the stand-in.</summary>
+        static TTTreeElement Downloaded(string id, TreeNode root = null)
         {
-            var root = TTObjectFactory.GetElementById("SYSTEM", false);
-            new TreeView().Nodes.Add(root.treeNode);
-            var el = (TTTreeElement)TTTreeElement.FillTreeNodeWithDefaultTDFOrXML(root.treeNode, id).Tag;
+            if (root == null)
+                new TreeView().Nodes.Add(root = TTObjectFactory.GetElementById("SYSTEM", false).treeNode);
+            var el = (TTTreeElement)TTTreeElement.FillTreeNodeWithDefaultTDFOrXML(root, id).Tag;
             Assert.Contains("Download finished.", User(el.DownLoad));
-            return (TTTreeElement)root.treeNode.Nodes[0].Tag;
+            return (TTTreeElement)root.Nodes[0].Tag;
         }
 
         static IEnumerable<string> Ids(TreeNode n) => n.Nodes.Cast<TreeNode>().Select(c => ((TTTreeElement)c.Tag).ID);
@@ -169,7 +169,7 @@ namespace RallaTro.Desktop.Tests
             DesktopJobsTests.WithMain(main =>
             {
                 var tree = DesktopJobsTests.Member<TreeView>(main, "tvNetwork");
-                User(((TTTreeElement)TTTreeElement.FillTreeNodeWithDefaultTDFOrXML(tree.Nodes[0], "IRIS8_PANEL").Tag).DownLoad);   // selects the panel
+                Downloaded("IRIS8_PANEL", tree.Nodes[0]);   // selects the panel
                 var menu = tree.ContextMenuStrip;
                 menu.Show(tree, 0, 0);
                 ToolStripItem report = menu.Items.Cast<ToolStripItem>().Single(i => i.Text == WelteRex.Language.Translations.Translate("NATRONREPORT"));
