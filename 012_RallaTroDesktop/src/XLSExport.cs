@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Security;
 using System.Text;
 using System.Windows.Forms;
@@ -224,8 +225,8 @@ td
 ",
 				n.NodeType == ExportNodeType.Property ? "xprop" : "xelement",
 				string.Concat(Enumerable.Repeat("&nbsp;", n.Level * 2).ToArray()),
-				n.Key,
-				n.Value
+				WebUtility.HtmlEncode(n.Key),
+				WebUtility.HtmlEncode(n.Value)
 				));
 			}
 			foreach(var c in n)
@@ -987,9 +988,9 @@ td
             {
                 if (name.Length < 30)
                     name += " " + addtab[0];
-                if (name.Length == 30)
+                else if (name.Length == 30)
                     name += addtab[0];
-                if (name.Length == 31)
+                else if (name.Length == 31)
                     name = name.Substring(0, 30) + addtab[0];
             }
             return name;
@@ -1009,7 +1010,7 @@ td
 				@" <Worksheet ss:Name=""{0}"">
 <Table ss:ExpandedColumnCount=""{1}"" x:FullColumns=""1"" x:FullRows=""1"" ss:DefaultRowHeight=""15"">
 <Column ss:Width=""165""/>
-<Column ss:AutoFitWidth=""0"" ss:Width=""93""/>",name,columnsCount)
+<Column ss:AutoFitWidth=""0"" ss:Width=""93""/>",SecurityElement.Escape(name),columnsCount)
 );
             return sb.ToString();
         }

@@ -168,6 +168,7 @@ namespace RallaTro.Desktop.Tests
         {
             var panels = Panels(out var tabs);
             Edit(tabs, panels[0].Nodes[2], "NAME", Text("Garage"));
+            Edit(tabs, panels[0].Nodes[1], "NAME", Text("R&D \"<1>\""));   // a sheet name needing XML escapes
             var export = XLSExport.GetNodeExport(tabs, panels[0]);
             Assert.True(export.HasExportedProperties);
             string file = Path.GetTempFileName();
@@ -180,6 +181,17 @@ namespace RallaTro.Desktop.Tests
             ns.AddNamespace("ss", "urn:schemas-microsoft-com:office:spreadsheet");
             var garage = doc.SelectSingleNode("//ss:Worksheet[@ss:Name='Zone 3 - Garage']//ss:Row[ss:Cell/ss:Data='Garage']", ns);
             Assert.Contains("Name", garage.InnerText);
+            Assert.Contains("Zone 2 - R&D \"<1>\"", doc.SelectNodes("//ss:Worksheet/@ss:Name", ns).Cast<XmlNode>().Select(a => a.Value));
+        }
+
+        [Fact]
+        public void LoadKeepsTopLevelSlotsOfAPanelTree()
+        {
+            var panel = TTObjectFactory.GetElementById("ECLIPSE32_ECLIPSE32", true);
+            var xml = TTObjectFactory.GetTreeXml(panel.treeNode);
+            ((XmlElement)xml.LastChild.SelectSingleNode("ELEMENTS/ELEMENT[2]")).SetAttribute("ID", "ECLIPSE_LCD 832T");
+            TreeNode loaded = TTObjectFactory.LoadTreeXmlR(xml.OuterXml);
+            Assert.Equal(new[] { "ECLIPSE_NONE", "ECLIPSE_LCD 832T" }, loaded.Nodes.Cast<TreeNode>().Select(n => ((TTTreeElement)n.Tag).ID));
         }
 
         [Fact]

@@ -713,8 +713,9 @@ namespace RallaTro.Desktop.classes
                 // reuse the same position.
                 bool loop = currentElement.AUTOCREATE && currentElement.AUTOCREATECOUNT > 0;
                 // When the stored child at this position has a different allowed ID, the tree node
-                // is replaced by a fresh element of that ID at the same index.
-                if (currentElement.CanChangeTo.Count > 0)
+                // is replaced by a fresh element of that ID at the same index. A stored child
+                // without a parent was already built with its stored ID.
+                if (currentElement.CanChangeTo.Count > 0 && parentElement != null)
                 {
                     TTTreeElement childElement = null;
                     string XmlPath = string.Format("//ELEMENT[@ID='{0}']/ELEMENTS/ELEMENT[{1}]", parentElement.ID,
