@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 
 namespace RallaTro.Desktop.classes
@@ -86,7 +87,7 @@ namespace RallaTro.Desktop.classes
                 }
 
             }
-            foreach (XmlNode node1 in Node1.SelectNodes("ELEMENTS/ELEMENT"))
+            foreach (XmlNode node1 in Node1.SelectNodes("ELEMENTS/ELEMENT").Cast<XmlNode>().ToList())
             {
                 XmlNode node2Elem = Node2.SelectSingleNode(string.Format("ELEMENTS/ELEMENT[@ID='{0}']", node1.Attributes["ID"].Value));
                 if (node2Elem != null)
