@@ -6,6 +6,7 @@
 # It also answers a modem's AT commands (OK, CONNECT on ATD) so the Modem tab runs.
 #   python3 stubs/panel/panel.py <workdir> [--family tp2000|vega6|ajax|eclipse|iris] [--name ttyUSB9] [--natron-type 24|25|26]
 #   (the Natron device answers its type query with the --natron-type value)
+#   [--stm32 43|44|31|0] (the Natron's STM32 bootloader answers from its 7F sync on; see Stm32Boot)
 # Lines on stdin change the panel behind the program's back:
 #   poke <family> <addr> <hex> (memory), event <family> <code> (log entry), clock <family> <YYYY-mm-ddTHH:MM>,
 #   show <family>; each prints the family's state.
@@ -220,6 +221,39 @@ class NatronPanel(Panel):
         return n, self.frame(0x0F, self.mem) if buf[1] == 0x0F else b''
 
 
+class Stm32Boot(Panel):
+    """STM32 ROM bootloader (ST AN3155) as STM32L031Flash speaks it, ACK 79, NACK 1F: the 7F sync (the line is the
+    bootloader's from then on), Get, Get ID, Erase (43) or Extended Erase (44) of a page, Write Memory (31); mem is the
+    flash from 08000000. fail: 43 refuses each page erase, 44 offers Extended Erase and leaves each page unanswered, 31
+    refuses each written block."""
+    start = 0x7F
+
+    def __init__(self, fail=0):
+        super().__init__()
+        self.mem, self.fail, self.cmd = bytearray(), fail, None
+
+    def take(self, buf):
+        if self.cmd is None and buf[0] == 0x7F:
+            ACTIVE.update(dict.fromkeys(range(256), 'stm32'))
+            return 1, b'\x79'
+        if self.cmd is None:  # command byte and its complement
+            if len(buf) < 2:
+                return None
+            self.cmd = buf[0] if buf[0] in (0x43, 0x44, 0x31) else None
+            return 2, {0x00: bytes([0x79, 4, 0x31, 0x00, 0x02, 0x44 if self.fail == 0x44 else 0x43, 0x31, 0x79]),
+                       0x02: bytes([0x79, 1, 0x04, 0x25, 0x79])}.get(buf[0], b'\x79')
+        n = {0x43: 3, 0x44: 5, 0x31: 5, 0x131: buf[0] + 3}[self.cmd]
+        if len(buf) < n:
+            return None
+        if self.cmd == 0x31:  # the address; N-1, data and checksum follow
+            self.cmd, self.addr = 0x131, int.from_bytes(buf[:4], 'big') - 0x08000000
+            return n, b'\x79'
+        cmd, self.cmd = self.cmd, None
+        if cmd == 0x131 and self.fail != 0x31:
+            self.mem[self.addr:self.addr + n - 2] = buf[1:n - 1]
+        return n, b'' if cmd == self.fail == 0x44 else b'\x1f' if cmd & 0xFF == self.fail else b'\x79'
+
+
 class EclipsePanel(Panel):
     """Eclipse / Bravo (EclipseCore): commands go unframed, one per write; reply cmd, status (0 OK, 1 refused, 2 armed), data.
     Memory bases 10/11 (base 0F is the log), the keypad's commands on areas, zones and outputs, 7E: GPRS text."""
@@ -376,6 +410,8 @@ def main():
         name = sys.argv[sys.argv.index('--name') + 1]
     if '--natron-type' in sys.argv:
         FAMILIES['natron'] = NatronPanel(int(sys.argv[sys.argv.index('--natron-type') + 1]))
+    if '--stm32' in sys.argv:
+        FAMILIES['stm32'], ACTIVE[0x7F] = Stm32Boot(int(sys.argv[sys.argv.index('--stm32') + 1], 16)), 'stm32'
     if '--family' in sys.argv:
         control('family ' + sys.argv[sys.argv.index('--family') + 1])
     master, slave = pty.openpty()

@@ -25,5 +25,30 @@ namespace RallaTro.Desktop.Tests
             }
             finally { Process.Start("kill", panel.Id.ToString()).WaitForExit(); panel.WaitForExit(); }
         }
+
+        [Theory]
+        [InlineData("43")]  // a page erase refused
+        [InlineData("44")]  // an extended page erase unanswered (the command's acknowledge is still in the buffer)
+        [InlineData("31")]  // a written block refused
+        public void Stm32FlasherReportsARefusedStep(string fail)
+        {
+            // the stand-in's STM32 bootloader (--stm32) fails the step; the tool takes -1 as "writing error!"
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "stubs/panel/panel.py"))) root = Path.GetDirectoryName(root);
+            var panel = Process.Start(new ProcessStartInfo("python3", $"stubs/panel/panel.py \"{Environment.CurrentDirectory}\" --name ttyUSB5 --stm32 {fail}")
+            { WorkingDirectory = root, UseShellExecute = false, RedirectStandardOutput = true });
+            var port = new SerialPort("COM/dev/ttyUSB5", 115200, Parity.Even) { ReadTimeout = 1000 };  // as GPIOForStart leaves it
+            try
+            {
+                while (!panel.StandardOutput.ReadLine().StartsWith("ready")) { }
+                var fb = new STM32L031Flash();
+                fb.InitCommunication(port);
+                int erase = fb.flashErase(port, 8);
+                Assert.Equal(fail == "31" ? 0 : -1, erase);
+                if (erase == 0)
+                    Assert.Equal(-1, fb.flashWrite(port, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }));
+            }
+            finally { port.Close(); Process.Start("kill", panel.Id.ToString()).WaitForExit(); panel.WaitForExit(); }
+        }
     }
 }

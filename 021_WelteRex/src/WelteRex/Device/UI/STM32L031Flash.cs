@@ -234,9 +234,7 @@ namespace WelteRex.Device.UI
         public override int flashWrite(SerialPort myPort, byte[] pvWrite)
         {
             uint FLASH_BASE_ADDRESS = 0x08000000;// 134217728, // 0x8000000
-            WriteMemory(FLASH_BASE_ADDRESS, pvWrite, 0, pvWrite.Length);
-
-            return SUCCESS;
+            return WriteMemory(FLASH_BASE_ADDRESS, pvWrite, 0, pvWrite.Length);
         }
         #endregion
 
@@ -1180,7 +1178,10 @@ namespace WelteRex.Device.UI
         {
             if (pCmds.ERASE_CMD)
             {
-                Erase(pageNumber);
+                if (Erase(pageNumber) == -1)
+                {
+                    return -1;
+                }
             }
             else if (pCmds.ERASE_EXT_CMD)
             {
@@ -1231,8 +1232,7 @@ namespace WelteRex.Device.UI
                 // s. This value stays on the port for every read that follows.
                 Cur_COM.ReadTimeout = 3000;
                 //Step 4
-                Cur_COM_receiveData(1, buffer);
-                if (buffer[0] != ACK)
+                if (Cur_COM_receiveData(1, buffer) != 1 || buffer[0] != ACK)
                 {
                     return -1;
                 }
@@ -1266,9 +1266,9 @@ namespace WelteRex.Device.UI
 
         /// <summary>
         /// Writes buf consecutively from address in blocks of at most 256 bytes, moving the address
-        /// and the offset forward by the same amount after each block.
+        /// and the offset forward by the same amount after each block. Stops with -1 at a block that fails.
         /// </summary>
-        public void WriteMemory(uint address, byte[] buf, int offset, int size)
+        public int WriteMemory(uint address, byte[] buf, int offset, int size)
 		{
 			int p = 0;
 			int nbytes = size;
@@ -1280,7 +1280,8 @@ namespace WelteRex.Device.UI
 				// bytes.
 				int toWrite = (int)System.Math.Min(size, MAX_DATA_SIZE + 1);
 
-				Write(address, buf, offset, toWrite);
+				if (Write(address, buf, offset, toWrite) == -1)
+					return -1;
 
 				size -= (int)toWrite;
 				offset += (int)toWrite;
@@ -1293,16 +1294,16 @@ namespace WelteRex.Device.UI
 				// never happens.
 				OnRaiseProgressEvent(new ProgressEventArgs(p * 100 / nbytes));
 			}
+			return SUCCESS;
 		}
 
 
         /// <summary>
         /// Sends one Write Memory frame: command byte and complement, four address bytes with
         /// checksum, then N-1, the data and a closing checksum. Each step waits for the ACK the
-        /// bootloader returns before the next part is sent; a missing ACK ends the call silently
-        /// without an error result.
+        /// bootloader returns before the next part is sent; a missing ACK ends the call with -1.
         /// </summary>
-        private void Write(uint address, byte[] data, int offset, int length)
+        private int Write(uint address, byte[] data, int offset, int length)
         {
             byte[] Begin_write = new byte[9];
             byte[] Ack = new byte[1];
@@ -1334,17 +1335,16 @@ namespace WelteRex.Device.UI
                 Cur_COM_receiveData(1, Ack);
                 if (Ack[0] != ACK)
                 {
-                    return;
+                    return -1;
                 }
 
                 //Step 3.
                 Cur_COM_sendData(5, 2, Begin_write);
 
                 //Step 4
-                Cur_COM_receiveData(1, Ack);
-                if (Ack[0] != ACK)
+                if (Cur_COM_receiveData(1, Ack) != 1 || Ack[0] != ACK)
                 {
-                    return;
+                    return -1;
                 }
 
                 //Step 5.
@@ -1357,12 +1357,17 @@ namespace WelteRex.Device.UI
                 Cur_COM_sendData(1, 8, Begin_write);
 
                 //Step 8.  
-                Cur_COM_receiveData(1, Ack);
+                if (Cur_COM_receiveData(1, Ack) != 1 || Ack[0] != ACK)
+                {
+                    return -1;
+                }
             }
             catch (Exception ex)
             {
                 throw;
             }
+
+            return SUCCESS;
         }
 
         /// <summary>
@@ -1370,7 +1375,7 @@ namespace WelteRex.Device.UI
         /// minus one (0 for one page), the page number, and an XOR checksum of those two bytes.
         /// Only the low byte of pageNumber is sent, so page numbers above 255 wrap around.
         /// </summary>
-        private void Erase(uint pageNumber)
+        private int Erase(uint pageNumber)
         {
             byte[] Erase = new byte[5];
             byte[] Acknowledge = new byte[1];
@@ -1389,17 +1394,22 @@ namespace WelteRex.Device.UI
                 Cur_COM_receiveData(1, Acknowledge);
                 if (Acknowledge[0] != ACK)
                 {
-                    return;
+                    return -1;
                 }
                 Cur_COM_sendData(3, 2, Erase);
 
                 //Step 4
-                Cur_COM_receiveData(1, Acknowledge);
+                if (Cur_COM_receiveData(1, Acknowledge) != 1 || Acknowledge[0] != ACK)
+                {
+                    return -1;
+                }
             }
             catch (Exception ex)
             {
                 throw;
             }
+
+            return SUCCESS;
         }
 
         #endregion

@@ -306,6 +306,7 @@ namespace WelteRex.Device.UI
         private void _FlashZip(string[] filesInZip, bool chkType)
         {
             List<string> filesFlashedBinaries = new List<string>();
+            byteCount1 = byteCount2 = 0; // only the images of this archive are flashed
             using (ZipInputStream s = new ZipInputStream(File.OpenRead(selectedFile)))
             {
                 ZipEntry theEntry;
@@ -495,7 +496,12 @@ namespace WelteRex.Device.UI
                 progressLabel.Text = "Writing flash ...";
                 Application.DoEvents();
 
-                fb.flashWrite(_media.Port, this._firmware1);
+                if (fb.flashWrite(_media.Port, this._firmware1) == -1)
+                {
+                    progressLabel.Text = "writing error!";
+                    fb.restoreRestart(_media.Port);
+                    return;
+                }
 
                 fb.GPIOForFinish(_media.Port);
 
@@ -562,7 +568,12 @@ namespace WelteRex.Device.UI
                 progressLabel.Text = "Writing flash ...";
                 Application.DoEvents();
 
-                fb.flashWrite(_media.Port, this._firmware2);
+                if (fb.flashWrite(_media.Port, this._firmware2) == -1)
+                {
+                    progressLabel.Text = "writing error!";
+                    fb.restoreRestart(_media.Port);
+                    return;
+                }
 
                 fb.GPIOForFinish(_media.Port);
 
@@ -638,7 +649,12 @@ namespace WelteRex.Device.UI
             progressLabel.Text = "Writing flash ...";
             Application.DoEvents();
 
-            fb.flashWrite(_media.Port, this._firmware);
+            if (fb.flashWrite(_media.Port, this._firmware) == -1)
+            {
+                progressLabel.Text = "writing error!";
+                fb.restoreRestart(_media.Port);
+                return;
+            }
 
             fb.GPIOForFinish(_media.Port);
             
