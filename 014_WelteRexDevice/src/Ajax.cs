@@ -72,8 +72,8 @@ namespace WelteRex.Device
         /// <summary>
         /// Frames a payload as 0x01 plus its length in two bytes, low byte first. Example: an
         /// 8-byte command goes out as 01 08 00 followed by the 8 bytes. Convert.ToInt16 throws
-        /// OverflowException for payloads over 32767 bytes. No answer, an answer shorter than 2
-        /// bytes, or a nonzero second byte all return null.
+        /// OverflowException for payloads over 32767 bytes. No answer, an answer shorter than its
+        /// 4-byte header, or a nonzero second byte all return null.
         /// </summary>
         byte[] _Media_SendCommand(byte[] command, int timeout)
         {
@@ -88,7 +88,7 @@ namespace WelteRex.Device
 
             byte[] ret = media.SendCommand(_command, 0);
             if (ret == null)   return null;
-            if (ret.Length < 2)  return null;
+            if (ret.Length < 4)  return null;
             if (ret[1] != 0) return null;
             // Drops the 4-byte header counted by media_OnReadDataChunk, so every offset used by
             // the callers (8, 12) is relative to the byte after it.
@@ -115,8 +115,9 @@ namespace WelteRex.Device
         /// <summary>
         /// Reads the event log newest first: 0x83 gives the record count, 0x84 gives the current
         /// position, then one 0x85 request per record. Each step tries RetryCount times; a
-        /// RetryCount of 0 or less sends nothing and returns. If a step still fails, the method
-        /// returns with whatever rows were already appended and no closing tag.
+        /// RetryCount of 0 or less sends nothing and returns. A try that throws (no answer) is
+        /// retried, and the last try's exception is passed on. If a step still gets a wrong
+        /// answer, the method returns with whatever rows were already appended and no closing tag.
         /// </summary>
         public static void CA62SE_LOG(TTDevice device, StringBuilder result)
         {
@@ -125,7 +126,8 @@ namespace WelteRex.Device
             command[0] = 0x83;
             for (int i=0; i<device.RetryCount; i++)
             {
-                ans = device.SendCommand(command);
+                try { ans = device.SendCommand(command); }
+                catch { if (i + 1 >= device.RetryCount) throw; ans = null; }
                 if ((ans != null) && (ans[3] == 0xC3))
                 {
                     break;
@@ -144,7 +146,8 @@ namespace WelteRex.Device
             command[0] = 0x84;
             for (int i=0; i<device.RetryCount; i++)
             {
-                ans = device.SendCommand(command);
+                try { ans = device.SendCommand(command); }
+                catch { if (i + 1 >= device.RetryCount) throw; ans = null; }
                 if ((ans != null) && (ans[3] == 0xC4))
                 {
                     break;
@@ -179,7 +182,8 @@ namespace WelteRex.Device
                 Array.Copy(BitConverter.GetBytes(lastRecord), 0, command, 1, 2);
                 for (int j=0; j<device.RetryCount; j++)
                 {
-                    ans = device.SendCommand(command);
+                    try { ans = device.SendCommand(command); }
+                    catch { if (j + 1 >= device.RetryCount) throw; ans = null; }
                     if ((ans != null) && (ans[3] == 0xC5))
                     {
                         break;
@@ -439,7 +443,7 @@ namespace WelteRex.Device
                 DeleteFile(command[3]);
                 return new byte[5];
             }
-            byte[] cmd = new byte[15];
+            byte[] cmd = new byte[12];
             cmd[0] = 0x00;
             cmd[1] = 0x09;
             cmd[2] = 0x00;

@@ -19,7 +19,7 @@ namespace WelteRex.Device
         private bool is8x;
         /// <summary>
         /// Replies to commands 0x24, 0x15 and 0x56 are stored here by their first byte and kept for
-        /// the life of the object; nothing in this class removes an entry.
+        /// one connection; Connect empties it.
         /// </summary>
         private SortedDictionary<byte, byte[]> bases = new SortedDictionary<byte, byte[]>();
 
@@ -53,6 +53,7 @@ namespace WelteRex.Device
         /// </summary>
         public override void Connect(XmlDocument connectionProperties)
         {
+            bases.Clear();
             switch (CommunicationType)
             {
                 case TTCommunicationType.RS232:
@@ -888,9 +889,8 @@ namespace WelteRex.Device
             for (int i = bytePos; i < bytePos + length; i++)
             {
                 Byte b = Convert.ToByte(data[i]);
-                // Digits are not padded: 0x05 gives "5" and 0xAB gives "ab", so bytes below 0x10
-                // shorten the string.
-                str += Convert.ToString(b, 16);
+                // Two digits per byte: 0x05 gives "05" and 0xAB gives "ab".
+                str += b.ToString("x2");
             }
             result = CommonFuncs.GetUnicodeValue(str);
         }

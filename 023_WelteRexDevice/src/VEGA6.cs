@@ -20,6 +20,7 @@ namespace WelteRex.Device
 
         public override void Connect(XmlDocument connectionProperties)
         {
+            bases.Clear();
             switch (this.CommunicationType)
             {
                 case TTCommunicationType.RS232:
@@ -68,7 +69,8 @@ namespace WelteRex.Device
         }
 
         /// <summary>
-        /// Replies to codes 0x24, 0x15 and 0x56 are cached by command code alone, so later calls
+        /// Replies to codes 0x24, 0x15 and 0x56 are cached for one connection (Connect empties the
+        /// cache) by command code alone, so later calls
         /// with the same first byte get the first reply back whatever their other bytes are. The
         /// cached array itself is returned, not a copy, so a caller that changes it changes the
         /// cache.
@@ -710,8 +712,7 @@ namespace WelteRex.Device
         }
 
         /// <summary>
-        /// Digits are not padded, so 0x05 contributes "5" and 0x15 contributes "15". Byte
-        /// boundaries are not kept in the text.
+        /// Two digits per byte, so 0x05 contributes "05" and 0x15 contributes "15".
         /// </summary>
         public static void BYTE2HEX(byte[] data, int bytePos, int length, ref string result)
         {
@@ -719,7 +720,7 @@ namespace WelteRex.Device
             for (int i = bytePos; i < bytePos + length; i++)
             {
                 byte tempbyte = Convert.ToByte(data[i]);
-                hexcode=hexcode + Convert.ToString(tempbyte, 16);
+                hexcode=hexcode + tempbyte.ToString("x2");
             }
             result = CommonFuncs.GetUnicodeValue(hexcode);
         }

@@ -112,6 +112,8 @@ class AjaxPanel(Panel):
         if len(buf) < 3 + n:
             return None
         body = self.answer(bytes(buf[3:3 + n]))
+        if body is None:  # refused: status 01
+            return 3 + n, bytes([0x01, 0x01, 0, 0])
         return 3 + n, bytes([0x01, 0x00]) + struct.pack('<H', len(body)) + bytes(body)
 
     def answer(self, p):
@@ -121,6 +123,8 @@ class AjaxPanel(Panel):
             code, zone, user, t = self.log[struct.unpack_from('<H', p, 1)[0]]
             return bytes([0, 0, 0, 0xC5, code, zone, user, 1, t.day, t.month, t.hour, t.minute])
         op, fid = p[3], p[6]
+        if struct.unpack_from('<H', p, 1)[0] != len(p) - 3:  # a file command counts its bytes from index 3
+            return None
         head = bytes(p[:8])
         if op == 0x30:  # new size
             self.files[fid] = bytearray(struct.unpack_from('<i', p, 8)[0])

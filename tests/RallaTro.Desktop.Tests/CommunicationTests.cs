@@ -93,6 +93,7 @@ namespace RallaTro.Desktop.Tests
         [InlineData("tp2000", "ELEMENTS/ELEMENT[2]/PROPERTIES/PROPERTY[@ID='PULSE']", "07")]
         [InlineData("vega6", Codes, "0A0B0C0D0E0F1011")]
         [InlineData("ajax", "ELEMENTS/ELEMENT[3]/ELEMENTS/ELEMENT[2]/" + Name, "4E0045005700")]
+        [InlineData("ajax", "PROPERTIES/PROPERTY[@ID='VOICE']", "5249464624000000")]
         public void UploadComesBackInDownload(string sys, string path, string value)
         {
             panel.Control($"family {sys}");
