@@ -325,13 +325,14 @@ namespace WelteRex.Communication
 
             // The root element is taken as the document's last child, so a declaration before it
             // is skipped. A TYPE matching no case leaves the form unchanged. A missing TYPE
-            // attribute throws.
+            // attribute throws. The medium's tab is selected by page, as the Media description may
+            // have removed tabs before it; a medium whose tab was removed keeps the current one.
             XmlNode node = xdoc.LastChild;
             switch (node.Attributes["TYPE"].Value)
             {
                 case "RS232":
                     {
-                        this.tcComm.SelectedIndex = 0;
+                        if (this.tcComm.TabPages.Contains(tpRS232)) this.tcComm.SelectedTab = tpRS232;
                         try
                         {
                             // Remove(0, 3) drops the "COM" prefix, so "COM3" becomes "3". A
@@ -348,7 +349,7 @@ namespace WelteRex.Communication
                     }
                 case "MODEM":
                     {
-                        this.tcComm.SelectedIndex = 1;
+                        if (this.tcComm.TabPages.Contains(tpModem)) this.tcComm.SelectedTab = tpModem;
                         try
                         {
                             ddlMComPort.Text = node.Attributes["COM"].Value.Remove(0, 3);
@@ -364,12 +365,12 @@ namespace WelteRex.Communication
                     }
                 case "USB":
                     {
-                        this.tcComm.SelectedIndex = 2;
+                        if (this.tcComm.TabPages.Contains(tpUSB)) this.tcComm.SelectedTab = tpUSB;
                         break;
                     }
                 case "TCP":
                     {
-                        this.tcComm.SelectedIndex = 3;
+                        if (this.tcComm.TabPages.Contains(tpTcp)) this.tcComm.SelectedTab = tpTcp;
                         this.ipTHost.Text = node.Attributes["HOST"].Value;
                         this.nuTPort.Value = Convert.ToInt32(node.Attributes["PORT"].Value);
                         break;
@@ -731,7 +732,7 @@ namespace WelteRex.Communication
         {
             if (AdditionalParams != null)
             {
-                fAdditionalParams frm = new fAdditionalParams();
+                using fAdditionalParams frm = new fAdditionalParams();
                 frm.DisplayParams(Operation, AdditionalParams);
 
                 // When nothing is shown, the dialog is skipped and AdditionalParamsValues keeps
