@@ -131,5 +131,19 @@ namespace RallaTro.Desktop.Tests
             Assert.Equal(Translations.Translate("DUPLICATEERROR") + ";", ClosingDialogs(() => valid = panel.ValidatePageAgainstUniqueGroups()));
             Assert.False(valid);
         }
+
+        [Fact]
+        public void UniqueGroupItemNotOnThePageFlagsNothing()
+        {
+            var panel = Panel();
+            var group = new XmlDocument();
+            group.LoadXml("<UNIQUEGROUP SCOPEELEMENTID='VEGA6_PANEL' ERRORMESSAGE='Lines must differ.' WRITEERRORMESSAGE='Lines must differ.'>"
+                + "<UNIQUEGROUPITEM ELEMENTNAME='VEGA6_ZONE' PROPERTYNAME='LINE'/></UNIQUEGROUP>");
+            panel.UniqueGroups.Add(UniqueGroup.CreateFromXml(group.LastChild));   // zones have no LINE
+            var page = Page((TTTreeElement)panel.treeNode.Nodes[0].Tag);
+            bool valid = false;
+            Assert.Equal("", ClosingDialogs(() => valid = page.ValidatePageAgainstUniqueGroups()));
+            Assert.True(valid);
+        }
     }
 }

@@ -91,11 +91,11 @@ namespace RallaTro.Desktop.classes
                 _elementAux.CellBorderStyle = TableLayoutPanelCellBorderStyle.Single;
                 _elementAux.SuspendLayout();
 
-                for (int i = 0; i < _elementAux.RowCount; i++)
+                for (int i = 0; i < _elementAux.ColumnCount; i++)
                 {
                     ColumnStyle colStyle = new ColumnStyle();
                     colStyle.SizeType = SizeType.AutoSize;
-                    _element.ColumnStyles.Add(colStyle);
+                    _elementAux.ColumnStyles.Add(colStyle);
                 }
 
                 for (int col = 0; col < _element.ColumnCount; col++)

@@ -81,11 +81,14 @@ namespace RallaTro.Desktop.classes
 
         void buttonAdd_Click(object sender, EventArgs e)
         {
-            OpenFileDialog f = new OpenFileDialog();
-            f.Filter = filter + "|" + filter;
-            if (f.ShowDialog() == DialogResult.OK)
+            using (OpenFileDialog f = new OpenFileDialog())
             {
-
+                f.Filter = filter + "|" + filter;
+                if (f.ShowDialog() != DialogResult.OK)
+                {
+                    // A cancelled dialog leaves the setting unchanged.
+                    return;
+                }
 
                 FileInfo info = new FileInfo(f.FileName);
                 // A file longer than Size is refused and the previous value is kept; with the
@@ -97,8 +100,6 @@ namespace RallaTro.Desktop.classes
                 }
                 value = File.ReadAllBytes(f.FileName);
             }
-            // Reached also when the dialog is cancelled, so a cancel still marks the setting as
-            // changed.
             ChangeLabel();
             Changed();
         }
@@ -132,7 +133,8 @@ namespace RallaTro.Desktop.classes
 
         public override string GetPrettyText()
         {
-            return value.ToString();
+            // The same text as the size label.
+            return value.Length == 1 && value[0] == 0 ? "---" : value.Length.ToString() + " bytes";
         }
 
 

@@ -164,11 +164,14 @@ namespace RallaTro.Desktop.classes
             {
                 val = value[0];
             }
+            else if (Size == 4)
+            {
+                val = System.BitConverter.ToInt32(value, 0);
+            }
             else
             {
-                // Any Size other than 1 is read as a signed 16-bit value, so Size 4 ignores the
-                // upper two bytes.
-                val = System.BitConverter.ToInt16(value, 0);
+                // Any other Size is read as 16 bits, signed only when MIN1 allows negatives.
+                val = _min1 < 0 ? System.BitConverter.ToInt16(value, 0) : System.BitConverter.ToUInt16(value, 0);
             }
 
             if (val < _min1 || val > _max1)

@@ -100,7 +100,7 @@ namespace RallaTro.Desktop.classes
                     break;
 
                 case 2:
-                    bytes = BitConverter.GetBytes(System.Convert.ToInt16(_element.Text, _intBase));
+                    bytes = BitConverter.GetBytes((System.Int16)System.Convert.ToInt32(_element.Text, _intBase));
                     break;
 
                 case 4:
@@ -144,8 +144,9 @@ namespace RallaTro.Desktop.classes
 
                 case 2:
                     Convert.ToString(BitConverter.ToInt16(value, 0), _intBase);
-                    // Two bytes are read signed, so 0x8000 gives -32768 and then fails a MIN of 0.
-                    val = BitConverter.ToInt16(value, 0);
+                    // Two bytes are read signed only when MIN allows negatives, so 0x8000 gives
+                    // 32768 with a MIN of 0.
+                    val = _min < 0 ? BitConverter.ToInt16(value, 0) : BitConverter.ToUInt16(value, 0);
                     break;
 
                 case 4:
@@ -209,10 +210,12 @@ namespace RallaTro.Desktop.classes
             }
 
 
-            // Range is checked on the parsed int, e.g. "FF" in base 16 is 255.
-            if (VALUE < _min || VALUE > _max)
+            // Range is checked on the parsed int, e.g. "FF" in base 16 is 255. A Size of 1 or 2
+            // bytes holds no more than 255 or 65535, whatever MAX says.
+            int max = Size < 4 ? Math.Min(_max, (1 << (8 * Size)) - 1) : _max;
+            if (VALUE < _min || VALUE > max)
             {
-                MessageBox.Show(String.Format(WelteRex.Language.Translations.Translate("NOTINMINMAX"), Text, _min, _max));
+                MessageBox.Show(String.Format(WelteRex.Language.Translations.Translate("NOTINMINMAX"), Text, _min, max));
                 return false;
             }
 

@@ -55,6 +55,8 @@ namespace RallaTro.Desktop.classes
             }
 
             ElementSize = _length < Size ? 2 : 1;
+            // Without MAX a box takes no more than its one or two bytes hold.
+            if (Node.Attributes["MAX"] == null) _max = ElementSize == 2 ? ushort.MaxValue : byte.MaxValue;
         }
 
         public override void CreateInterface(TableLayoutPanel Container)
@@ -115,9 +117,9 @@ namespace RallaTro.Desktop.classes
                 try //Control de error
                 {
                     // Read from Text, which SetValue fills (Mono does not parse that Text into
-                    // Value). A value outside 0..65535 throws here. The catch then leaves both
-                    // bytes of that element at 0.
-                    ushort val = Convert.ToUInt16(_element[i].Text);
+                    // Value). A negative value is written as its two's complement, e.g. -1 as
+                    // 0xFF 0xFF; text that is no number leaves both bytes of that element at 0.
+                    int val = Convert.ToInt32(_element[i].Text);
                     result[i] = (byte)(val & 0xFF);
                     if (ElementSize == 2) result[i + _length] = (byte)((val >> 8) & 0xFF);
                 }
@@ -137,6 +139,7 @@ namespace RallaTro.Desktop.classes
 
             if (value.Length < Size) length = value.Length;
             if (value.Length >= Size*2 && ElementSize == 2) length = Size*2;
+            if (length > _element.Length) length = _element.Length;
 
             for (int i = 0; i < length; ++i)
             {

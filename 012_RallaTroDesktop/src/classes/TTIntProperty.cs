@@ -163,13 +163,13 @@ namespace RallaTro.Desktop.classes
             switch (Size)
             {
                 case 1:
-                    // A single byte reads as 0..255; two bytes are read signed, so 0xFFFF gives
-                    // -1.
+                    // A single byte reads as 0..255; two bytes are read signed only when MIN
+                    // allows negatives, so 0xFFFF gives -1 there and 65535 otherwise.
                     val = value[0];
                     break;
 
                 case 2:
-                    val = System.BitConverter.ToInt16(value, 0);
+                    val = _min < 0 ? System.BitConverter.ToInt16(value, 0) : System.BitConverter.ToUInt16(value, 0);
                     break;
 
                 case 4:

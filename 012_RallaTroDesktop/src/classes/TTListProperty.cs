@@ -43,6 +43,8 @@ namespace RallaTro.Desktop.classes
         {
             base.InitFromXml(doc);
             _PositionMap.Clear();
+            _items.Clear();
+            _Images = null;
             int pos = 0;
             // FORCE of "-1" or absent means no forced value; otherwise that value is always
             // written instead of the selection.

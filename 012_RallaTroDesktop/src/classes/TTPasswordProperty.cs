@@ -43,9 +43,9 @@ namespace RallaTro.Desktop.classes
             }
             else
             {
-                // Without LENGTH the maximum input length falls back to the byte size from the
-                // base description.
-                _length = Size;
+                // Without LENGTH the maximum input length is what the byte size from the base
+                // description holds in UTF-16, two bytes a character.
+                _length = Size / 2;
             }
 
             XmlAttribute pMinLength = doc.Attributes["MINLENGTH"];
@@ -122,9 +122,8 @@ namespace RallaTro.Desktop.classes
             _element2.Dock = DockStyle.Left;
             _element2.PasswordChar = '*';
 
-            // Any value containing 'f' or 'F' is taken as the empty marker and shown as blank, so
-            // a real password with that letter is also blanked.
-            if (!value.ToLower().Contains("f"))
+            // Only the empty marker, _length 'f' characters in either case, is shown as blank.
+            if (value.ToLower() != "".PadLeft(_length, 'f'))
             {
                 _element.Text = value;
                 _element2.Text = value;
@@ -178,9 +177,8 @@ namespace RallaTro.Desktop.classes
             _element.Text = Encoding.Unicode.GetString(value);
             _element2.Text = Encoding.Unicode.GetString(value);
 
-            // Mirrors CreateInterface: text containing 'f' in either case is treated as the empty
-            // marker.
-            if (_element.Text.ToLower().Contains("f"))
+            // Mirrors CreateInterface: only the empty marker, in either case, is shown as blank.
+            if (_element.Text.ToLower() == "".PadLeft(_length, 'f'))
             {
                 _element.Text = "";
                 _element2.Text = "";
@@ -196,7 +194,8 @@ namespace RallaTro.Desktop.classes
             {
                 try
                 {
-                    Convert.ToInt32(_element.Text);
+                    // Digits only, of any count; an int would overflow past ten digits.
+                    if (Regex.Match(_element.Text, "[\\d]{1,}").Value != _element.Text) throw new FormatException();
 
                 }
                 catch
@@ -302,6 +301,7 @@ namespace RallaTro.Desktop.classes
         {
             base.SetVisibility(p);
             _element.Visible = p;
+            _element2.Visible = p;
         }
 
     }

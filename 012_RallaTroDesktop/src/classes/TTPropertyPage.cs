@@ -365,6 +365,8 @@ namespace RallaTro.Desktop.classes
                     {
                         if (p.ElementName == treeCurrentElement.ID)
                         {
+                            // A property not on this page has no value to search for.
+                            PrpId = null;
                             foreach (var prop in Properties)
                             {
                                 if (prop.ID == p.PropertyName)
@@ -377,7 +379,10 @@ namespace RallaTro.Desktop.classes
                                 }
                             }
 
-                            GetAllElementsFromUniqueGroup(scopeElement, el, resultElements, node, PrpId, values);
+                            if (PrpId != null)
+                            {
+                                GetAllElementsFromUniqueGroup(scopeElement, el, resultElements, node, PrpId, values);
+                            }
                         }
                     }
                     if (resultElements.Count > 0)

@@ -283,6 +283,8 @@ namespace RallaTro.Desktop.classes
                 {
                     _items[i].Selected = false;
                 }
+                // The initial selection is no user edit.
+                NotChanged();
             }
 
             _SubElement.Height = maxHeight + 15;

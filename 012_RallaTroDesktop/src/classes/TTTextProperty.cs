@@ -43,8 +43,9 @@ namespace RallaTro.Desktop.classes
             }
             else
             {
-                // Without LENGTH the maximum character count equals Size.
-                _length = Size;
+                // Without LENGTH the maximum character count is what Size bytes hold in UTF-16,
+                // two bytes a character.
+                _length = Size / 2;
             }
             xa = doc.Attributes["MINLENGTH"];
             if (xa != null)
@@ -111,7 +112,7 @@ namespace RallaTro.Desktop.classes
 
             UnicodeEncoding unicode = new UnicodeEncoding();
             // Each character takes two bytes in UTF-16 little-endian, so "AB" gives four bytes.
-            return unicode.GetBytes(S);
+            return unicode.GetBytes(stringPadding, 0, length);
         }
         public override void SetValue(byte[] value)
         {

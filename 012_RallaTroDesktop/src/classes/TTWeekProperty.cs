@@ -36,6 +36,12 @@ namespace RallaTro.Desktop.classes
                 value = doc.Attributes["VALUE"].Value.ToString();
             }
 
+            // Days are built only once; a repeated InitFromXml keeps the existing ones.
+            if (_items.Count > 0)
+            {
+                return;
+            }
+
             // PROPERTIES is required; without it, reading OuterXml throws.
             XmlNode properties = doc.SelectSingleNode("PROPERTIES");
 

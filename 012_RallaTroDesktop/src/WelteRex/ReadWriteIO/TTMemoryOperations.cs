@@ -120,10 +120,10 @@ namespace WelteRex.ReadWriteIO
                 return options[3].ToString();
             }
 
-            // With no operation, the increment is added in place to the first byte of the caller's
-            // array and wraps at 256. The array can be a saved response, so the change persists
-            // there.
-            data[bytePos] += Convert.ToByte(inc);
+            // With no operation, the increment is added to the first byte of a copy of the
+            // caller's array and wraps at 256, so a saved response stays as received.
+            data = (byte[])data.Clone();
+            data[bytePos] = (byte)(data[bytePos] + inc);
             return ByteArray2Hex(data, bytePos, length);
         }
 
@@ -200,6 +200,8 @@ namespace WelteRex.ReadWriteIO
             // checks one byte and then two.
             foreach (string s in nodeCmd.Attributes["OKVALUE"].Value.Split('|'))
             {
+                // An answer too short for this alternative does not match it.
+                if (res.Length < pos + s.Length / 2) { continue; }
                 string val = ByteArray2Hex(res, pos, s.Length / 2);
 
                 if (s == val)
@@ -484,8 +486,9 @@ namespace WelteRex.ReadWriteIO
                 else
                 {
                     // Without LENGTH, the property takes all bytes from BYTE to the end of the
-                    // concatenated command responses.
-                    length = data.Length - position;
+                    // saved response named by SAVEDKEY, or else of the concatenated command
+                    // responses.
+                    length = (srcParamNode.Attributes["SAVEDKEY"] != null ? SavedResponses[srcParamNode.Attributes["SAVEDKEY"].Value] : data).Length - position;
                 }
 
                 string operation = "";
