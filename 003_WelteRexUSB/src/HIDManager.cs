@@ -42,36 +42,49 @@ namespace WelteRex.USB {
             // Set the size for the object
             oInterface.Size = Marshal.SizeOf(oInterface);
 
-            // Iterate through and enumerate all of the devices interfaces registered in
-            //  the Info Set for the HID devices
-            for (int i = 0; NativeMethods.SetupDiEnumDeviceInterfaces(hInfoSet, 0, ref guid, (uint)i, ref oInterface); i++) {
-                // Get the actual device path.
-                string devicePath = GetDevicePath(hInfoSet, ref oInterface);
-                // Open a Handle to the device
-                IntPtr handle = Open(devicePath);
-                // Only create a new HIDInfoSet object if we have a valid Handle
-                if (handle != NativeMethods.InvalidHandleValue) {
-                    // Get the product name
-                    string name = GetName(handle);
-                    // Get the serial number
-                    string serialNumber = GetSerialNumber(handle);
+            try {
+                // Iterate through and enumerate all of the devices interfaces registered in
+                //  the Info Set for the HID devices
+                for (int i = 0; NativeMethods.SetupDiEnumDeviceInterfaces(hInfoSet, 0, ref guid, (uint)i, ref oInterface); i++) {
+                    // Get the actual device path.
+                    string devicePath = GetDevicePath(hInfoSet, ref oInterface);
+                    // Open a Handle to the device
+                    IntPtr handle = Open(devicePath);
+                    // Only create a new HIDInfoSet object if we have a valid Handle
+                    if (handle != NativeMethods.InvalidHandleValue) {
+                        // Get the product name
+                        string name = GetName(handle);
+                        // Get the serial number
+                        string serialNumber = GetSerialNumber(handle);
 
-                    // Create a new HIDD_ATTRIBUTES object
-                    NativeMethods.HIDD_ATTRIBUTES attributes;
-                    // Get the attributes of the device for the Vendor ID, Product ID 
-                    // and Version Number
-                    GetAttr(handle, out attributes);
+                        // Create a new HIDD_ATTRIBUTES object
+                        NativeMethods.HIDD_ATTRIBUTES attributes;
+                        // Get the attributes of the device for the Vendor ID, Product ID 
+                        // and Version Number
+                        try {
+                            GetAttr(handle, out attributes);
+                        } finally {
+                            // The device handle is needed only for the queries above; the HIDInfoSet
+                            // keeps the device path, which HIDDevice.Init opens again.
+                            NativeMethods.CloseHandle(handle);
+                        }
 
-                    // Store the HIDInfoSet
-                    list.Add(new HIDInfoSet(
-                        name, // Name of the device
-                        serialNumber, // Serial number of the device
-                        devicePath, // The device path
-                        attributes.VendorID, // Vendor ID
-                        attributes.ProductID, // Product ID
-                        attributes.VersionNumber // Version number
-                    ));
+                        // Store the HIDInfoSet
+                        list.Add(new HIDInfoSet(
+                            name, // Name of the device
+                            serialNumber, // Serial number of the device
+                            devicePath, // The device path
+                            attributes.VendorID, // Vendor ID
+                            attributes.ProductID, // Product ID
+                            attributes.VersionNumber // Version number
+                        ));
+                    }
                 }
+            } catch (Exception) {
+                // A device query that fails (e.g. a device unplugged while enumerating) leaves
+                // here; the Info Set is released before the exception goes on.
+                NativeMethods.SetupDiDestroyDeviceInfoList(hInfoSet);
+                throw;
             }
             // Release the Info Set
             if (!NativeMethods.SetupDiDestroyDeviceInfoList(hInfoSet)) {

@@ -148,9 +148,11 @@ namespace WelteRex.Language
 		{
 			try
 			{
-				RegistryKey software = Registry.CurrentUser.CreateSubKey("Software");
-				RegistryKey makersoft = software.CreateSubKey("WELTEREX");
-				makersoft.SetValue("Language", Languages[SelectedIndex].ShortName);
+				using (RegistryKey software = Registry.CurrentUser.CreateSubKey("Software"))
+				using (RegistryKey makersoft = software.CreateSubKey("WELTEREX"))
+				{
+					makersoft.SetValue("Language", Languages[SelectedIndex].ShortName);
+				}
 			}
 			catch { }
 		}
@@ -180,14 +182,15 @@ namespace WelteRex.Language
 		{
 			try
 			{
-				RegistryKey	software = Registry.CurrentUser.CreateSubKey("Software");
-				RegistryKey	makersoft = software.CreateSubKey("WELTEREX");
+				using (RegistryKey	software = Registry.CurrentUser.CreateSubKey("Software"))
+				using (RegistryKey	makersoft = software.CreateSubKey("WELTEREX"))
+				{
+					// get language
+					string value = makersoft.GetValue("Language").ToString();
 
-				// get language
-				string value = makersoft.GetValue("Language").ToString();
-
-				// set selected language
-				SetSelectedLanguage(value);
+					// set selected language
+					SetSelectedLanguage(value);
+				}
 			}
 			catch
 			{

@@ -235,6 +235,9 @@ namespace WelteRex.ReadWrite
             string[] okvals = val.Split(new char[] { '|' });
             foreach (string okval in okvals)
             {
+                // An alternative longer than the answer cannot match it.
+                if (pos + okval.Length / 2 > res.Length)
+                    continue;
                 string ansVal = ByteArray2Hex(res, pos, okval.Length / 2);
                 if (okval == ansVal)
                     return true;
