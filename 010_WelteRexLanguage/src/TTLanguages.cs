@@ -38,9 +38,10 @@ namespace WelteRex.Language {
 
         public static void SaveToRegistry() {
             try {
-                Microsoft.Win32.RegistryKey regKey1 = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software");
-                Microsoft.Win32.RegistryKey regKey2 = regKey1.CreateSubKey("WELTEREX");
-                regKey2.SetValue("Language", Languages[SelectedIndex].ShortName);
+                using (Microsoft.Win32.RegistryKey regKey1 = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software"))
+                using (Microsoft.Win32.RegistryKey regKey2 = regKey1.CreateSubKey("WELTEREX")) {
+                    regKey2.SetValue("Language", Languages[SelectedIndex].ShortName);
+                }
             } catch {; }
         }
 
@@ -61,12 +62,13 @@ namespace WelteRex.Language {
 
         public static bool LoadFromRegistry() {
             try {
-                Microsoft.Win32.RegistryKey regKey1 = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software");
-                Microsoft.Win32.RegistryKey regKey2 = regKey1.CreateSubKey("WELTEREX");
-                // A missing value makes ToString throw, which lands in the catch and selects the
-                // default language; a value not in the list also asks for one.
-                string language = regKey2.GetValue("Language").ToString();
-                TTLanguages.SetSelectedLanguage(language);
+                using (Microsoft.Win32.RegistryKey regKey1 = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software"))
+                using (Microsoft.Win32.RegistryKey regKey2 = regKey1.CreateSubKey("WELTEREX")) {
+                    // A missing value makes ToString throw, which lands in the catch and selects the
+                    // default language; a value not in the list also asks for one.
+                    string language = regKey2.GetValue("Language").ToString();
+                    TTLanguages.SetSelectedLanguage(language);
+                }
             } catch {
                 if (Languages.Count > 0) {
                     CurrentLanguage = Languages[SelectedIndex];
