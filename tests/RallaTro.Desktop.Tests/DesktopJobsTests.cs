@@ -76,6 +76,7 @@ namespace RallaTro.Desktop.Tests
             finally
             {
                 main.Dispose();
+                key = Registry.CurrentUser.CreateSubKey(@"Software\WELTEREX"); // Mono: the program closing its own key spoils this one
                 if (old == null) key.DeleteValue("Language"); else key.SetValue("Language", old);
             }
         }
@@ -240,6 +241,7 @@ namespace RallaTro.Desktop.Tests
             }
             finally
             {
+                key = Registry.CurrentUser.CreateSubKey(@"Software\WELTEREX"); // Mono: the program closing its own key spoils this one
                 if (old == null) key.DeleteValue("Language"); else key.SetValue("Language", old);
                 TTLanguages.SelectedIndex = selected;
                 TTLanguages.CurrentLanguage = current;
