@@ -16,7 +16,7 @@ namespace WelteRex.Media
         protected SerialPort port;
         /// <summary>
         /// This is a stack, so if several replies pile up, the newest one is taken first. Older
-        /// replies stay until they are popped by later reads.
+        /// replies stay until they are popped by later reads or a new command is sent.
         /// </summary>
         private Stack<byte[]> Responses;
         private int WaitTimeOut = 2000;
@@ -61,27 +61,24 @@ namespace WelteRex.Media
             Array.Copy(res, outResult, len);
 
             // Если пришли данные, которые нужно объединить с предыдущими данными
-            if (len<2)
+            if (midResult != null)
             {
                 List<byte> outResultArray = new List<byte>();
-                if (midResult != null)
-                    outResultArray.AddRange(midResult);
+                outResultArray.AddRange(midResult);
                 outResultArray.AddRange(outResult);
+                outResult = outResultArray.ToArray();
 
-                midResult = outResultArray.ToArray();
+                midResult = null;
+            }
+
+            // The reply is whole once its 4-byte header and the body length given in bytes 2-3
+            // have arrived; until then the parts are kept.
+            if (outResult.Length < 4 || outResult.Length < 4 + BitConverter.ToUInt16(outResult, 2))
+            {
+                midResult = outResult;
             }
             else 
             {
-                if (midResult != null)
-                {
-                    List<byte> outResultArray = new List<byte>();
-                    outResultArray.AddRange(midResult);
-                    outResultArray.AddRange(outResult);
-                    outResult = outResultArray.ToArray();
-
-                    midResult = null;
-                }
-
                 // A null result means the packet was rejected. It is then dropped, and the waiting
                 // caller times out.
                 outResult = this.RemoveWrapper(outResult);
@@ -252,6 +249,13 @@ namespace WelteRex.Media
             try
             {
                 cmd = PutWrapper(command);
+                // A reply, or a part of one, that came after an earlier command timed out is not this
+                // command's answer.
+                lock (Responses)
+                {
+                    Responses.Clear();
+                    midResult = null;
+                }
                 // Write and read have separate try blocks so callers can tell a send failure
                 // (WriteException) apart from a receive failure (ReadException).
                 port.Write(cmd, 0, cmd.Length);
@@ -319,6 +323,11 @@ namespace WelteRex.Media
             try
             {
                 byte[] cmd = PutWrapper(command);
+                lock (Responses)
+                {
+                    Responses.Clear();
+                    midResult = null;
+                }
                 port.Write(cmd, 0, cmd.Length);
             }
             catch (Exception e)

@@ -42,8 +42,7 @@ namespace WelteRex.Media
 		/// <returns>The instrument's response</returns>
         public override byte[] SendCommand(byte[] command, int timeout)
         {
-            // The response buffer is fixed at 4096 bytes and is returned whole. Callers get
-            // trailing zeros after the real data, and the received length is not passed back.
+            // The response is gathered in a 4096-byte buffer and returned cut to the bytes received.
             byte[] Rdata = new byte[4096], buf = new byte[200];
             int rlen, i, offset;
 
@@ -79,6 +78,7 @@ namespace WelteRex.Media
 
                 this.FireOnSentEvent(this, new EventArgs());
 
+                Array.Resize(ref Rdata, offset);
                 return Rdata;
 
             }

@@ -191,7 +191,7 @@ namespace WelteRex.Media
 			// All port settings are read from attributes of the last child node of the connection
 			// document.
 			this.port.PortName = connectionProperties.LastChild.Attributes[@"COM"].Value;
-			if (connectionProperties.LastChild.Attributes[@"PARITY"].Value == null) {
+			if (connectionProperties.LastChild.Attributes[@"PARITY"] == null) {
 				this.port.Parity = System.IO.Ports.Parity.None;
 			} else {
 				// Unknown parity names fall back to None.
@@ -222,7 +222,7 @@ namespace WelteRex.Media
 			this.port.NewLine = "\r";
 			this.port.BaudRate = Convert.ToInt32(connectionProperties.LastChild.Attributes[@"BAUDRATE"].Value);
 			this.port.DataBits = Convert.ToInt32(connectionProperties.LastChild.Attributes[@"DATABITS"].Value);
-			if (connectionProperties.LastChild.Attributes[@"STOPBITS"].Value != null) {
+			if (connectionProperties.LastChild.Attributes[@"STOPBITS"] != null) {
 				// Other stop-bit strings leave the port's current StopBits unchanged.
 				switch (connectionProperties.LastChild.Attributes[@"STOPBITS"].Value) {
 					case "0":
@@ -385,14 +385,17 @@ namespace WelteRex.Media
 				Console.WriteLine("Disconnect: open port, closing");
 				
 				// +++ switches the modem from data to command mode, and the one-second pauses give
-				// it time before ATH hangs up.
-				this.port.Write("+++");
-				Thread.Sleep(1000);
-				this.port.WriteLine("ATH");
-				Thread.Sleep(1000);
+				// it time before ATH hangs up. The port is closed even when these writes fail.
 				try {
-					this.port.Close();
-				} catch {}				
+					this.port.Write("+++");
+					Thread.Sleep(1000);
+					this.port.WriteLine("ATH");
+					Thread.Sleep(1000);
+				} finally {
+					try {
+						this.port.Close();
+					} catch {}
+				}
 			}
 			// This is raised even when the port was already closed.
 			FireOnDisconnectedEvent(this, new EventArgs());
@@ -568,8 +571,8 @@ namespace WelteRex.Media
 			while (count < respLength && !evtArgs.CancelRead) {				
 				Thread.Sleep(this.sleep_between_send_and_receive);
 				// Read waits for at least one byte or throws TimeoutException after ReadTimeout,
-				// and it may return fewer than 8.
-				n = this.port.Read(response, count, 8);
+				// and it may return fewer than 8; it never reads past the buffer's end.
+				n = this.port.Read(response, count, Math.Min(8, respLength - count));
 				count += n;				
 				if (n == 0) {					
 					break;

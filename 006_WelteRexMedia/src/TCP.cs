@@ -26,17 +26,19 @@ namespace WelteRex.Media
             int _port = int.Parse(connectionProperties.LastChild.Attributes[@"PORT"].Value);
             IPAddress hostAddress = null;
             IPAddress.TryParse(_host, out hostAddress);
-            IPEndPoint currentHostEP = new IPEndPoint(hostAddress,_port);
             sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
             try
             {
+                IPEndPoint currentHostEP = new IPEndPoint(hostAddress,_port);
                 sock.Connect(currentHostEP);
 
             }
             catch (Exception ex)
             {
-                // Connect failures are wrapped as ConnectException with status CONNECT_ERROR.
+                // Connect failures, a HOST that is no address among them, are wrapped as
+                // ConnectException with status CONNECT_ERROR; the failed socket is closed.
+                sock.Close();
                 throw new ConnectException(ex);
             }
 
@@ -52,9 +54,10 @@ namespace WelteRex.Media
         /// </summary>
         public override void Disconnect()
         {
-            // After Disconnect(false) the socket cannot be reused; Connect always creates a new
-            // one.
+            // After Disconnect(false) the socket cannot be reused, so it is closed; Connect always
+            // creates a new one.
             sock.Disconnect(false);
+            sock.Close();
             this.FireOnDisconnectedEvent(this, new EventArgs());
         }
 

@@ -51,7 +51,8 @@ namespace WelteRex.Media
         /// </summary>
         public override void Disconnect()
         {
-            _Device = null;
+            _Device.Dispose();
+            _Device = new HIDDevice();
             this.FireOnDisconnectedEvent(this, new EventArgs());
         }
 

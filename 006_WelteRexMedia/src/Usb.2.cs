@@ -17,7 +17,7 @@ namespace WelteRex.Media
 		/// <param name="Len">The length of the data</param>
 		/// <param name="DataToSend">The data to send</param>
 		/// <returns>A value indicating if the write was successful</returns>
-        [DllImport(@"./lib/Dll_USB.dll", EntryPoint = "?fWriteToAFP@@YAHHPAD@Z", ExactSpelling = true)]
+        [DllImport(@"./lib/Dll_USB.dll", EntryPoint = "?fWriteToAFP@@YAHHPAD@Z", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
         [SuppressUnmanagedCodeSecurity]//необходим для того чтобы ускорить процесс
         public static extern int fWriteToAFP(int Len, byte[] DataToSend);
 
@@ -28,7 +28,7 @@ namespace WelteRex.Media
 		/// <param name="Len">The maximum amount of data to be read</param>
 		/// <param name="DataToSend">The data read</param>
 		/// <returns>The number of bytes that were actually read from the USB</returns>
-        [DllImport(@"./lib/Dll_USB.dll", EntryPoint = "?fReadFromAFP@@YAHHPAD@Z", ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]//StdCall - важно. есть и cdall
+        [DllImport(@"./lib/Dll_USB.dll", EntryPoint = "?fReadFromAFP@@YAHHPAD@Z", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]//Cdecl - важно: "YA" в имени экспорта - __cdecl
         [SuppressUnmanagedCodeSecurity]//необходим для того чтобы ускорить процесс
         public static extern int fReadFromAFP(int Len, byte[] DataToSend);
     }

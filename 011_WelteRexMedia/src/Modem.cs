@@ -311,16 +311,22 @@ namespace WelteRex.Media
                 Console.WriteLine("Disconnect: open port, closing");
                 // "+++" needs a quiet interval before the modem returns to command mode and
                 // accepts "ATH"; the one-second pauses provide it.
-                port.Write("+++");
-                Thread.Sleep(1000);
-                port.WriteLine("ATH");
-                Thread.Sleep(1000);
                 try
                 {
-                    port.Close();
+                    port.Write("+++");
+                    Thread.Sleep(1000);
+                    port.WriteLine("ATH");
+                    Thread.Sleep(1000);
                 }
-                catch
+                finally
                 {
+                    try
+                    {
+                        port.Close();
+                    }
+                    catch
+                    {
+                    }
                 }
             }
             // Raised whether or not the port was open; close errors are ignored.
@@ -522,7 +528,7 @@ namespace WelteRex.Media
             while (count < responseLength && !dataChunkEventArguments.CancelRead)
             {
                 Thread.Sleep(sleep_between_send_and_receive);
-                int readingCount = this.port.Read(response, count, 8);
+                int readingCount = this.port.Read(response, count, Math.Min(8, responseLength - count));
                 count += readingCount;
                 if (readingCount == 0)
                 {

@@ -143,7 +143,7 @@ namespace WelteRex.Media
             DataChunkEventArgs dataChunkEventArguments = new DataChunkEventArgs(response);
             while (count < responseLength && !dataChunkEventArguments.CancelRead)
             {
-                int readingCount = this.port.Read(response, count, 8);
+                int readingCount = this.port.Read(response, count, Math.Min(8, responseLength - count));
                 count += readingCount;
                 if (readingCount == 0)
                 {

@@ -22,10 +22,9 @@ namespace WelteRex.Media
 
             System.Net.IPAddress address = null;
             // HOST must be a literal IPv4 address; a host name leaves address null and the
-            // endpoint constructor throws.
+            // endpoint constructor throws, reported as a ConnectException.
             System.Net.IPAddress.TryParse(host, out address);
 
-            System.Net.IPEndPoint endpoint = new System.Net.IPEndPoint(address, port);
             sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
             // A Receive that waits longer than 20 seconds throws a SocketException.
@@ -33,10 +32,12 @@ namespace WelteRex.Media
 
             try
             {
+                System.Net.IPEndPoint endpoint = new System.Net.IPEndPoint(address, port);
                 sock.Connect(endpoint);
             }
             catch (Exception e)
             {
+                sock.Close();
                 throw new ConnectException(e);
             }
 
@@ -50,6 +51,7 @@ namespace WelteRex.Media
         public override void Disconnect()
         {
             sock.Disconnect(false);
+            sock.Close();
             FireOnDisconnectedEvent(this, new EventArgs());
         }
 

@@ -196,7 +196,8 @@ namespace WelteRex.Media
 
         public override void Disconnect()
         {
-            _Device = null;
+            _Device.Dispose();
+            _Device = new HIDDevice();
             FireOnDisconnectedEvent(this, new EventArgs());
         }
 

@@ -10,9 +10,10 @@
 #   poke <family> <addr> <hex> (memory), event <family> <code> (log entry), clock <family> <YYYY-mm-ddTHH:MM>,
 #   show <family>; each prints the family's state.
 #   family <family> (this family answers the frames that start with its byte, e.g. vega6 instead of tp2000)
+#   split <family> <n> <seconds> (its next reply: the first n bytes, then the rest that many seconds later)
 # To add a family: a Panel subclass with start (first byte of its frames), take(buf) -> (bytes used, reply) or None
 # while the frame is incomplete, and mem (bytearray); add one line to FAMILIES.
-import datetime, os, pty, select, signal, struct, sys, termios, tty
+import datetime, os, pty, select, signal, struct, sys, termios, time, tty
 
 
 class Panel:
@@ -367,6 +368,8 @@ def control(line):
         panel.set_clock(datetime.datetime.strptime(w[2], '%Y-%m-%dT%H:%M'))
     elif w[0] == 'event':
         panel.add_event(int(w[2]))
+    elif w[0] == 'split':
+        panel.split = int(w[2]), float(w[3])
     print(w[1], 'mem', panel.mem.hex(), 'clock', panel.clock.strftime('%Y-%m-%d %H:%M:%S'), 'log', len(panel.log), flush=True)
 
 
@@ -430,6 +433,12 @@ def main():
                 used, reply = got
                 print(fam, 'rx', buf[:used].hex(), 'tx', reply.hex(), flush=True)
                 buf = buf[used:]
+                split = getattr(FAMILIES.get(fam), 'split', None)
+                if split:
+                    FAMILIES[fam].split = None
+                    os.write(master, reply[:split[0]])
+                    time.sleep(split[1])
+                    reply = reply[split[0]:]
                 os.write(master, reply)
                 if getattr(FAMILIES.get(fam), 'drop_unread', False):
                     termios.tcflush(slave, termios.TCIFLUSH)
