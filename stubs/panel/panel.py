@@ -10,6 +10,7 @@
 #   poke <family> <addr> <hex> (memory), event <family> <code> (log entry), clock <family> <YYYY-mm-ddTHH:MM>,
 #   show <family>; each prints the family's state.
 #   family <family> (this family answers the frames that start with its byte, e.g. vega6 instead of tp2000)
+#   refuse eclipse <cmd hex> (the next such keypad command is answered with status 1, refused)
 # To add a family: a Panel subclass with start (first byte of its frames), take(buf) -> (bytes used, reply) or None
 # while the frame is incomplete, and mem (bytearray); add one line to FAMILIES.
 import datetime, os, pty, select, signal, struct, sys, termios, tty
@@ -234,6 +235,7 @@ class EclipsePanel(Panel):
         self.names = {0x42: ['Office', 'Store'], 0x40: ['Door', 'Hall', 'Window', 'Garage', 'Kitchen', 'Roof', 'Fire', 'Gate']}
         self.login = self.rights = False
         self.gprs = False                               # after 7E until [RST]: the GPRS communicator's text
+        self.refuse = None                              # a keypad command answered once with status 1 (refused)
         self.bases = {0: bytearray(0x100)}
         self.mem[:18] = bytes([10, 20]) + b'ECLIPSE'.ljust(16, b'\0')
         self.mem[0x20:0x22] = bytes([0x98, 0x22])                # module slots: main board, wireless expander
@@ -310,6 +312,9 @@ class EclipsePanel(Panel):
             return True, bytes(19) + bytes(page[:32])
         if cmd == 0x21:
             return True, b''
+        if cmd == self.refuse:
+            self.refuse = None
+            return False, b''
         if (not self.rights and cmd != 0x13) or arg[:8] != b'\x11' * 8:
             return False, b''
         arg = arg[8:]
@@ -367,6 +372,8 @@ def control(line):
         panel.set_clock(datetime.datetime.strptime(w[2], '%Y-%m-%dT%H:%M'))
     elif w[0] == 'event':
         panel.add_event(int(w[2]))
+    elif w[0] == 'refuse':
+        panel.refuse = int(w[2], 16)
     print(w[1], 'mem', panel.mem.hex(), 'clock', panel.clock.strftime('%Y-%m-%d %H:%M:%S'), 'log', len(panel.log), flush=True)
 
 

@@ -146,6 +146,59 @@ namespace RallaTro.Desktop.Tests
         }
 
         [Fact]
+        public void KeypadStaysOpenAndPollingAfterARefusedCommand()
+        {
+            string seen = "";
+            var timer = new Timer { Interval = 100 };   // the user: port and OK, then the codes and OK; reads a message 3 s, then OK
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form d in Application.OpenForms.Cast<Form>().Where(d => d.Modal && d.Visible && !(d.Tag is Form)).ToList())
+                {
+                    var ok = d.Controls.Find("bDownload", true).FirstOrDefault() as Button;
+                    if (d is fCommunicate)
+                        ((fCommunicate)d).SetConnectionProperties(Props().OuterXml);
+                    foreach (var t in d.Controls.Find("tpFields", true).SelectMany(c => c.Controls.OfType<TextBox>()))
+                        t.Text = "1234";   // the stand-in's PC ID and access code
+                    if (ok != null)
+                        d.BeginInvoke((Action)ok.PerformClick);
+                    else if (d.Tag == null)
+                    {
+                        d.Tag = DateTime.Now.AddSeconds(3);
+                        continue;
+                    }
+                    else if (DateTime.Now < (DateTime)d.Tag)
+                        continue;
+                    else
+                    {
+                        seen += d.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(d) + "\n";
+                        d.Close();
+                    }
+                    d.Tag = d;
+                }
+            };
+            timer.Start();
+            var root = RallaTro.Desktop.classes.TTObjectFactory.GetElementById("SYSTEM", false);
+            new TreeView().Nodes.Add(root.treeNode);
+            var el = (RallaTro.Desktop.classes.TTTreeElement)RallaTro.Desktop.classes.TTTreeElement.FillTreeNodeWithDefaultTDFOrXML(root.treeNode, "ECLIPSE32_ECLIPSE32").Tag;
+            el.ShowScreen(el.GetScreens().Single(n => n.Attributes["TEXT"].Value == "Arm / disarm").Attributes["CLASS"].Value);
+            var f = Application.OpenForms.OfType<WelteRex.Device.UI.fEclipseArmDisarm>().Single();
+            var date = (DateTimePicker)f.Controls.Find("dtpDate", true)[0];
+            panel.Control("refuse eclipse 31");
+            ((Button)((TableLayoutPanel)f.Controls.Find("tlpAreas", true)[0]).GetControlFromPosition(7, 0)).PerformClick();   // Full on the first area
+            for (int i = 0; i < 60 && seen == ""; i++) { System.Threading.Thread.Sleep(100); Application.DoEvents(); }
+            panel.Control("clock eclipse 2032-07-08T09:10");
+            for (int i = 0; i < 60 && !f.IsDisposed && date.Value.Date != new DateTime(2032, 7, 8); i++) { System.Threading.Thread.Sleep(100); Application.DoEvents(); }
+            bool open = !f.IsDisposed;
+            DateTime shown = date.Value.Date;
+            if (open)
+                f.Close();
+            timer.Dispose();
+            Assert.NotEqual("", seen);
+            Assert.True(open, "the keypad closed after the refusal: " + seen);
+            Assert.Equal(new DateTime(2032, 7, 8), shown);
+        }
+
+        [Fact]
         public void GprsViewerShowsThePanelsText()
         {
             var root = RallaTro.Desktop.classes.TTObjectFactory.GetElementById("SYSTEM", false);

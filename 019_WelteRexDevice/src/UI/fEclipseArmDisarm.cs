@@ -106,8 +106,7 @@ namespace WelteRex.Device.UI
 
         /// <summary>
         /// Connect, EngMenu, NoResponse and unlisted types leave the timer off and close the form.
-        /// The other types re-enable the timer and clear the flag. NoRights ends with break and so
-        /// also reaches Close, while the rest return before it.
+        /// The other types re-enable the timer, clear the flag and return before Close.
         /// </summary>
         private void _HandleError()
         {
@@ -132,7 +131,7 @@ namespace WelteRex.Device.UI
                     MessageBox.Show(this, Translations.Translate("EADC_NORIGHTS"));
                     tErrorCheck.Enabled = true;
                     error = false;
-                    break;
+                    return;
                 case ErrorTypes.Armed:
                     MessageBox.Show(this, Translations.Translate("EADC_DISARM_FIRST"));
                     tErrorCheck.Enabled = true;
@@ -580,8 +579,9 @@ namespace WelteRex.Device.UI
             // gone during closing, so the thread always reaches the flag reset below.
             try
             {
-                // The loop ends as soon as any error is pending, as well as on a close request.
-                while (_RefreshThreadRunning && !error)
+                // The loop ends only on a close request. While an error is pending a poll sends
+                // nothing, until _HandleError clears the error or closes the form.
+                while (_RefreshThreadRunning)
                 {
                     _RefreshAll();
 
@@ -1892,11 +1892,19 @@ namespace WelteRex.Device.UI
         void SetClock()
         {
             byte[] set = new byte[] { 0x13, 0x11, 0x11, 0x11, 0x11, 0x11, 0x11, 0x11, 0x11, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
-            set[9] = (byte)(dtpDate.Value.Year - 2000);
-            set[10] = (byte)(dtpDate.Value.Month);
-            set[11] = (byte)(dtpDate.Value.Day);
-            set[12] = (byte)(nudHour.Value);
-            set[13] = (byte)(nudMinutes.Value);
+            // The controls are read on the UI thread, which _RunWaitOp keeps pumping meanwhile.
+            Action read = () =>
+            {
+                set[9] = (byte)(dtpDate.Value.Year - 2000);
+                set[10] = (byte)(dtpDate.Value.Month);
+                set[11] = (byte)(dtpDate.Value.Day);
+                set[12] = (byte)(nudHour.Value);
+                set[13] = (byte)(nudMinutes.Value);
+            };
+            if (InvokeRequired)
+                Invoke(read);
+            else
+                read();
 
             SendCommand(set, 3);
         }
