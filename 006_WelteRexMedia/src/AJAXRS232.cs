@@ -237,6 +237,19 @@ namespace WelteRex.Media
         }
 
         /// <summary>
+        /// A reply, or a part of one, that came after an earlier command timed out is not the
+        /// answer to the command about to be sent.
+        /// </summary>
+        private void DropStaleReplies()
+        {
+            lock (Responses)
+            {
+                Responses.Clear();
+                midResult = null;
+            }
+        }
+
+        /// <summary>
 		/// Sends the command
 		/// </summary>
 		/// <param name="command">The command to send</param>
@@ -249,13 +262,7 @@ namespace WelteRex.Media
             try
             {
                 cmd = PutWrapper(command);
-                // A reply, or a part of one, that came after an earlier command timed out is not this
-                // command's answer.
-                lock (Responses)
-                {
-                    Responses.Clear();
-                    midResult = null;
-                }
+                DropStaleReplies();
                 // Write and read have separate try blocks so callers can tell a send failure
                 // (WriteException) apart from a receive failure (ReadException).
                 port.Write(cmd, 0, cmd.Length);
@@ -323,11 +330,7 @@ namespace WelteRex.Media
             try
             {
                 byte[] cmd = PutWrapper(command);
-                lock (Responses)
-                {
-                    Responses.Clear();
-                    midResult = null;
-                }
+                DropStaleReplies();
                 port.Write(cmd, 0, cmd.Length);
             }
             catch (Exception e)
