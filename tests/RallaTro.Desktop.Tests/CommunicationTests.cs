@@ -18,13 +18,13 @@ namespace RallaTro.Desktop.Tests
 
         public PanelFixture() : this("ttyUSB8") { }
 
-        /// <summary>A stand-in of its own on /dev/name (a test class running beside this one's).</summary>
-        protected PanelFixture(string name)
+        /// <summary>A stand-in of its own on /dev/name (a test class running beside this one's), with panel.py's options.</summary>
+        protected PanelFixture(string name, string options = "")
         {
             AppDomain.CurrentDomain.AssemblyResolve += RallaTro.Desktop.Program.ResolveOwnAssembly;
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "stubs/panel/panel.py"))) root = Path.GetDirectoryName(root);
-            var psi = new ProcessStartInfo("python3", $"stubs/panel/panel.py \"{Environment.CurrentDirectory}\" --name {name}")
+            var psi = new ProcessStartInfo("python3", $"stubs/panel/panel.py \"{Environment.CurrentDirectory}\" --name {name} {options}")
             { WorkingDirectory = root, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
             panel = Process.Start(psi);
             while (!panel.StandardOutput.ReadLine().StartsWith("ready")) { }

@@ -177,9 +177,7 @@ namespace RallaTro.Desktop.Tests
                 }
             };
             timer.Start();
-            var root = RallaTro.Desktop.classes.TTObjectFactory.GetElementById("SYSTEM", false);
-            new TreeView().Nodes.Add(root.treeNode);
-            var el = (RallaTro.Desktop.classes.TTTreeElement)RallaTro.Desktop.classes.TTTreeElement.FillTreeNodeWithDefaultTDFOrXML(root.treeNode, "ECLIPSE32_ECLIPSE32").Tag;
+            var el = TreeTests.Panel("ECLIPSE32_ECLIPSE32");
             el.ShowScreen(el.GetScreens().Single(n => n.Attributes["TEXT"].Value == "Arm / disarm").Attributes["CLASS"].Value);
             var f = Application.OpenForms.OfType<WelteRex.Device.UI.fEclipseArmDisarm>().Single();
             var date = (DateTimePicker)f.Controls.Find("dtpDate", true)[0];
@@ -201,9 +199,7 @@ namespace RallaTro.Desktop.Tests
         [Fact]
         public void GprsViewerShowsThePanelsText()
         {
-            var root = RallaTro.Desktop.classes.TTObjectFactory.GetElementById("SYSTEM", false);
-            new TreeView().Nodes.Add(root.treeNode);
-            var el = (RallaTro.Desktop.classes.TTTreeElement)RallaTro.Desktop.classes.TTTreeElement.FillTreeNodeWithDefaultTDFOrXML(root.treeNode, "ECLIPSE32_ECLIPSE32").Tag;
+            var el = TreeTests.Panel("ECLIPSE32_ECLIPSE32");
             string screen = el.GetScreens().Single(n => n.Attributes["TEXT"].Value == "GPRS log").Attributes["CLASS"].Value;
             IrisTests.User(() => el.ShowScreen(screen), port: PanelFixture.Port);   // as the tree's menu opens it
             var viewer = Application.OpenForms.OfType<WelteRex.Device.UI.fTTEGprs>().Single();

@@ -66,12 +66,12 @@ namespace RallaTro.Desktop.Tests
             return closed;
         }
 
-        /// <summary>A VEGA6 panel under the system root, as New and Add build it.</summary>
-        static TTTreeElement Panel()
+        /// <summary>A panel (VEGA6 unless named) under the system root, as New and Add build it.</summary>
+        internal static TTTreeElement Panel(string id = "VEGA6_PANEL")
         {
             var root = TTObjectFactory.GetElementById("SYSTEM", false);
             new TreeView().Nodes.Add(root.treeNode);
-            return (TTTreeElement)TTTreeElement.FillTreeNodeWithDefaultTDFOrXML(root.treeNode, "VEGA6_PANEL").Tag;
+            return (TTTreeElement)TTTreeElement.FillTreeNodeWithDefaultTDFOrXML(root.treeNode, id).Tag;
         }
 
         static byte[] Text(string s) => Encoding.Unicode.GetBytes(s);
