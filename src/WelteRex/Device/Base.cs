@@ -32,12 +32,12 @@ namespace WelteRex.Device {
             this.BaseIndex = buffer[1];
             // Reads two bytes in machine byte order as a signed value, so on little-endian Windows
             // a start of 0x8000 or above comes out negative.
-            int i0 = BitConverter.ToInt16(buffer, 2);
-            int i1 = buffer[4];
-            this.MinAddress = i0;
+            int start = BitConverter.ToInt16(buffer, 2);
+            int size = buffer[4];
+            this.MinAddress = start;
             // With bytes 10 02 00 10 20 the block starts at 0x1000 with size 0x20, so MaxAddress
             // is 0x101F. A size of zero leaves MaxAddress below MinAddress and Length zero.
-            this.MaxAddress = i0 + i1 - 1;
+            this.MaxAddress = start + size - 1;
             return true;
         }
 
