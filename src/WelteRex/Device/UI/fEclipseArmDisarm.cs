@@ -1803,10 +1803,9 @@ namespace WelteRex.Device.UI
                 bCommand.Add(id);
                 bCommand.Add(0x00);
                 SendCommand(bCommand.ToArray(), 3);
-                // An error whose type has the numeric value 0 is turned into BypassRefused, which
-                // _HandleError reports and then recovers from. Zones are not refreshed in that
-                // case.
-                if (error && ((int)errorType == 0))
+                // A Connect error is turned into BypassRefused, which _HandleError reports and
+                // then recovers from. Zones are not refreshed in that case.
+                if (error && errorType == ErrorTypes.Connect)
                 {
                     errorType = ErrorTypes.BypassRefused;
                     return;
