@@ -167,8 +167,7 @@ namespace WelteRex.Device.UI
             byte areaOffset = 0;
             while (areas.Count < areaCount)
             {
-                byte[] response = null;
-                response = SendCommand(new byte[] { 0x42, areaOffset }, 3);
+                byte[] response = SendCommand(new byte[] { 0x42, areaOffset }, 3);
                 areaOffset += 4;
                 if (error)
                     error = false;
@@ -204,8 +203,7 @@ namespace WelteRex.Device.UI
             List<ZoneInfo> zones = new List<ZoneInfo>();
             while (zones.Count < zoneCount)
             {
-                byte[] response = null;
-                response = SendCommand(new byte[] { 0x40, startZone }, 3);
+                byte[] response = SendCommand(new byte[] { 0x40, startZone }, 3);
                 if (error)
                     error = false;
                 for (int i = 0; i < 4; i++)
@@ -457,8 +455,7 @@ namespace WelteRex.Device.UI
 
             while (data.Count < pgmCount)
             {
-                byte[] response = null;
-                response = SendCommand(new byte[] { 0x14, (byte)(0x40 + startZone) }, 3);
+                byte[] response = SendCommand(new byte[] { 0x14, (byte)(0x40 + startZone) }, 3);
                 if (error)
                     return;
                 for (int i = 0; i < 32; i++)
@@ -1529,8 +1526,7 @@ namespace WelteRex.Device.UI
             this.PCID = fC.AdditionalParamsValues.SelectSingleNode("ADDITIONALPARAMS/PARAM[@ID='PASSWORD']").Attributes["VALUE"].Value;
             this.ACCCODE = fC.AdditionalParamsValues.SelectSingleNode("ADDITIONALPARAMS/PARAM[@ID='ACCCODE']").Attributes["VALUE"].Value;
 
-            byte[] response = null;
-            response = SendCommand(new byte[] { 0x71 }, 3);
+            byte[] response = SendCommand(new byte[] { 0x71 }, 3);
             if (error)
                 return false;
             // Bytes 6, 7 and 8 of this reply give the area, zone and PGM counts that size every
