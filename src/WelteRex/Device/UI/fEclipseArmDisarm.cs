@@ -362,11 +362,11 @@ namespace WelteRex.Device.UI
         {
             List<byte> data = new List<byte>();
 
-            byte startZone = 0;
+            byte page = 0;
 
             while (data.Count < zoneCount)
             {
-                byte[] response = SendCommand(new byte[] { 0x14, startZone }, 3);
+                byte[] response = SendCommand(new byte[] { 0x14, page }, 3);
                 if (error)
                     return;
                 for (int i = 0; i < 32; i++)
@@ -376,7 +376,7 @@ namespace WelteRex.Device.UI
                         break;
                 }
 
-                startZone++;
+                page++;
             }
 
             lock (this)
@@ -451,11 +451,11 @@ namespace WelteRex.Device.UI
         {
             List<byte> data = new List<byte>();
 
-            byte startZone = 0;
+            byte page = 0;
 
             while (data.Count < pgmCount)
             {
-                byte[] response = SendCommand(new byte[] { 0x14, (byte)(0x40 + startZone) }, 3);
+                byte[] response = SendCommand(new byte[] { 0x14, (byte)(0x40 + page) }, 3);
                 if (error)
                     return;
                 for (int i = 0; i < 32; i++)
@@ -465,7 +465,7 @@ namespace WelteRex.Device.UI
                         break;
                 }
 
-                startZone += 1;
+                page += 1;
             }
 
             lock (this)
