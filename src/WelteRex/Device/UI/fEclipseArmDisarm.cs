@@ -1326,11 +1326,11 @@ namespace WelteRex.Device.UI
         {
             XmlDocument xml = new XmlDocument();
 
-            string dtdPath = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath),
+            string columnsPath = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath),
                                           @"configuration\EclipseCore\settings\EclipseArmDisarmColumns.xml");
-            dtdPath = TTLanguages.LangFile(dtdPath);
+            columnsPath = TTLanguages.LangFile(columnsPath);
             {
-                xml.Load(dtdPath);
+                xml.Load(columnsPath);
                 // areas
                 for (int i = 0; i < tlpAreas.ColumnStyles.Count - 1; i++)
 
