@@ -792,18 +792,18 @@ namespace WelteRex.Device.UI
                     newArea.Status != oldArea.Status)
                 {
                     (tlpAreas.GetControlFromPosition(3, i) as PictureBox).Image = GetAreaStatusImage(newArea.Status);
-                    PictureBox pb = (tlpAreas.GetControlFromPosition(4, i) as PictureBox);
+                    PictureBox notReadyImage = (tlpAreas.GetControlFromPosition(4, i) as PictureBox);
                     if (newArea.Status == AreaStatuses.NotReady)
-                        pb.Image = ilImages.Images[15];
+                        notReadyImage.Image = ilImages.Images[15];
                     else
-                        pb.Image = null;
-                    Label l = (tlpAreas.GetControlFromPosition(5, i) as Label);
-                    l.Text = GetAreaStatusString(newArea.Status);
-                    Label l1 = (tlpAreas.GetControlFromPosition(6, i) as Label);
+                        notReadyImage.Image = null;
+                    Label statusLabel = (tlpAreas.GetControlFromPosition(5, i) as Label);
+                    statusLabel.Text = GetAreaStatusString(newArea.Status);
+                    Label notReadyLabel = (tlpAreas.GetControlFromPosition(6, i) as Label);
                     if (newArea.Status == AreaStatuses.NotReady)
-                        l1.Text = Translations.Translate("EADC_NotReady");
+                        notReadyLabel.Text = Translations.Translate("EADC_NotReady");
                     else
-                        l1.Text = "";
+                        notReadyLabel.Text = "";
                       }
 
                 if ((oldArea == null) ||
