@@ -1853,9 +1853,9 @@ namespace WelteRex.Device.UI
         }
 
         /// <summary>
-        /// tp selects the arming mode (0 Full, 1 Stay, 2 Sleep) and is placed before the area mask.
+        /// mode selects the arming mode (0 Full, 1 Stay, 2 Sleep) and is placed before the area mask.
         /// </summary>
-        private void ArmArea(object sender, byte tp)
+        private void ArmArea(object sender, byte mode)
         {
             _RunWaitOp(() =>
             {
@@ -1866,7 +1866,7 @@ namespace WelteRex.Device.UI
                 {
                     bCommand.Add(0x11);
                 }
-                bCommand.Add(tp);
+                bCommand.Add(mode);
                 int id = int.Parse((sender as Button).Tag.ToString());
                 id = Convert.ToInt32(Math.Pow(2, id));
                 bCommand.AddRange(BitConverter.GetBytes(id));
