@@ -1981,7 +1981,7 @@ namespace WelteRex.Device.UI
         /// Errors are flagged on worker threads and only reported here on the UI thread, up to one
         /// timer interval of 1000 ms later.
         /// </summary>
-        private void tEngMenu_Tick(object sender, EventArgs e)
+        private void tErrorCheck_Tick(object sender, EventArgs e)
         {
             _HandleError();
 

@@ -537,7 +537,7 @@ namespace WelteRex.Device.UI
             // 
             this.tErrorCheck.Enabled = true;
             this.tErrorCheck.Interval = 1000;
-            this.tErrorCheck.Tick += new System.EventHandler(this.tEngMenu_Tick);
+            this.tErrorCheck.Tick += new System.EventHandler(this.tErrorCheck_Tick);
             // 
             // fEclipseArmDisarm
             // 
