@@ -1308,10 +1308,10 @@ namespace WelteRex.Device.UI
             // Bytes 6 to 9 are read as a 32-bit mask with one bit per area, low bit first. For
             // example, 0x00000005 allows areas 0 and 2. lAreaAllowed gets 32 entries per call, and
             // _RefreshAreas indexes it by area number.
-            int data = BitConverter.ToInt32(response, 6);
+            int areaMask = BitConverter.ToInt32(response, 6);
             for (int i = 0; i < 32; i++)
             {
-                lAreaAllowed.Add((data & (int)Math.Pow(2, i)) > 0);
+                lAreaAllowed.Add((areaMask & (int)Math.Pow(2, i)) > 0);
             }
 
             return true;
