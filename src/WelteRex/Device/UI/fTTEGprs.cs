@@ -75,7 +75,7 @@ namespace WelteRex.Device.UI
         {
             if (error)
                 return;
-            String s = (String)_media.Port.ReadExisting();
+            String s = _media.Port.ReadExisting();
             if (!String.IsNullOrEmpty(s))
                 message += s;
         }
