@@ -297,9 +297,7 @@ namespace WelteRex.Device.UI
                 // [RST] is only sent when the port was switched to high speed by ConnectToPanel.
                 if (device != null && this.device.IsConnected && _media.Port.BaudRate == 250000)
                 {
-                    string s = "[RST]";
-
-                    _media.Port.Write(s);
+                    _media.Port.Write("[RST]");
                     System.Threading.Thread.Sleep(50);
                 }
                 this.device.Disconnect();
@@ -330,9 +328,7 @@ namespace WelteRex.Device.UI
                     // different threads do not overlap.
                     lock (lockCommand)
                     {
-                        string s = "[RSTS]";
-                      
-                      _media.Port.Write(s);
+                        _media.Port.Write("[RSTS]");
                     }
                 }
                 catch (Exception)
