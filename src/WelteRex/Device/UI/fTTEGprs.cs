@@ -35,7 +35,7 @@ namespace WelteRex.Device.UI
 
         private System.ComponentModel.IContainer components = null;
         private System.Windows.Forms.TextBox textBoxLog;
-        private System.Windows.Forms.Button button1;
+        private System.Windows.Forms.Button RstsBtn;
         private System.Windows.Forms.SaveFileDialog sfd;
         private System.Windows.Forms.Button SaveBtn;
 
@@ -318,7 +318,7 @@ namespace WelteRex.Device.UI
             }
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void RstsBtn_Click(object sender, EventArgs e)
         {
             if (device != null && this.device.IsConnected && _media.Port.BaudRate == 250000)
             {
@@ -354,7 +354,7 @@ namespace WelteRex.Device.UI
             // panel.
             this.onlyDisplay = true;
             textBoxLog.Text = sb.ToString();
-            button1.Visible = false;
+            RstsBtn.Visible = false;
             SaveBtn.Visible = false;
             this.ShowDialog();
 
@@ -373,7 +373,7 @@ namespace WelteRex.Device.UI
         private void InitializeComponent()
         {
             this.textBoxLog = new System.Windows.Forms.TextBox();
-            this.button1 = new System.Windows.Forms.Button();
+            this.RstsBtn = new System.Windows.Forms.Button();
             this.sfd = new System.Windows.Forms.SaveFileDialog();
             this.SaveBtn = new System.Windows.Forms.Button();
             this.SuspendLayout();
@@ -391,16 +391,16 @@ namespace WelteRex.Device.UI
             this.textBoxLog.Size = new System.Drawing.Size(857, 378);
             this.textBoxLog.TabIndex = 0;
             // 
-            // button1
+            // RstsBtn
             // 
-            this.button1.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
-            this.button1.Location = new System.Drawing.Point(12, 408);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(75, 23);
-            this.button1.TabIndex = 1;
-            this.button1.Text = "RSTS";
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new System.EventHandler(this.button1_Click);
+            this.RstsBtn.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+            this.RstsBtn.Location = new System.Drawing.Point(12, 408);
+            this.RstsBtn.Name = "RstsBtn";
+            this.RstsBtn.Size = new System.Drawing.Size(75, 23);
+            this.RstsBtn.TabIndex = 1;
+            this.RstsBtn.Text = "RSTS";
+            this.RstsBtn.UseVisualStyleBackColor = true;
+            this.RstsBtn.Click += new System.EventHandler(this.RstsBtn_Click);
             // 
             // SaveBtn
             // 
@@ -419,7 +419,7 @@ namespace WelteRex.Device.UI
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(881, 455);
             this.Controls.Add(this.SaveBtn);
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.RstsBtn);
             this.Controls.Add(this.textBoxLog);
             this.MinimumSize = new System.Drawing.Size(340, 400);
             this.Name = "fTTEGprs";
