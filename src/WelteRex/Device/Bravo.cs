@@ -15,30 +15,29 @@ namespace WelteRex.Device
 		}
 		public override void GETDEVICETYPE(string typeValue, ref string result)
 		{
-			string text;
-			if ((text = typeValue) != null)
+			if (typeValue != null)
 			{
-				if (text == "00")
+				if (typeValue == "00")
 				{
 					result = "BRAVO_RC_NONE";
 					return;
 				}
-				if (text == "70")
+				if (typeValue == "70")
 				{
 					result = "BRAVO_RC";
 					return;
 				}
-				if (text == "71")
+				if (typeValue == "71")
 				{
 					result = "BRAVO_RC_11";
 					return;
 				}
-				if (text == "72")
+				if (typeValue == "72")
 				{
 					result = "BRAVO_RC_21";
 					return;
 				}
-				if (text == "74")
+				if (typeValue == "74")
 				{
 					result = "BRAVO_RC_42";
 					return;
