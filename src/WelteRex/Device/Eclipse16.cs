@@ -2,8 +2,6 @@ using System.Xml.Serialization;
 
 namespace WelteRex.Device
 {
-    using static WelteRex.Device.EclipseCore;
-
     public class Eclipse16 : EclipseCore
     {
         public Eclipse16()
