@@ -133,7 +133,7 @@ namespace WelteRex.Device
                     result = "ECLIPSE16_WL_PAX_REP_BP";
                     break;
                 default:
-                    result = "ECLIPSE16_WL_PAX_REP_NONE"; ;
+                    result = "ECLIPSE16_WL_PAX_REP_NONE";
                     break;
             }
         }
