@@ -913,8 +913,8 @@ namespace WelteRex.Device.UI
             }
             tlpZones.ResumeLayout();
             _OldZones.Clear();
-            foreach (ZoneInfo ai in _Zones)
-                _OldZones.Add(new ZoneInfo(ai));
+            foreach (ZoneInfo zi in _Zones)
+                _OldZones.Add(new ZoneInfo(zi));
         }
         /// <summary>
         /// Row 0 is the header. Output i is in row i + 1, with the state image in column 2 and the
@@ -964,8 +964,8 @@ namespace WelteRex.Device.UI
             }
             tlpPGMS.ResumeLayout();
             _OldPGMs.Clear();
-            foreach (PGMInfo ai in _PGMs)
-                _OldPGMs.Add(new PGMInfo(ai));
+            foreach (PGMInfo pi in _PGMs)
+                _OldPGMs.Add(new PGMInfo(pi));
         }
 
         /// <summary>
@@ -1185,8 +1185,8 @@ namespace WelteRex.Device.UI
             }
             tlpZones.ResumeLayout();
             _OldZones.Clear();
-            foreach (ZoneInfo ai in _Zones)
-                _OldZones.Add(new ZoneInfo(ai));
+            foreach (ZoneInfo zi in _Zones)
+                _OldZones.Add(new ZoneInfo(zi));
         }
         /// <summary>
         /// Column 1 stays empty; the image goes in column 2 and the button in column 3, matching
@@ -1240,8 +1240,8 @@ namespace WelteRex.Device.UI
             }
             tlpPGMS.ResumeLayout();
             _OldPGMs.Clear();
-            foreach (PGMInfo ai in _PGMs)
-                _OldPGMs.Add(new PGMInfo(ai));
+            foreach (PGMInfo pi in _PGMs)
+                _OldPGMs.Add(new PGMInfo(pi));
         }
 
         private void _CreateInterfaceAll()
