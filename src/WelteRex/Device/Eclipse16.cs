@@ -2,8 +2,6 @@ using System.Xml.Serialization;
 
 namespace WelteRex.Device
 {
-    using static WelteRex.Device.EclipseCore;
-
     public class Eclipse16 : EclipseCore
     {
         public Eclipse16()
@@ -135,7 +133,7 @@ namespace WelteRex.Device
                     result = "ECLIPSE16_WL_PAX_REP_BP";
                     break;
                 default:
-                    result = "ECLIPSE16_WL_PAX_REP_NONE"; ;
+                    result = "ECLIPSE16_WL_PAX_REP_NONE";
                     break;
             }
         }

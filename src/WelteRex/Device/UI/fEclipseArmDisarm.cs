@@ -167,8 +167,7 @@ namespace WelteRex.Device.UI
             byte areaOffset = 0;
             while (areas.Count < areaCount)
             {
-                byte[] response = null;
-                response = SendCommand(new byte[] { 0x42, areaOffset }, 3);
+                byte[] response = SendCommand(new byte[] { 0x42, areaOffset }, 3);
                 areaOffset += 4;
                 if (error)
                     error = false;
@@ -204,8 +203,7 @@ namespace WelteRex.Device.UI
             List<ZoneInfo> zones = new List<ZoneInfo>();
             while (zones.Count < zoneCount)
             {
-                byte[] response = null;
-                response = SendCommand(new byte[] { 0x40, startZone }, 3);
+                byte[] response = SendCommand(new byte[] { 0x40, startZone }, 3);
                 if (error)
                     error = false;
                 for (int i = 0; i < 4; i++)
@@ -364,11 +362,11 @@ namespace WelteRex.Device.UI
         {
             List<byte> data = new List<byte>();
 
-            byte startZone = 0;
+            byte page = 0;
 
             while (data.Count < zoneCount)
             {
-                byte[] response = SendCommand(new byte[] { 0x14, startZone }, 3);
+                byte[] response = SendCommand(new byte[] { 0x14, page }, 3);
                 if (error)
                     return;
                 for (int i = 0; i < 32; i++)
@@ -378,7 +376,7 @@ namespace WelteRex.Device.UI
                         break;
                 }
 
-                startZone++;
+                page++;
             }
 
             lock (this)
@@ -453,12 +451,11 @@ namespace WelteRex.Device.UI
         {
             List<byte> data = new List<byte>();
 
-            byte startZone = 0;
+            byte page = 0;
 
             while (data.Count < pgmCount)
             {
-                byte[] response = null;
-                response = SendCommand(new byte[] { 0x14, (byte)(0x40 + startZone) }, 3);
+                byte[] response = SendCommand(new byte[] { 0x14, (byte)(0x40 + page) }, 3);
                 if (error)
                     return;
                 for (int i = 0; i < 32; i++)
@@ -468,7 +465,7 @@ namespace WelteRex.Device.UI
                         break;
                 }
 
-                startZone += 1;
+                page += 1;
             }
 
             lock (this)
@@ -795,18 +792,18 @@ namespace WelteRex.Device.UI
                     newArea.Status != oldArea.Status)
                 {
                     (tlpAreas.GetControlFromPosition(3, i) as PictureBox).Image = GetAreaStatusImage(newArea.Status);
-                    PictureBox pb = (tlpAreas.GetControlFromPosition(4, i) as PictureBox);
+                    PictureBox notReadyImage = (tlpAreas.GetControlFromPosition(4, i) as PictureBox);
                     if (newArea.Status == AreaStatuses.NotReady)
-                        pb.Image = ilImages.Images[15];
+                        notReadyImage.Image = ilImages.Images[15];
                     else
-                        pb.Image = null;
-                    Label l = (tlpAreas.GetControlFromPosition(5, i) as Label);
-                    l.Text = GetAreaStatusString(newArea.Status);
-                    Label l1 = (tlpAreas.GetControlFromPosition(6, i) as Label);
+                        notReadyImage.Image = null;
+                    Label statusLabel = (tlpAreas.GetControlFromPosition(5, i) as Label);
+                    statusLabel.Text = GetAreaStatusString(newArea.Status);
+                    Label notReadyLabel = (tlpAreas.GetControlFromPosition(6, i) as Label);
                     if (newArea.Status == AreaStatuses.NotReady)
-                        l1.Text = Translations.Translate("EADC_NotReady");
+                        notReadyLabel.Text = Translations.Translate("EADC_NotReady");
                     else
-                        l1.Text = "";
+                        notReadyLabel.Text = "";
                       }
 
                 if ((oldArea == null) ||
@@ -916,8 +913,8 @@ namespace WelteRex.Device.UI
             }
             tlpZones.ResumeLayout();
             _OldZones.Clear();
-            foreach (ZoneInfo ai in _Zones)
-                _OldZones.Add(new ZoneInfo(ai));
+            foreach (ZoneInfo zi in _Zones)
+                _OldZones.Add(new ZoneInfo(zi));
         }
         /// <summary>
         /// Row 0 is the header. Output i is in row i + 1, with the state image in column 2 and the
@@ -967,8 +964,8 @@ namespace WelteRex.Device.UI
             }
             tlpPGMS.ResumeLayout();
             _OldPGMs.Clear();
-            foreach (PGMInfo ai in _PGMs)
-                _OldPGMs.Add(new PGMInfo(ai));
+            foreach (PGMInfo pi in _PGMs)
+                _OldPGMs.Add(new PGMInfo(pi));
         }
 
         /// <summary>
@@ -1188,8 +1185,8 @@ namespace WelteRex.Device.UI
             }
             tlpZones.ResumeLayout();
             _OldZones.Clear();
-            foreach (ZoneInfo ai in _Zones)
-                _OldZones.Add(new ZoneInfo(ai));
+            foreach (ZoneInfo zi in _Zones)
+                _OldZones.Add(new ZoneInfo(zi));
         }
         /// <summary>
         /// Column 1 stays empty; the image goes in column 2 and the button in column 3, matching
@@ -1243,8 +1240,8 @@ namespace WelteRex.Device.UI
             }
             tlpPGMS.ResumeLayout();
             _OldPGMs.Clear();
-            foreach (PGMInfo ai in _PGMs)
-                _OldPGMs.Add(new PGMInfo(ai));
+            foreach (PGMInfo pi in _PGMs)
+                _OldPGMs.Add(new PGMInfo(pi));
         }
 
         private void _CreateInterfaceAll()
@@ -1311,10 +1308,10 @@ namespace WelteRex.Device.UI
             // Bytes 6 to 9 are read as a 32-bit mask with one bit per area, low bit first. For
             // example, 0x00000005 allows areas 0 and 2. lAreaAllowed gets 32 entries per call, and
             // _RefreshAreas indexes it by area number.
-            int data = BitConverter.ToInt32(response, 6);
+            int areaMask = BitConverter.ToInt32(response, 6);
             for (int i = 0; i < 32; i++)
             {
-                lAreaAllowed.Add((data & (int)Math.Pow(2, i)) > 0);
+                lAreaAllowed.Add((areaMask & (int)Math.Pow(2, i)) > 0);
             }
 
             return true;
@@ -1329,11 +1326,11 @@ namespace WelteRex.Device.UI
         {
             XmlDocument xml = new XmlDocument();
 
-            string dtdPath = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath),
+            string columnsPath = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath),
                                           @"configuration\EclipseCore\settings\EclipseArmDisarmColumns.xml");
-            dtdPath = TTLanguages.LangFile(dtdPath);
+            columnsPath = TTLanguages.LangFile(columnsPath);
             {
-                xml.Load(dtdPath);
+                xml.Load(columnsPath);
                 // areas
                 for (int i = 0; i < tlpAreas.ColumnStyles.Count - 1; i++)
 
@@ -1529,8 +1526,7 @@ namespace WelteRex.Device.UI
             this.PCID = fC.AdditionalParamsValues.SelectSingleNode("ADDITIONALPARAMS/PARAM[@ID='PASSWORD']").Attributes["VALUE"].Value;
             this.ACCCODE = fC.AdditionalParamsValues.SelectSingleNode("ADDITIONALPARAMS/PARAM[@ID='ACCCODE']").Attributes["VALUE"].Value;
 
-            byte[] response = null;
-            response = SendCommand(new byte[] { 0x71 }, 3);
+            byte[] response = SendCommand(new byte[] { 0x71 }, 3);
             if (error)
                 return false;
             // Bytes 6, 7 and 8 of this reply give the area, zone and PGM counts that size every
@@ -1803,10 +1799,9 @@ namespace WelteRex.Device.UI
                 bCommand.Add(id);
                 bCommand.Add(0x00);
                 SendCommand(bCommand.ToArray(), 3);
-                // An error whose type has the numeric value 0 is turned into BypassRefused, which
-                // _HandleError reports and then recovers from. Zones are not refreshed in that
-                // case.
-                if (error && ((int)errorType == 0))
+                // A Connect error is turned into BypassRefused, which _HandleError reports and
+                // then recovers from. Zones are not refreshed in that case.
+                if (error && errorType == ErrorTypes.Connect)
                 {
                     errorType = ErrorTypes.BypassRefused;
                     return;
@@ -1858,9 +1853,9 @@ namespace WelteRex.Device.UI
         }
 
         /// <summary>
-        /// tp selects the arming mode (0 Full, 1 Stay, 2 Sleep) and is placed before the area mask.
+        /// mode selects the arming mode (0 Full, 1 Stay, 2 Sleep) and is placed before the area mask.
         /// </summary>
-        private void ArmArea(object sender, byte tp)
+        private void ArmArea(object sender, byte mode)
         {
             _RunWaitOp(() =>
             {
@@ -1871,7 +1866,7 @@ namespace WelteRex.Device.UI
                 {
                     bCommand.Add(0x11);
                 }
-                bCommand.Add(tp);
+                bCommand.Add(mode);
                 int id = int.Parse((sender as Button).Tag.ToString());
                 id = Convert.ToInt32(Math.Pow(2, id));
                 bCommand.AddRange(BitConverter.GetBytes(id));
@@ -1986,7 +1981,7 @@ namespace WelteRex.Device.UI
         /// Errors are flagged on worker threads and only reported here on the UI thread, up to one
         /// timer interval of 1000 ms later.
         /// </summary>
-        private void tEngMenu_Tick(object sender, EventArgs e)
+        private void tErrorCheck_Tick(object sender, EventArgs e)
         {
             _HandleError();
 
