@@ -149,23 +149,23 @@ namespace WelteRex.Device
         }
         protected virtual char HexString2Char(string data)
         {
-            string _data = data;
+            string digits = data;
             if (data.StartsWith("0x") || data.StartsWith("\\u") || data.StartsWith("U+"))
             {
-                _data = data.Substring(2);
+                digits = data.Substring(2);
             }
 
             // A single character is taken literally rather than as a hex digit, so "7" maps to
             // '7', not to code 7.
-            if (_data.Length == 1)
+            if (digits.Length == 1)
             {
-                return _data.ToCharArray()[0];
+                return digits.ToCharArray()[0];
             }
-            else if (_data.Length == 2 || _data.Length == 4)
+            else if (digits.Length == 2 || digits.Length == 4)
             {
                 // ToInt16 overflows for four-digit values above 7FFF, so such codes throw instead
                 // of converting.
-                return (char)Convert.ToInt16(_data, 16);
+                return (char)Convert.ToInt16(digits, 16);
             }
             else
             {
@@ -300,10 +300,10 @@ namespace WelteRex.Device
                 else
                 {
                     // Unmapped characters go through ASCII, where non-ASCII characters become '?'.
-                    byte[] bb = System.Text.Encoding.Convert(System.Text.Encoding.Unicode, System.Text.Encoding.ASCII, System.Text.Encoding.Unicode.GetBytes(new char[] { c }));
-                    ret.AddRange(bb);
+                    byte[] asciiBytes = System.Text.Encoding.Convert(System.Text.Encoding.Unicode, System.Text.Encoding.ASCII, System.Text.Encoding.Unicode.GetBytes(new char[] { c }));
+                    ret.AddRange(asciiBytes);
                     // ASCII always returns one byte per char here, so this leaves i unchanged.
-                    i += bb.Length - 1;
+                    i += asciiBytes.Length - 1;
                 }
             }
             // Terminating zero matches the stop condition in ConvertDisplayToWelteRex.
