@@ -217,28 +217,28 @@ namespace WelteRex.Device
 		/// </summary>
 		public virtual string ConvertDisplayToWelteRex(string map, byte[] ba, int pos, int len)
 		{
-			Dictionary<char, char> maps = new Dictionary<char, char>();
-			Dictionary<char, char> maps0 = new Dictionary<char, char>();
+			Dictionary<char, char> languageMap = new Dictionary<char, char>();
+			Dictionary<char, char> allMap = new Dictionary<char, char>();
 			// Assumes TTLanguages.SelectedIndex points at a valid entry.
-			string search = map + ":" + TTLanguages.Languages[TTLanguages.SelectedIndex].ShortName.ToUpper();
-			string search0 = map + ":ALL";
-			if (_ConvertMap.ContainsKey(search))
-				maps = _ConvertMap[search];
-			if (_ConvertMap.ContainsKey(search0))
-				maps0 = _ConvertMap[search0];
+			string languageKey = map + ":" + TTLanguages.Languages[TTLanguages.SelectedIndex].ShortName.ToUpper();
+			string allKey = map + ":ALL";
+			if (_ConvertMap.ContainsKey(languageKey))
+				languageMap = _ConvertMap[languageKey];
+			if (_ConvertMap.ContainsKey(allKey))
+				allMap = _ConvertMap[allKey];
 			List<char> result = new List<char>();
 			for (int i = pos; i < pos + len; i++)
 			{
 				if (ba[i] != 0)
 				{
 					char ch = (char)ba[i];
-					if (maps.ContainsKey(ch))
+					if (languageMap.ContainsKey(ch))
 					{
-						result.Add(maps[ch]);
+						result.Add(languageMap[ch]);
 					}
-					else if (maps0.ContainsKey(ch))
+					else if (allMap.ContainsKey(ch))
 					{
-						result.Add(maps0[ch]);
+						result.Add(allMap[ch]);
 					}
 					else
 					{
@@ -261,25 +261,25 @@ namespace WelteRex.Device
 		/// <returns>byte array to be send to device</returns>
 		protected virtual byte[] ConvertWelteRexToDisplay(string map, string txt)
 		{
-			Dictionary<char, char> maps = new Dictionary<char, char>();
-			Dictionary<char, char> maps0 = new Dictionary<char, char>();
-			string search = map + ":" + TTLanguages.Languages[TTLanguages.SelectedIndex].ShortName.ToUpper();
-			string search0 = map + ":ALL";
-			if (_ConvertMap.ContainsKey(search))
-				maps = _ConvertMap[search];
-			if (_ConvertMap.ContainsKey(search0))
-				maps0 = _ConvertMap[search0];
+			Dictionary<char, char> languageMap = new Dictionary<char, char>();
+			Dictionary<char, char> allMap = new Dictionary<char, char>();
+			string languageKey = map + ":" + TTLanguages.Languages[TTLanguages.SelectedIndex].ShortName.ToUpper();
+			string allKey = map + ":ALL";
+			if (_ConvertMap.ContainsKey(languageKey))
+				languageMap = _ConvertMap[languageKey];
+			if (_ConvertMap.ContainsKey(allKey))
+				allMap = _ConvertMap[allKey];
 			List<byte> ba = new List<byte>();
 			for (int i = 0; i < txt.Length; i++)
 			{
 				char ch = txt[i];
-				if (maps.ContainsKey(ch))
+				if (languageMap.ContainsKey(ch))
 				{
-					ba.Add((byte)((int)(maps[ch]) & 0xff));
+					ba.Add((byte)((int)(languageMap[ch]) & 0xff));
 				}
-				else if (maps0.ContainsKey(ch))
+				else if (allMap.ContainsKey(ch))
 				{
-					ba.Add((byte)((int)(maps0[ch]) & 0xff));
+					ba.Add((byte)((int)(allMap[ch]) & 0xff));
 				}
 				else
 				{
