@@ -275,11 +275,11 @@ namespace WelteRex.Device
 				char ch = txt[i];
 				if (languageMap.ContainsKey(ch))
 				{
-					ba.Add((byte)((int)(languageMap[ch]) & 0xff));
+					ba.Add((byte)(languageMap[ch] & 0xff));
 				}
 				else if (allMap.ContainsKey(ch))
 				{
-					ba.Add((byte)((int)(allMap[ch]) & 0xff));
+					ba.Add((byte)(allMap[ch] & 0xff));
 				}
 				else
 				{
