@@ -26,21 +26,21 @@ namespace WelteRex.Language {
             doc.Load(Path.GetDirectoryName(
                 Application.ExecutablePath) + "\\translation\\languages.xml");
             foreach (XmlNode node in doc.SelectNodes("LANGUAGES/LANGUAGE")) {
-                TTLanguageInfo tr = new TTLanguageInfo(node);
+                TTLanguageInfo language = new TTLanguageInfo(node);
 
-                if( tr.Default ) {
+                if( language.Default ) {
                     SelectedIndex = Languages.Count;
                 }
 
-                Languages.Add(tr);
+                Languages.Add(language);
             }
         }
 
         public static void SaveToRegistry() {
             try {
-                using (Microsoft.Win32.RegistryKey regKey1 = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software"))
-                using (Microsoft.Win32.RegistryKey regKey2 = regKey1.CreateSubKey("WELTEREX")) {
-                    regKey2.SetValue("Language", Languages[SelectedIndex].ShortName);
+                using (Microsoft.Win32.RegistryKey softwareKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software"))
+                using (Microsoft.Win32.RegistryKey welteRexKey = softwareKey.CreateSubKey("WELTEREX")) {
+                    welteRexKey.SetValue("Language", Languages[SelectedIndex].ShortName);
                 }
             } catch {; }
         }
@@ -62,11 +62,11 @@ namespace WelteRex.Language {
 
         public static bool LoadFromRegistry() {
             try {
-                using (Microsoft.Win32.RegistryKey regKey1 = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software"))
-                using (Microsoft.Win32.RegistryKey regKey2 = regKey1.CreateSubKey("WELTEREX")) {
+                using (Microsoft.Win32.RegistryKey softwareKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software"))
+                using (Microsoft.Win32.RegistryKey welteRexKey = softwareKey.CreateSubKey("WELTEREX")) {
                     // A missing value makes ToString throw, which lands in the catch and selects the
                     // default language; a value not in the list also asks for one.
-                    string language = regKey2.GetValue("Language").ToString();
+                    string language = welteRexKey.GetValue("Language").ToString();
                     TTLanguages.SetSelectedLanguage(language);
                 }
             } catch {
