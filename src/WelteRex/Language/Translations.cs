@@ -22,9 +22,9 @@ namespace WelteRex.Language {
 
             // Touching TTLanguages here runs its static constructor, so the language list is
             // loaded before a localized file name is chosen.
-            string locLang = TTLanguages.LangFile(fileEnglish);
+            string localizedFile = TTLanguages.LangFile(fileEnglish);
 
-            InterfaceXml.LoadXml(File.ReadAllText(locLang));
+            InterfaceXml.LoadXml(File.ReadAllText(localizedFile));
 
             string extentionPath = Path.GetDirectoryName(Application.ExecutablePath) + "\\configuration";
             foreach (string extention in Directory.GetDirectories(extentionPath)) {
@@ -38,8 +38,8 @@ namespace WelteRex.Language {
                         // document, so an ID already defined earlier is found first by
                         // SelectSingleNode.
                         foreach (XmlNode node in doc.LastChild.ChildNodes) {
-                            XmlNode node2 = InterfaceXmlEnglish.ImportNode(node, true);
-                            InterfaceXmlEnglish.LastChild.AppendChild(node2);
+                            XmlNode imported = InterfaceXmlEnglish.ImportNode(node, true);
+                            InterfaceXmlEnglish.LastChild.AppendChild(imported);
                         }
                     }
                     // The localized extension file is looked for even when the English one is
@@ -50,8 +50,8 @@ namespace WelteRex.Language {
                         doc.Load(file);
 
                         foreach (XmlNode node in doc.LastChild.ChildNodes) {
-                            XmlNode node2 = InterfaceXml.ImportNode(node, true);
-                            InterfaceXml.LastChild.AppendChild(node2);
+                            XmlNode imported = InterfaceXml.ImportNode(node, true);
+                            InterfaceXml.LastChild.AppendChild(imported);
                         }
                     }
                 }
@@ -72,9 +72,9 @@ namespace WelteRex.Language {
                 if (node != null) {
                     return node.Attributes["TEXT"].Value;
                 } else {
-                    XmlNode node2 = InterfaceXmlEnglish.LastChild.SelectSingleNode(query);
-                    if (node2 != null) {
-                        return node2.Attributes["TEXT"].Value;
+                    XmlNode englishNode = InterfaceXmlEnglish.LastChild.SelectSingleNode(query);
+                    if (englishNode != null) {
+                        return englishNode.Attributes["TEXT"].Value;
                     }
                 }
             } catch {;}
