@@ -43,9 +43,9 @@ namespace WelteRex.ReadWrite
 
             // The device class is loaded by name and must have a constructor that takes the base
             // path.
-            DynamicLoaderBits l = new DynamicLoaderBits(deviceClass);
-            Assembly a = Assembly.Load(l.ClassName);
-            device = (TTDevice)Activator.CreateInstance(a.GetType(l.ClassName), basePath);
+            DynamicLoaderBits loaderBits = new DynamicLoaderBits(deviceClass);
+            Assembly assembly = Assembly.Load(loaderBits.ClassName);
+            device = (TTDevice)Activator.CreateInstance(assembly.GetType(loaderBits.ClassName), basePath);
             device.AdditionalValues = additionalValues;
 
             // The commType is the communication form's tab code (0 RS232, 1 Modem, 2 USB, 3 TCP),
