@@ -305,8 +305,8 @@ namespace WelteRex.ReadWrite
                         additionOperation = nodeCmd.Attributes["ADDITIONOPERATION"].Value;
                     if (addition != "")
                     {
-                        string tx = AdditionalValues.LastChild.SelectSingleNode(string.Format("PARAM[@ID='{0}']", addition)).Attributes["VALUE"].Value;
-                        commandArgument = AddArrays(commandArgument, Memory2HwDataOperation(tx, additionOperation));
+                        string additionValue = AdditionalValues.LastChild.SelectSingleNode(string.Format("PARAM[@ID='{0}']", addition)).Attributes["VALUE"].Value;
+                        commandArgument = AddArrays(commandArgument, Memory2HwDataOperation(additionValue, additionOperation));
                     }
 
                     byte[] serialResponse = CommunicateWithDevice(commandArgument, nodeCmd);
@@ -378,8 +378,8 @@ namespace WelteRex.ReadWrite
                     additionOperation = nodeCmd.Attributes["ADDITIONOPERATION"].Value;
                 if (addition != "")
                 {
-                    string tx = AdditionalValues.LastChild.SelectSingleNode(string.Format("PARAM[@ID='{0}']", addition)).Attributes["VALUE"].Value;
-                    commandArgument = AddArrays(commandArgument, Memory2HwDataOperation(tx, additionOperation));
+                    string additionValue = AdditionalValues.LastChild.SelectSingleNode(string.Format("PARAM[@ID='{0}']", addition)).Attributes["VALUE"].Value;
+                    commandArgument = AddArrays(commandArgument, Memory2HwDataOperation(additionValue, additionOperation));
                 }
 
                 byte[] result = CommunicateWithDevice(commandArgument, nodeCmd);
@@ -633,7 +633,7 @@ namespace WelteRex.ReadWrite
                     poslk = nodeByte.Attributes["POS"].Value;
                 if (nodeByte.Attributes["DEFAULT"] != null)
                     defaultValue = nodeByte.Attributes["DEFAULT"].Value;
-                string temp = "";
+                string additionValue = "";
                 byte[] converted = null;
 
 
@@ -662,8 +662,8 @@ namespace WelteRex.ReadWrite
                 if (addition != "")
                 {
 
-                    temp = AdditionalValues.LastChild.SelectSingleNode(string.Format("PARAM[@ID='{0}']", addition)).Attributes["VALUE"].Value;
-                    val += temp;
+                    additionValue = AdditionalValues.LastChild.SelectSingleNode(string.Format("PARAM[@ID='{0}']", addition)).Attributes["VALUE"].Value;
+                    val += additionValue;
                 }
 
                 // Each mask reads a hex value from the input document and shifts it. The results
