@@ -611,12 +611,12 @@ namespace WelteRex.ReadWrite
                 string val = "";
                 string addition = "";
                 string xpath = "";
-                string addlk = "";
-                string poslk = "";
+                string operation = "";
+                string posText = "";
                 string incs = "0";
-                string lenlk = "";
+                string lengthText = "";
                 string maskXpath = "";
-                string maskLk = "";
+                string maskOperation = "";
                 string defaultValue = "";
                 if (nodeByte.Attributes["INC"] != null)
                     incs = nodeByte.Attributes["INC"].Value;
@@ -626,11 +626,11 @@ namespace WelteRex.ReadWrite
                 if (nodeByte.Attributes["XPATH"] != null)
                     xpath = nodeByte.Attributes["XPATH"].Value;
                 if (nodeByte.Attributes["OPERATION"] != null)
-                    addlk = nodeByte.Attributes["OPERATION"].Value;
+                    operation = nodeByte.Attributes["OPERATION"].Value;
                 if (nodeByte.Attributes["LENGTH"] != null)
-                    lenlk = nodeByte.Attributes["LENGTH"].Value;
+                    lengthText = nodeByte.Attributes["LENGTH"].Value;
                 if (nodeByte.Attributes["POS"] != null)
-                    poslk = nodeByte.Attributes["POS"].Value;
+                    posText = nodeByte.Attributes["POS"].Value;
                 if (nodeByte.Attributes["DEFAULT"] != null)
                     defaultValue = nodeByte.Attributes["DEFAULT"].Value;
                 string additionValue = "";
@@ -679,8 +679,8 @@ namespace WelteRex.ReadWrite
                         byte subVal = 0;
                         if (nodeMask.Attributes["OPERATION"] != null)
                         {
-                            maskLk = nodeMask.Attributes["OPERATION"].Value;
-                            subVal = Memory2HwDataOperation(valFromBegging, maskLk)[0];
+                            maskOperation = nodeMask.Attributes["OPERATION"].Value;
+                            subVal = Memory2HwDataOperation(valFromBegging, maskOperation)[0];
                         }
                         else
                             subVal = Convert.ToByte(valFromBegging, 16);
@@ -731,18 +731,18 @@ namespace WelteRex.ReadWrite
                     val = "0" + val;
 
                 int pos;
-                if (poslk == "")
+                if (posText == "")
                     pos = 0;
                 else
-                    pos = int.Parse(poslk);
+                    pos = int.Parse(posText);
 
-                converted = Memory2HwDataOperation(val, addlk);
+                converted = Memory2HwDataOperation(val, operation);
 
                 int length;
-                if (lenlk == "")
+                if (lengthText == "")
                     length = converted.Length;
                 else
-                    length = int.Parse(lenlk);
+                    length = int.Parse(lengthText);
 
                 // A larger LENGTH pads with zero bytes at the end. A smaller LENGTH leaves the
                 // converted bytes at their full size.
