@@ -675,15 +675,15 @@ namespace WelteRex.ReadWrite
                     foreach (XmlNode nodeMask in nodeByte.SelectNodes("MASKS/MASK"))
                     {
                         maskXpath = nodeMask.Attributes["XPATH"].Value;
-                        string valFromBegging = inDoc.LastChild.SelectSingleNode(maskXpath).Attributes["VALUE"].Value;
+                        string inputValue = inDoc.LastChild.SelectSingleNode(maskXpath).Attributes["VALUE"].Value;
                         byte subVal = 0;
                         if (nodeMask.Attributes["OPERATION"] != null)
                         {
                             maskOperation = nodeMask.Attributes["OPERATION"].Value;
-                            subVal = Memory2HwDataOperation(valFromBegging, maskOperation)[0];
+                            subVal = Memory2HwDataOperation(inputValue, maskOperation)[0];
                         }
                         else
-                            subVal = Convert.ToByte(valFromBegging, 16);
+                            subVal = Convert.ToByte(inputValue, 16);
 
                         int shift = 0;
                         if (nodeMask.Attributes["SHIFT"] != null)
