@@ -354,7 +354,7 @@ namespace WelteRex.ReadWrite
                 foreach (XmlNode nodeCmd in nodeOperation.SelectNodes("COMMANDS/COMMAND"))
                 {
                     byte[] commandArgument = String2ByteArray(nodeCmd.Attributes["BYTES"].Value);
-                    byte[] serialResponse = CommunicateWithDevice(commandArgument, nodeCmd);
+                    CommunicateWithDevice(commandArgument, nodeCmd);
                 }
         }
 
