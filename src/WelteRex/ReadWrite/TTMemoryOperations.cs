@@ -43,9 +43,9 @@ namespace WelteRex.ReadWrite
 
             // The device class is loaded by name and must have a constructor that takes the base
             // path.
-            DynamicLoaderBits l = new DynamicLoaderBits(deviceClass);
-            Assembly a = Assembly.Load(l.ClassName);
-            device = (TTDevice)Activator.CreateInstance(a.GetType(l.ClassName), basePath);
+            DynamicLoaderBits loaderBits = new DynamicLoaderBits(deviceClass);
+            Assembly assembly = Assembly.Load(loaderBits.ClassName);
+            device = (TTDevice)Activator.CreateInstance(assembly.GetType(loaderBits.ClassName), basePath);
             device.AdditionalValues = additionalValues;
 
             // The commType is the communication form's tab code (0 RS232, 1 Modem, 2 USB, 3 TCP),
@@ -305,8 +305,8 @@ namespace WelteRex.ReadWrite
                         additionOperation = nodeCmd.Attributes["ADDITIONOPERATION"].Value;
                     if (addition != "")
                     {
-                        string tx = AdditionalValues.LastChild.SelectSingleNode(string.Format("PARAM[@ID='{0}']", addition)).Attributes["VALUE"].Value;
-                        commandArgument = AddArrays(commandArgument, Memory2HwDataOperation(tx, additionOperation));
+                        string additionValue = AdditionalValues.LastChild.SelectSingleNode(string.Format("PARAM[@ID='{0}']", addition)).Attributes["VALUE"].Value;
+                        commandArgument = AddArrays(commandArgument, Memory2HwDataOperation(additionValue, additionOperation));
                     }
 
                     byte[] serialResponse = CommunicateWithDevice(commandArgument, nodeCmd);
@@ -354,7 +354,7 @@ namespace WelteRex.ReadWrite
                 foreach (XmlNode nodeCmd in nodeOperation.SelectNodes("COMMANDS/COMMAND"))
                 {
                     byte[] commandArgument = String2ByteArray(nodeCmd.Attributes["BYTES"].Value);
-                    byte[] serialResponse = CommunicateWithDevice(commandArgument, nodeCmd);
+                    CommunicateWithDevice(commandArgument, nodeCmd);
                 }
         }
 
@@ -378,8 +378,8 @@ namespace WelteRex.ReadWrite
                     additionOperation = nodeCmd.Attributes["ADDITIONOPERATION"].Value;
                 if (addition != "")
                 {
-                    string tx = AdditionalValues.LastChild.SelectSingleNode(string.Format("PARAM[@ID='{0}']", addition)).Attributes["VALUE"].Value;
-                    commandArgument = AddArrays(commandArgument, Memory2HwDataOperation(tx, additionOperation));
+                    string additionValue = AdditionalValues.LastChild.SelectSingleNode(string.Format("PARAM[@ID='{0}']", addition)).Attributes["VALUE"].Value;
+                    commandArgument = AddArrays(commandArgument, Memory2HwDataOperation(additionValue, additionOperation));
                 }
 
                 byte[] result = CommunicateWithDevice(commandArgument, nodeCmd);
@@ -611,12 +611,12 @@ namespace WelteRex.ReadWrite
                 string val = "";
                 string addition = "";
                 string xpath = "";
-                string addlk = "";
-                string poslk = "";
+                string operation = "";
+                string posText = "";
                 string incs = "0";
-                string lenlk = "";
+                string lengthText = "";
                 string maskXpath = "";
-                string maskLk = "";
+                string maskOperation = "";
                 string defaultValue = "";
                 if (nodeByte.Attributes["INC"] != null)
                     incs = nodeByte.Attributes["INC"].Value;
@@ -626,14 +626,14 @@ namespace WelteRex.ReadWrite
                 if (nodeByte.Attributes["XPATH"] != null)
                     xpath = nodeByte.Attributes["XPATH"].Value;
                 if (nodeByte.Attributes["OPERATION"] != null)
-                    addlk = nodeByte.Attributes["OPERATION"].Value;
+                    operation = nodeByte.Attributes["OPERATION"].Value;
                 if (nodeByte.Attributes["LENGTH"] != null)
-                    lenlk = nodeByte.Attributes["LENGTH"].Value;
+                    lengthText = nodeByte.Attributes["LENGTH"].Value;
                 if (nodeByte.Attributes["POS"] != null)
-                    poslk = nodeByte.Attributes["POS"].Value;
+                    posText = nodeByte.Attributes["POS"].Value;
                 if (nodeByte.Attributes["DEFAULT"] != null)
                     defaultValue = nodeByte.Attributes["DEFAULT"].Value;
-                string temp = "";
+                string additionValue = "";
                 byte[] converted = null;
 
 
@@ -662,8 +662,8 @@ namespace WelteRex.ReadWrite
                 if (addition != "")
                 {
 
-                    temp = AdditionalValues.LastChild.SelectSingleNode(string.Format("PARAM[@ID='{0}']", addition)).Attributes["VALUE"].Value;
-                    val += temp;
+                    additionValue = AdditionalValues.LastChild.SelectSingleNode(string.Format("PARAM[@ID='{0}']", addition)).Attributes["VALUE"].Value;
+                    val += additionValue;
                 }
 
                 // Each mask reads a hex value from the input document and shifts it. The results
@@ -675,15 +675,15 @@ namespace WelteRex.ReadWrite
                     foreach (XmlNode nodeMask in nodeByte.SelectNodes("MASKS/MASK"))
                     {
                         maskXpath = nodeMask.Attributes["XPATH"].Value;
-                        string valFromBegging = inDoc.LastChild.SelectSingleNode(maskXpath).Attributes["VALUE"].Value;
+                        string inputValue = inDoc.LastChild.SelectSingleNode(maskXpath).Attributes["VALUE"].Value;
                         byte subVal = 0;
                         if (nodeMask.Attributes["OPERATION"] != null)
                         {
-                            maskLk = nodeMask.Attributes["OPERATION"].Value;
-                            subVal = Memory2HwDataOperation(valFromBegging, maskLk)[0];
+                            maskOperation = nodeMask.Attributes["OPERATION"].Value;
+                            subVal = Memory2HwDataOperation(inputValue, maskOperation)[0];
                         }
                         else
-                            subVal = Convert.ToByte(valFromBegging, 16);
+                            subVal = Convert.ToByte(inputValue, 16);
 
                         int shift = 0;
                         if (nodeMask.Attributes["SHIFT"] != null)
@@ -731,18 +731,18 @@ namespace WelteRex.ReadWrite
                     val = "0" + val;
 
                 int pos;
-                if (poslk == "")
+                if (posText == "")
                     pos = 0;
                 else
-                    pos = int.Parse(poslk);
+                    pos = int.Parse(posText);
 
-                converted = Memory2HwDataOperation(val, addlk);
+                converted = Memory2HwDataOperation(val, operation);
 
                 int length;
-                if (lenlk == "")
+                if (lengthText == "")
                     length = converted.Length;
                 else
-                    length = int.Parse(lenlk);
+                    length = int.Parse(lengthText);
 
                 // A larger LENGTH pads with zero bytes at the end. A smaller LENGTH leaves the
                 // converted bytes at their full size.
