@@ -47,8 +47,8 @@ namespace RallaTro.Desktop
             this.bPropCancel = new System.Windows.Forms.Button();
             this.bPropSave = new System.Windows.Forms.Button();
             this.contextMenuStrip1 = new System.Windows.Forms.ContextMenuStrip(this.components);
-            this.aaaaaToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-            this.bbbbToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.dustReportToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.natronReportToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.sdMain = new System.Windows.Forms.SaveFileDialog();
             this.odMain = new System.Windows.Forms.OpenFileDialog();
             this.tsMain.SuspendLayout();
@@ -392,17 +392,17 @@ namespace RallaTro.Desktop
             this.contextMenuStrip1.Size = new System.Drawing.Size(61, 4);
             this.contextMenuStrip1.Opening += new System.ComponentModel.CancelEventHandler(this.contextMenuStrip1_Opening);
             // 
-            // aaaaaToolStripMenuItem
+            // dustReportToolStripMenuItem
             // 
-            this.aaaaaToolStripMenuItem.Name = "aaaaaToolStripMenuItem";
-            this.aaaaaToolStripMenuItem.Size = new System.Drawing.Size(32, 19);
-            this.aaaaaToolStripMenuItem.Click += new System.EventHandler(this.DUSTClick);
+            this.dustReportToolStripMenuItem.Name = "dustReportToolStripMenuItem";
+            this.dustReportToolStripMenuItem.Size = new System.Drawing.Size(32, 19);
+            this.dustReportToolStripMenuItem.Click += new System.EventHandler(this.DUSTClick);
             // 
-            // bbbbToolStripMenuItem
+            // natronReportToolStripMenuItem
             // 
-            this.bbbbToolStripMenuItem.Name = "bbbbToolStripMenuItem";
-            this.bbbbToolStripMenuItem.Size = new System.Drawing.Size(32, 19);
-            this.bbbbToolStripMenuItem.Click += new System.EventHandler(this.NatronRepClick);
+            this.natronReportToolStripMenuItem.Name = "natronReportToolStripMenuItem";
+            this.natronReportToolStripMenuItem.Size = new System.Drawing.Size(32, 19);
+            this.natronReportToolStripMenuItem.Click += new System.EventHandler(this.NatronRepClick);
             // 
             // sdMain
             // 
@@ -464,8 +464,8 @@ namespace RallaTro.Desktop
         private System.Windows.Forms.Button bPropCancel;
         private System.Windows.Forms.Button bPropSave;
         private System.Windows.Forms.ContextMenuStrip contextMenuStrip1;
-        private System.Windows.Forms.ToolStripMenuItem aaaaaToolStripMenuItem;
-        private System.Windows.Forms.ToolStripMenuItem bbbbToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem dustReportToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem natronReportToolStripMenuItem;
         private System.Windows.Forms.Panel pTable;
         private System.Windows.Forms.TabControl tcProperties;
         private System.Windows.Forms.ToolStripButton bSaveAs;

@@ -811,10 +811,10 @@ namespace RallaTro.Desktop
             for (TreeNode n = tvNetwork.SelectedNode; n != null; n = n.Parent)
                 if (Array.IndexOf(new[] { "IRIS_PANEL", "IRIS8_PANEL", "IRIS4_PANEL" }, ((TTTreeElement)n.Tag).ID) >= 0)
                 {
-                    aaaaaToolStripMenuItem.Text = Language.Translations.Translate("DUSTREPORT");
-                    contextMenuStrip1.Items.Add(aaaaaToolStripMenuItem);
-                    bbbbToolStripMenuItem.Text = Language.Translations.Translate("NATRONREPORT");
-                    contextMenuStrip1.Items.Add(bbbbToolStripMenuItem);
+                    dustReportToolStripMenuItem.Text = Language.Translations.Translate("DUSTREPORT");
+                    contextMenuStrip1.Items.Add(dustReportToolStripMenuItem);
+                    natronReportToolStripMenuItem.Text = Language.Translations.Translate("NATRONREPORT");
+                    contextMenuStrip1.Items.Add(natronReportToolStripMenuItem);
                     break;
                 }
             foreach (XmlNode op in el.GetCustomCommands())
