@@ -107,20 +107,20 @@ namespace RallaTro.Desktop
             }
             catch (Exception e)
             {
-                string errorMsg2 = e.Message;
+                string errorMsg = e.Message;
 
                 if (e.InnerException != null)
                 {
-                    errorMsg2 = e.InnerException.Message;
+                    errorMsg = e.InnerException.Message;
 
 
                     if (e.InnerException is System.Xml.XmlException)
                     {
-                        errorMsg2 += "file: " + (e.InnerException as System.Xml.XmlException).SourceUri;
+                        errorMsg += "file: " + (e.InnerException as System.Xml.XmlException).SourceUri;
                     }
                 }
 
-                MessageBox.Show(errorMsg2, Language.Translations.Translate("INCORRECTFILE"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(errorMsg, Language.Translations.Translate("INCORRECTFILE"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Application.Exit();
                 Environment.Exit(1);
             }
@@ -1177,15 +1177,15 @@ namespace RallaTro.Desktop
                 return;
             }
 
-            Version siteVewrsion = new Version(siteVer);
-            if (!HasNewVer(myVer, siteVewrsion))
+            Version siteVersion = new Version(siteVer);
+            if (!HasNewVer(myVer, siteVersion))
             {
                 if (ShowInfo)
                     MessageBox.Show(Language.Translations.Translate("NONEWVERSION"));
                 return;
             }
 
-            fUpdateInfo fUpdate = new fUpdateInfo(siteVewrsion, myVer);
+            fUpdateInfo fUpdate = new fUpdateInfo(siteVersion, myVer);
 
             if (fUpdate.ShowDialog() != DialogResult.OK)
                 return;
