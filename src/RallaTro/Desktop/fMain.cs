@@ -789,9 +789,8 @@ namespace RallaTro.Desktop
         public void NatronRepClick(object sender, EventArgs e)
         {
             TTTreeElement el = (TTTreeElement)this.tvNetwork.SelectedNode.Tag;
-            Dictionary<string, TTPropertyPage> tabs = Tabs;
             if (el.AllowOperation())
-                el.NatronReportA(tabs);
+                el.NatronReportA(Tabs);
         }
 
         /// <summary>
@@ -833,9 +832,8 @@ namespace RallaTro.Desktop
         public void DUSTClick(object sender, EventArgs e)
         {
             TTTreeElement el = (TTTreeElement)this.tvNetwork.SelectedNode.Tag;
-            Dictionary<string, TTPropertyPage> tabs = Tabs;
             if (el.AllowOperation())
-                el.DustReportA(tabs);
+                el.DustReportA(Tabs);
         }
 
         private void bNew_Click(object sender, EventArgs e)
