@@ -1162,8 +1162,8 @@ namespace RallaTro.Desktop
             {
                 xml.LoadXml(c.DownloadString(siteInfoUrl));
                 XmlNode node = xml.SelectSingleNode("PROSTEUPDATEINFO");
-                siteVer = node.Attributes["VERSION"].Value.ToString();
-                downUrl = node.Attributes["DOWNLOADURL"].Value.ToString();
+                siteVer = node.Attributes["VERSION"].Value;
+                downUrl = node.Attributes["DOWNLOADURL"].Value;
                 var uri = new Uri(downUrl);
                 if (uri.Scheme != "http" && uri.Scheme != "https")
                     throw new Exception();
