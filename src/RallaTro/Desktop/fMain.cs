@@ -129,7 +129,7 @@ namespace RallaTro.Desktop
             if (args.Length != 0)
                 InitialFilename = args[0];
             welcome.Progress(); //Increase the value to 100
-            //added a check for the config in case of updates. We disable the check
+            //the update page is named in the .config file. We disable the check
             //for updates if we don't have a .config file
 
             noUpdate = !File.Exists(Application.ExecutablePath + ".config");
