@@ -205,18 +205,9 @@ namespace RallaTro.Desktop
                 numbCount++;
             }
 
-            List<DustSensor> rtnDustList;
-            rtnDustList = new List<DustSensor>();
-
-
             foreach (TreeNode N in node.Nodes)
             {
-                
-                // Each child's list is appended straight away, so the list assigned at line 189 is
-                // never read.
-                rtnDustList = GetNodeExport(Tabs, N);
-
-                tmpDustList.AddRange(rtnDustList);
+                tmpDustList.AddRange(GetNodeExport(Tabs, N));
             }
 
             return tmpDustList;
