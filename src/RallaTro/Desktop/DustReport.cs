@@ -31,10 +31,10 @@ namespace RallaTro.Desktop
         /// </summary>
         public static List<DustSensor> GetNodeExport(Dictionary<string, TTPropertyPage> Tabs, TreeNode node)
         {
-            List<DustSensor> tmpDustList = new List<DustSensor>();
+            List<DustSensor> dustList = new List<DustSensor>();
 
             TTTreeElement element = (TTTreeElement)node.Tag;
-            if (element == null) return tmpDustList;
+            if (element == null) return dustList;
 
             string loopNumber = "";
             bool isCorrectSensor = false;
@@ -186,31 +186,31 @@ namespace RallaTro.Desktop
                 {
                     sensor.DustSortValue = -1;
                 }
-                int tmp = -1;
+                int dustLevel = -1;
                 // Only a one- or two-character integer becomes the sort key, so "7" gives 7 and
                 // "45" gives 45, while "100", "??", an empty value or anything non-numeric all
                 // give -1 and sort below every real reading.
-                if ((dustVal.Length < 3) && (int.TryParse(dustVal, out tmp)))
+                if ((dustVal.Length < 3) && (int.TryParse(dustVal, out dustLevel)))
                 {
-                    sensor.DustSortValue = tmp;
+                    sensor.DustSortValue = dustLevel;
                 }
                 else
                 {
                     sensor.DustSortValue = -1;
                 }
 
-                tmpDustList.Add(sensor);
+                dustList.Add(sensor);
                 // Increment only after the sensor is added, so numbers follow depth-first tree
                 // order: a sensor is numbered before the sensors below it.
                 numbCount++;
             }
 
-            foreach (TreeNode N in node.Nodes)
+            foreach (TreeNode child in node.Nodes)
             {
-                tmpDustList.AddRange(GetNodeExport(Tabs, N));
+                dustList.AddRange(GetNodeExport(Tabs, child));
             }
 
-            return tmpDustList;
+            return dustList;
         }
 
         /// <summary>
