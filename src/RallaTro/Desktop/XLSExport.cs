@@ -383,7 +383,7 @@ td
 
         /// <summary>
         /// Writes an Excel 2003 XML spreadsheet. Every worksheet that WriteExportXml opens is
-        /// closed with its own w_end before the closing Workbook tag.
+        /// closed with its own worksheetEnd before the closing Workbook tag.
         /// </summary>
         internal static void SaveExport(string file, ExportEntry node)
         {
@@ -451,24 +451,24 @@ td
 		/// </summary>
 		internal static void WriteExportXml(StringBuilder sb, ExportEntry n)
 		{
-			ExportEntry w = n;
+			ExportEntry firstSheet = n;
 
-			ExportEntry zones = null, fire = null;
+			ExportEntry zones = null, firstElement = null;
 
 			foreach (ExportEntry c in n)
 			{
 				if (c.NodeType == ExportNodeType.Element)
 				{
-					fire = c;
+					firstElement = c;
 					break;
 				}
 			}
 
 
-			if (fire != null)
-				w = fire;
+			if (firstElement != null)
+				firstSheet = firstElement;
 
-			sb.Append(xmlRenderWorksheet(w));
+			sb.Append(xmlRenderWorksheet(firstSheet));
 			// The root's own row is written here because WriteExportEntry1 skips level-0 entries.
 			sb.Append(xmlRenderRow(n));
 
@@ -488,12 +488,12 @@ td
                     }
                 }
            
-            if (fire != null)
-                WriteExportEntry1(sb, fire);
+            if (firstElement != null)
+                WriteExportEntry1(sb, firstElement);
 
 
 
-            var w_end= @"</Table>
+            var worksheetEnd= @"</Table>
   <WorksheetOptions xmlns=""urn:schemas-microsoft-com:office:excel"">
    <PageSetup>
     <Header x:Margin=""0.3""/>
@@ -511,30 +511,30 @@ td
    <ProtectScenarios>False</ProtectScenarios>
   </WorksheetOptions>
  </Worksheet>";
-			sb.Append(w_end);
+			sb.Append(worksheetEnd);
 
-			ExportEntry zloops1 = null;
-			// After this loop, zloops1 holds the last child element, which is taken to be the loop
+			ExportEntry loops = null;
+			// After this loop, loops holds the last child element, which is taken to be the loop
 			// list.
 			foreach (ExportEntry c in n)
 			{
-				if (c.NodeType == ExportNodeType.Element && c != fire)
+				if (c.NodeType == ExportNodeType.Element && c != firstElement)
 				{
 					sb.Append(xmlRenderWorksheet(c));
 					WriteExportEntry1(sb, c);
-					sb.Append(w_end);
-                    zloops1 = c;
+					sb.Append(worksheetEnd);
+                    loops = c;
 				}
 			}
 
-			if (Array.Exists(firePanels, e => e == n.Id) && zloops1 != null)
+			if (Array.Exists(firePanels, e => e == n.Id) && loops != null)
 			{
 				// Value is used only as the sheet-name suffix: SheetNameNormalize appends its
 				// first character, "2". This keeps the loop sheet's name distinct from the sheet
 				// already written for the same element.
-				zloops1.Value = "2";
+				loops.Value = "2";
 				// Sheet title numbering, e.g. Index 3 with originalName "LOOPS" gives "5. LOOPS".
-				zloops1.Key = (zloops1.Index + 2) + ". " + zloops1.originalName;
+				loops.Key = (loops.Index + 2) + ". " + loops.originalName;
 				// Must equal the number of cells per row. xmlRenderWorksheet declares 2 columns,
 				// and the lines below add 4 more (6 total) or 7 more when extended (9 total).
 				int columnsCount = 6;
@@ -542,7 +542,7 @@ td
 				{
 					columnsCount = 9;
 				}
-                sb.Append(xmlRenderWorksheet(zloops1, columnsCount));
+                sb.Append(xmlRenderWorksheet(loops, columnsCount));
                 sb.Append(@"<Column />");
                 sb.Append(@"<Column ss:Width=""165""/>");
                 sb.Append(@"<Column ss:Width=""165""/>");
@@ -556,8 +556,8 @@ td
                     sb.Append(@"<Column ss:Width=""165""/>");
                     sb.Append(@"<Column ss:Width=""165""/>");
                 }
-                reWriteLoops(sb, zloops1, extended, zones);
-                sb.Append(w_end);
+                reWriteLoops(sb, loops, extended, zones);
+                sb.Append(worksheetEnd);
             }
 		}
 
@@ -998,7 +998,7 @@ td
 
         /// <summary>
         /// Opens a Worksheet and Table and declares the first two column widths. The caller writes
-        /// the rows and must close the sheet with w_end. columnsCount must cover every cell written
+        /// the rows and must close the sheet with worksheetEnd. columnsCount must cover every cell written
         /// in a row.
         /// </summary>
         private static string xmlRenderWorksheet(ExportEntry n, int columnsCount)
