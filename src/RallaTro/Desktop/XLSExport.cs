@@ -17,7 +17,7 @@ namespace RallaTro.Desktop
 		/// Panels listed here get the extended loop sheet, which has nine columns instead of six
 		/// and adds zonal address, zone name and dust level.
 		/// </summary>
-		private static readonly string[] firePanels1 = { "IRIS8_PANEL", "IRIS4_PANEL" };
+		private static readonly string[] extendedLoopPanels = { "IRIS8_PANEL", "IRIS4_PANEL" };
         private static readonly string[] firePanels = { "IRIS_PANEL", "IRIS8_PANEL", "IRIS4_PANEL", "SIMPO_PANEL" };
         private static readonly string[] firePanelZones = { "IRIS8_ZONES", "IRIS4_ZONES" };
         /// <summary>
@@ -474,7 +474,7 @@ td
 
 			// Only these panels have a zones element and the extra loop columns. zones stays null
 			// otherwise.
-			bool extended = Array.Exists(firePanels1, e => e == n.Id);
+			bool extended = Array.Exists(extendedLoopPanels, e => e == n.Id);
 
 			foreach (ExportEntry c in n)
                 {
