@@ -469,7 +469,7 @@ td
 				firstSheet = firstElement;
 
 			sb.Append(xmlRenderWorksheet(firstSheet));
-			// The root's own row is written here because WriteExportEntry1 skips level-0 entries.
+			// The root's own row is written here because WriteExportEntryXml skips level-0 entries.
 			sb.Append(xmlRenderRow(n));
 
 			// Only these panels have a zones element and the extra loop columns. zones stays null
@@ -480,7 +480,7 @@ td
                 {
                     if (c.NodeType == ExportNodeType.Property)
                     {
-                        WriteExportEntry1(sb, c);
+                        WriteExportEntryXml(sb, c);
                     }
 					if(extended && zonesNode(c))
 					{
@@ -489,7 +489,7 @@ td
                 }
            
             if (firstElement != null)
-                WriteExportEntry1(sb, firstElement);
+                WriteExportEntryXml(sb, firstElement);
 
 
 
@@ -521,7 +521,7 @@ td
 				if (c.NodeType == ExportNodeType.Element && c != firstElement)
 				{
 					sb.Append(xmlRenderWorksheet(c));
-					WriteExportEntry1(sb, c);
+					WriteExportEntryXml(sb, c);
 					sb.Append(worksheetEnd);
                     loops = c;
 				}
@@ -575,7 +575,7 @@ td
         /// Same row rules as WriteExportEntry, but as spreadsheet XML. The indent uses the numeric
         /// entity &amp;#160; because XML has no named &amp;nbsp; entity.
         /// </summary>
-        internal static void WriteExportEntry1(StringBuilder sb, ExportEntry n)
+        internal static void WriteExportEntryXml(StringBuilder sb, ExportEntry n)
 		{
 			if (n.Level != 0)
 			{
@@ -613,7 +613,7 @@ td
 
 			foreach (var c in n)
 			{
-				WriteExportEntry1(sb, c);
+				WriteExportEntryXml(sb, c);
 			}
 		}
 
@@ -1022,7 +1022,7 @@ td
 
 		/// <summary>
 		/// Writes a two-cell row for the entry regardless of its export flags. It is used for the
-		/// root, whose row WriteExportEntry1 would skip.
+		/// root, whose row WriteExportEntryXml would skip.
 		/// </summary>
 		private static string xmlRenderRow(ExportEntry n)
         {
