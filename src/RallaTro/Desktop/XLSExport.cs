@@ -21,10 +21,10 @@ namespace RallaTro.Desktop
         private static readonly string[] firePanels = { "IRIS_PANEL", "IRIS8_PANEL", "IRIS4_PANEL", "SIMPO_PANEL" };
         private static readonly string[] firePanelZones = { "IRIS8_ZONES", "IRIS4_ZONES" };
         /// <summary>
-        /// Matched as upper-case prefixes of an element ID in scipTheseElements. Matching elements
+        /// Matched as upper-case prefixes of an element ID in skipTheseElements. Matching elements
         /// get no row on the loop sheet, but their descendants are still visited.
         /// </summary>
-        private static readonly string[] scipElements = { "IRIS8_TTELOOP", "IRIS8_TTENONE", "NO_LOOP", "IRIS8_LOOP", "IRIS8_SENSORS", "IRIS8_MODULES", "IRIS8_SNONE", "IRIS8_MNONE", "IRIS4_TTELOOP", "IRIS4_TTENONE", "IRIS4_LOOP", "IRIS4_SENSORS", "IRIS4_MODULES", "IRIS4_SNONE", "IRIS4_MNONE", "IRIS_TTELOOP", "IRIS_TTENONE", "IRIS_LOOP", "IRIS_SENSORS", "IRIS_MODULES", "IRIS_SNONE", "IRIS_MNONE", "SIMPO_TTELOOP", "SIMPO_TTENONE", "SIMPO_NO_LOOP" };
+        private static readonly string[] skipElements = { "IRIS8_TTELOOP", "IRIS8_TTENONE", "NO_LOOP", "IRIS8_LOOP", "IRIS8_SENSORS", "IRIS8_MODULES", "IRIS8_SNONE", "IRIS8_MNONE", "IRIS4_TTELOOP", "IRIS4_TTENONE", "IRIS4_LOOP", "IRIS4_SENSORS", "IRIS4_MODULES", "IRIS4_SNONE", "IRIS4_MNONE", "IRIS_TTELOOP", "IRIS_TTENONE", "IRIS_LOOP", "IRIS_SENSORS", "IRIS_MODULES", "IRIS_SNONE", "IRIS_MNONE", "SIMPO_TTELOOP", "SIMPO_TTENONE", "SIMPO_NO_LOOP" };
 
 		/// <summary>
 		/// A node of the export tree that is also the list of its own children. Elements and
@@ -766,7 +766,7 @@ td
             // Loop numbers are shown 1-based, so Index 0 is written as "1".
             string num = (loopNumb + 1).ToString();
 
-            if (!scipTheseElements(n.Id) && n.NodeType == ExportNodeType.Element)
+            if (!skipTheseElements(n.Id) && n.NodeType == ExportNodeType.Element)
             {
                 var data = getLoopSensorData(n, extended, zones);
                 sb.Append(@"<Row ss:Height=""12.75"" ss:StyleID=""s17"">");
@@ -953,9 +953,9 @@ td
             return string.Empty;
         }
 
-        private static bool scipTheseElements(string p)
+        private static bool skipTheseElements(string p)
         {
-            foreach (string s in scipElements)
+            foreach (string s in skipElements)
             {
                 // The ID is upper-cased before the match, and the list entries are already upper
                 // case, so the match ignores case.
