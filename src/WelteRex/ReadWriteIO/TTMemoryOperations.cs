@@ -529,7 +529,7 @@ namespace WelteRex.ReadWriteIO
                             tempData = Convert.ToByte(tempData << shift);
                         }
                     }
-                    byte[] arrS = { (byte)tempData };
+                    byte[] arrS = { tempData };
                     valueAttr.Value = Hw2MemoryDataOperation(arrS, 0, 1, operation, inc);
                 }
                 else if (savedKey != "")
