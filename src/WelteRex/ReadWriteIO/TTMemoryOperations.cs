@@ -48,10 +48,10 @@ namespace WelteRex.ReadWriteIO
             SavedResponses = new Dictionary<string, byte[]>();
 
             DynamicLoaderBits ldr = new DynamicLoaderBits(deviceClass);
-            Assembly dA = Assembly.Load(ldr.ClassName);
+            Assembly deviceAssembly = Assembly.Load(ldr.ClassName);
 
             // The loaded device type must have a constructor that takes the base path string.
-            device = (TTDevice)Activator.CreateInstance(dA.GetType(ldr.ClassName),
+            device = (TTDevice)Activator.CreateInstance(deviceAssembly.GetType(ldr.ClassName),
                 new object[] { basePath });
 
             readConfig = rconfig;
@@ -231,8 +231,8 @@ namespace WelteRex.ReadWriteIO
             // before any attempt, so every retry sends the same extended command.
             if (validationAdditionValue != "")
             {
-                string additiontalValue = AdditionalValues.LastChild.SelectSingleNode(String.Format("PARAM[@ID='{0}']", validationAdditionValue)).Attributes["VALUE"].Value;
-                commandArgument = AddArrays(commandArgument, Memory2HwDataOperation(additiontalValue, additionOperation));
+                string additionalValue = AdditionalValues.LastChild.SelectSingleNode(String.Format("PARAM[@ID='{0}']", validationAdditionValue)).Attributes["VALUE"].Value;
+                commandArgument = AddArrays(commandArgument, Memory2HwDataOperation(additionalValue, additionOperation));
             }
 
             byte[] result = null;
@@ -296,8 +296,8 @@ namespace WelteRex.ReadWriteIO
 
         private void ProcessPreOperations(Operation op, bool handleVersions)
         {
-            XmlDocument s = GetRightConfig(op);
-            foreach (object obj in s.LastChild.SelectNodes("PREOPERATIONS/OPERATION"))
+            XmlDocument config = GetRightConfig(op);
+            foreach (object obj in config.LastChild.SelectNodes("PREOPERATIONS/OPERATION"))
             {
                 foreach (XmlNode nodeCmd in (obj as XmlNode).SelectNodes("COMMANDS/COMMAND"))
                 {
@@ -318,7 +318,7 @@ namespace WelteRex.ReadWriteIO
                 }
             }
 
-            XmlNode versionNode = s.LastChild.SelectSingleNode("PREOPERATIONS/VERSIONING");
+            XmlNode versionNode = config.LastChild.SelectSingleNode("PREOPERATIONS/VERSIONING");
             if (versionNode != null)
             {
                 // Handle supported versions
@@ -340,9 +340,9 @@ namespace WelteRex.ReadWriteIO
                         // Replaces the whole root of the cached config with the version-specific
                         // file. Later calls that use this Operation's config see the replaced
                         // document.
-                        XmlNode deviceConfigNode = s.LastChild;
-                        XmlNode deviceCustomConfigNode = s.ImportNode(xdoc.LastChild, true);
-                        s.ReplaceChild(deviceCustomConfigNode, deviceConfigNode);
+                        XmlNode deviceConfigNode = config.LastChild;
+                        XmlNode deviceCustomConfigNode = config.ImportNode(xdoc.LastChild, true);
+                        config.ReplaceChild(deviceCustomConfigNode, deviceConfigNode);
                         break;
                     }
                 }
@@ -773,19 +773,19 @@ namespace WelteRex.ReadWriteIO
 
                 if (nodeByte.SelectSingleNode("MASKS/MASK") != null)
                 {
-                    byte val1 = 0;
+                    byte maskedValue = 0;
                     foreach (XmlNode childMaskNode in nodeByte.SelectNodes("MASKS/MASK"))
                     {
-                        string xpath1 = childMaskNode.Attributes["XPATH"].Value;
-                        string val2 = inDoc.LastChild.SelectSingleNode(xpath1).Attributes["VALUE"].Value;
+                        string maskXPath = childMaskNode.Attributes["XPATH"].Value;
+                        string maskValue = inDoc.LastChild.SelectSingleNode(maskXPath).Attributes["VALUE"].Value;
                         byte tbyte = 0;
                         if (childMaskNode.Attributes["OPERATION"] != null)
                         {
-                            tbyte = Memory2HwDataOperation(val2, childMaskNode.Attributes["OPERATION"].Value)[0];
+                            tbyte = Memory2HwDataOperation(maskValue, childMaskNode.Attributes["OPERATION"].Value)[0];
                         }
                         else
                         {
-                            tbyte = Convert.ToByte(val2, 16);
+                            tbyte = Convert.ToByte(maskValue, 16);
                         }
 
                         int shift = 0;
@@ -804,9 +804,9 @@ namespace WelteRex.ReadWriteIO
                         }
                         // Mask contributions are added, not ORed. Overlapping bit fields carry
                         // into each other and wrap at 256.
-                        val1 = (byte)(val1 + tbyte);
+                        maskedValue = (byte)(maskedValue + tbyte);
                     }
-                    val = val1.ToString("x2");
+                    val = maskedValue.ToString("x2");
                 }
                 else if (val == "")
                 {
