@@ -545,7 +545,7 @@ namespace WelteRex.ReadWriteIO
             }
         }
 
-        private bool CondtionOk(XmlNode node)
+        private bool ConditionOk(XmlNode node)
         {
             if (node.Attributes["CONDITIONBYTE"] == null)
             {
@@ -563,7 +563,7 @@ namespace WelteRex.ReadWriteIO
             return (devValue.ToUpper() == condValue.ToUpper());
         }
 
-        private XmlNode GetSubElelemnts(XmlNode srcRoot, XmlDocument destDoc, XmlNode destNode)
+        private XmlNode GetSubElements(XmlNode srcRoot, XmlDocument destDoc, XmlNode destNode)
         {
             XmlNode destEleNode = destDoc.CreateNode(XmlNodeType.Element, "ELEMENTS", null);
             if (destNode != null)
@@ -573,14 +573,14 @@ namespace WelteRex.ReadWriteIO
 
             // A failed condition on the container still returns an empty ELEMENTS node, which is
             // already attached to the parent when one is given.
-            if (!CondtionOk(srcRoot))
+            if (!ConditionOk(srcRoot))
             {
                 return destEleNode;
             }
 
             foreach (XmlNode srcEleNode in srcRoot.SelectNodes("ELEMENT"))
             {
-                if (!CondtionOk(srcEleNode))
+                if (!ConditionOk(srcEleNode))
                 {
                     continue;
                 }
@@ -635,7 +635,7 @@ namespace WelteRex.ReadWriteIO
                 XmlNode srcChildEleNode = srcEleNode.SelectSingleNode("ELEMENTS");
                 if (srcChildEleNode != null)
                 {
-                    destChildEleNode.AppendChild(GetSubElelemnts(srcChildEleNode, destDoc, destChildEleNode));
+                    destChildEleNode.AppendChild(GetSubElements(srcChildEleNode, destDoc, destChildEleNode));
                 }
             }
 
@@ -683,7 +683,7 @@ namespace WelteRex.ReadWriteIO
             // version-specific config that was swapped in.
             device.InitBases(readConfig);
             XmlDocument result = new XmlDocument();
-            result.AppendChild(GetSubElelemnts(readConfig.LastChild.SelectSingleNode("ELEMENTS"), result, null));
+            result.AppendChild(GetSubElements(readConfig.LastChild.SelectSingleNode("ELEMENTS"), result, null));
             ProcessPostOperations(Operation.Download);
 
             return result;
