@@ -17,14 +17,14 @@ namespace RallaTro.Desktop
 		/// Panels listed here get the extended loop sheet, which has nine columns instead of six
 		/// and adds zonal address, zone name and dust level.
 		/// </summary>
-		private static readonly string[] firePanels1 = { "IRIS8_PANEL", "IRIS4_PANEL" };
+		private static readonly string[] extendedLoopPanels = { "IRIS8_PANEL", "IRIS4_PANEL" };
         private static readonly string[] firePanels = { "IRIS_PANEL", "IRIS8_PANEL", "IRIS4_PANEL", "SIMPO_PANEL" };
         private static readonly string[] firePanelZones = { "IRIS8_ZONES", "IRIS4_ZONES" };
         /// <summary>
-        /// Matched as upper-case prefixes of an element ID in scipTheseElements. Matching elements
+        /// Matched as upper-case prefixes of an element ID in skipTheseElements. Matching elements
         /// get no row on the loop sheet, but their descendants are still visited.
         /// </summary>
-        private static readonly string[] scipElements = { "IRIS8_TTELOOP", "IRIS8_TTENONE", "NO_LOOP", "IRIS8_LOOP", "IRIS8_SENSORS", "IRIS8_MODULES", "IRIS8_SNONE", "IRIS8_MNONE", "IRIS4_TTELOOP", "IRIS4_TTENONE", "IRIS4_LOOP", "IRIS4_SENSORS", "IRIS4_MODULES", "IRIS4_SNONE", "IRIS4_MNONE", "IRIS_TTELOOP", "IRIS_TTENONE", "IRIS_LOOP", "IRIS_SENSORS", "IRIS_MODULES", "IRIS_SNONE", "IRIS_MNONE", "SIMPO_TTELOOP", "SIMPO_TTENONE", "SIMPO_NO_LOOP" };
+        private static readonly string[] skipElements = { "IRIS8_TTELOOP", "IRIS8_TTENONE", "NO_LOOP", "IRIS8_LOOP", "IRIS8_SENSORS", "IRIS8_MODULES", "IRIS8_SNONE", "IRIS8_MNONE", "IRIS4_TTELOOP", "IRIS4_TTENONE", "IRIS4_LOOP", "IRIS4_SENSORS", "IRIS4_MODULES", "IRIS4_SNONE", "IRIS4_MNONE", "IRIS_TTELOOP", "IRIS_TTENONE", "IRIS_LOOP", "IRIS_SENSORS", "IRIS_MODULES", "IRIS_SNONE", "IRIS_MNONE", "SIMPO_TTELOOP", "SIMPO_TTENONE", "SIMPO_NO_LOOP" };
 
 		/// <summary>
 		/// A node of the export tree that is also the list of its own children. Elements and
@@ -383,7 +383,7 @@ td
 
         /// <summary>
         /// Writes an Excel 2003 XML spreadsheet. Every worksheet that WriteExportXml opens is
-        /// closed with its own w_end before the closing Workbook tag.
+        /// closed with its own worksheetEnd before the closing Workbook tag.
         /// </summary>
         internal static void SaveExport(string file, ExportEntry node)
         {
@@ -451,36 +451,36 @@ td
 		/// </summary>
 		internal static void WriteExportXml(StringBuilder sb, ExportEntry n)
 		{
-			ExportEntry w = n;
+			ExportEntry firstSheet = n;
 
-			ExportEntry zones = null, fire = null;
+			ExportEntry zones = null, firstElement = null;
 
 			foreach (ExportEntry c in n)
 			{
 				if (c.NodeType == ExportNodeType.Element)
 				{
-					fire = c;
+					firstElement = c;
 					break;
 				}
 			}
 
 
-			if (fire != null)
-				w = fire;
+			if (firstElement != null)
+				firstSheet = firstElement;
 
-			sb.Append(xmlRenderWorksheet(w));
-			// The root's own row is written here because WriteExportEntry1 skips level-0 entries.
+			sb.Append(xmlRenderWorksheet(firstSheet));
+			// The root's own row is written here because WriteExportEntryXml skips level-0 entries.
 			sb.Append(xmlRenderRow(n));
 
 			// Only these panels have a zones element and the extra loop columns. zones stays null
 			// otherwise.
-			bool extended = Array.Exists(firePanels1, e => e == n.Id);
+			bool extended = Array.Exists(extendedLoopPanels, e => e == n.Id);
 
 			foreach (ExportEntry c in n)
                 {
                     if (c.NodeType == ExportNodeType.Property)
                     {
-                        WriteExportEntry1(sb, c);
+                        WriteExportEntryXml(sb, c);
                     }
 					if(extended && zonesNode(c))
 					{
@@ -488,12 +488,12 @@ td
                     }
                 }
            
-            if (fire != null)
-                WriteExportEntry1(sb, fire);
+            if (firstElement != null)
+                WriteExportEntryXml(sb, firstElement);
 
 
 
-            var w_end= @"</Table>
+            var worksheetEnd= @"</Table>
   <WorksheetOptions xmlns=""urn:schemas-microsoft-com:office:excel"">
    <PageSetup>
     <Header x:Margin=""0.3""/>
@@ -511,30 +511,30 @@ td
    <ProtectScenarios>False</ProtectScenarios>
   </WorksheetOptions>
  </Worksheet>";
-			sb.Append(w_end);
+			sb.Append(worksheetEnd);
 
-			ExportEntry zloops1 = null;
-			// After this loop, zloops1 holds the last child element, which is taken to be the loop
+			ExportEntry loops = null;
+			// After this loop, loops holds the last child element, which is taken to be the loop
 			// list.
 			foreach (ExportEntry c in n)
 			{
-				if (c.NodeType == ExportNodeType.Element && c != fire)
+				if (c.NodeType == ExportNodeType.Element && c != firstElement)
 				{
 					sb.Append(xmlRenderWorksheet(c));
-					WriteExportEntry1(sb, c);
-					sb.Append(w_end);
-                    zloops1 = c;
+					WriteExportEntryXml(sb, c);
+					sb.Append(worksheetEnd);
+                    loops = c;
 				}
 			}
 
-			if (Array.Exists(firePanels, e => e == n.Id) && zloops1 != null)
+			if (Array.Exists(firePanels, e => e == n.Id) && loops != null)
 			{
 				// Value is used only as the sheet-name suffix: SheetNameNormalize appends its
 				// first character, "2". This keeps the loop sheet's name distinct from the sheet
 				// already written for the same element.
-				zloops1.Value = "2";
+				loops.Value = "2";
 				// Sheet title numbering, e.g. Index 3 with originalName "LOOPS" gives "5. LOOPS".
-				zloops1.Key = (zloops1.Index + 2) + ". " + zloops1.originalName;
+				loops.Key = (loops.Index + 2) + ". " + loops.originalName;
 				// Must equal the number of cells per row. xmlRenderWorksheet declares 2 columns,
 				// and the lines below add 4 more (6 total) or 7 more when extended (9 total).
 				int columnsCount = 6;
@@ -542,7 +542,7 @@ td
 				{
 					columnsCount = 9;
 				}
-                sb.Append(xmlRenderWorksheet(zloops1, columnsCount));
+                sb.Append(xmlRenderWorksheet(loops, columnsCount));
                 sb.Append(@"<Column />");
                 sb.Append(@"<Column ss:Width=""165""/>");
                 sb.Append(@"<Column ss:Width=""165""/>");
@@ -556,8 +556,8 @@ td
                     sb.Append(@"<Column ss:Width=""165""/>");
                     sb.Append(@"<Column ss:Width=""165""/>");
                 }
-                reWriteLoops(sb, zloops1, extended, zones);
-                sb.Append(w_end);
+                reWriteLoops(sb, loops, extended, zones);
+                sb.Append(worksheetEnd);
             }
 		}
 
@@ -575,7 +575,7 @@ td
         /// Same row rules as WriteExportEntry, but as spreadsheet XML. The indent uses the numeric
         /// entity &amp;#160; because XML has no named &amp;nbsp; entity.
         /// </summary>
-        internal static void WriteExportEntry1(StringBuilder sb, ExportEntry n)
+        internal static void WriteExportEntryXml(StringBuilder sb, ExportEntry n)
 		{
 			if (n.Level != 0)
 			{
@@ -613,7 +613,7 @@ td
 
 			foreach (var c in n)
 			{
-				WriteExportEntry1(sb, c);
+				WriteExportEntryXml(sb, c);
 			}
 		}
 
@@ -766,7 +766,7 @@ td
             // Loop numbers are shown 1-based, so Index 0 is written as "1".
             string num = (loopNumb + 1).ToString();
 
-            if (!scipTheseElements(n.Id) && n.NodeType == ExportNodeType.Element)
+            if (!skipTheseElements(n.Id) && n.NodeType == ExportNodeType.Element)
             {
                 var data = getLoopSensorData(n, extended, zones);
                 sb.Append(@"<Row ss:Height=""12.75"" ss:StyleID=""s17"">");
@@ -953,9 +953,9 @@ td
             return string.Empty;
         }
 
-        private static bool scipTheseElements(string p)
+        private static bool skipTheseElements(string p)
         {
-            foreach (string s in scipElements)
+            foreach (string s in skipElements)
             {
                 // The ID is upper-cased before the match, and the list entries are already upper
                 // case, so the match ignores case.
@@ -998,7 +998,7 @@ td
 
         /// <summary>
         /// Opens a Worksheet and Table and declares the first two column widths. The caller writes
-        /// the rows and must close the sheet with w_end. columnsCount must cover every cell written
+        /// the rows and must close the sheet with worksheetEnd. columnsCount must cover every cell written
         /// in a row.
         /// </summary>
         private static string xmlRenderWorksheet(ExportEntry n, int columnsCount)
@@ -1022,7 +1022,7 @@ td
 
 		/// <summary>
 		/// Writes a two-cell row for the entry regardless of its export flags. It is used for the
-		/// root, whose row WriteExportEntry1 would skip.
+		/// root, whose row WriteExportEntryXml would skip.
 		/// </summary>
 		private static string xmlRenderRow(ExportEntry n)
         {

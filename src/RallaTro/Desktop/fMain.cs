@@ -107,20 +107,20 @@ namespace RallaTro.Desktop
             }
             catch (Exception e)
             {
-                string errorMsg2 = e.Message;
+                string errorMsg = e.Message;
 
                 if (e.InnerException != null)
                 {
-                    errorMsg2 = e.InnerException.Message;
+                    errorMsg = e.InnerException.Message;
 
 
                     if (e.InnerException is System.Xml.XmlException)
                     {
-                        errorMsg2 += "file: " + (e.InnerException as System.Xml.XmlException).SourceUri;
+                        errorMsg += "file: " + (e.InnerException as System.Xml.XmlException).SourceUri;
                     }
                 }
 
-                MessageBox.Show(errorMsg2, Language.Translations.Translate("INCORRECTFILE"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(errorMsg, Language.Translations.Translate("INCORRECTFILE"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Application.Exit();
                 Environment.Exit(1);
             }
@@ -129,7 +129,7 @@ namespace RallaTro.Desktop
             if (args.Length != 0)
                 InitialFilename = args[0];
             welcome.Progress(); //Increase the value to 100
-            //added a check for the config in case of updates. We disable the check
+            //the update page is named in the .config file. We disable the check
             //for updates if we don't have a .config file
 
             noUpdate = !File.Exists(Application.ExecutablePath + ".config");
@@ -789,9 +789,8 @@ namespace RallaTro.Desktop
         public void NatronRepClick(object sender, EventArgs e)
         {
             TTTreeElement el = (TTTreeElement)this.tvNetwork.SelectedNode.Tag;
-            Dictionary<string, TTPropertyPage> tabs = Tabs;
             if (el.AllowOperation())
-                el.NatronReportA(tabs);
+                el.NatronReportA(Tabs);
         }
 
         /// <summary>
@@ -811,10 +810,10 @@ namespace RallaTro.Desktop
             for (TreeNode n = tvNetwork.SelectedNode; n != null; n = n.Parent)
                 if (Array.IndexOf(new[] { "IRIS_PANEL", "IRIS8_PANEL", "IRIS4_PANEL" }, ((TTTreeElement)n.Tag).ID) >= 0)
                 {
-                    aaaaaToolStripMenuItem.Text = Language.Translations.Translate("DUSTREPORT");
-                    contextMenuStrip1.Items.Add(aaaaaToolStripMenuItem);
-                    bbbbToolStripMenuItem.Text = Language.Translations.Translate("NATRONREPORT");
-                    contextMenuStrip1.Items.Add(bbbbToolStripMenuItem);
+                    dustReportToolStripMenuItem.Text = Language.Translations.Translate("DUSTREPORT");
+                    contextMenuStrip1.Items.Add(dustReportToolStripMenuItem);
+                    natronReportToolStripMenuItem.Text = Language.Translations.Translate("NATRONREPORT");
+                    contextMenuStrip1.Items.Add(natronReportToolStripMenuItem);
                     break;
                 }
             foreach (XmlNode op in el.GetCustomCommands())
@@ -833,9 +832,8 @@ namespace RallaTro.Desktop
         public void DUSTClick(object sender, EventArgs e)
         {
             TTTreeElement el = (TTTreeElement)this.tvNetwork.SelectedNode.Tag;
-            Dictionary<string, TTPropertyPage> tabs = Tabs;
             if (el.AllowOperation())
-                el.DustReportA(tabs);
+                el.DustReportA(Tabs);
         }
 
         private void bNew_Click(object sender, EventArgs e)
@@ -1164,8 +1162,8 @@ namespace RallaTro.Desktop
             {
                 xml.LoadXml(c.DownloadString(siteInfoUrl));
                 XmlNode node = xml.SelectSingleNode("PROSTEUPDATEINFO");
-                siteVer = node.Attributes["VERSION"].Value.ToString();
-                downUrl = node.Attributes["DOWNLOADURL"].Value.ToString();
+                siteVer = node.Attributes["VERSION"].Value;
+                downUrl = node.Attributes["DOWNLOADURL"].Value;
                 var uri = new Uri(downUrl);
                 if (uri.Scheme != "http" && uri.Scheme != "https")
                     throw new Exception();
@@ -1177,15 +1175,15 @@ namespace RallaTro.Desktop
                 return;
             }
 
-            Version siteVewrsion = new Version(siteVer);
-            if (!HasNewVer(myVer, siteVewrsion))
+            Version siteVersion = new Version(siteVer);
+            if (!HasNewVer(myVer, siteVersion))
             {
                 if (ShowInfo)
                     MessageBox.Show(Language.Translations.Translate("NONEWVERSION"));
                 return;
             }
 
-            fUpdateInfo fUpdate = new fUpdateInfo(siteVewrsion, myVer);
+            fUpdateInfo fUpdate = new fUpdateInfo(siteVersion, myVer);
 
             if (fUpdate.ShowDialog() != DialogResult.OK)
                 return;
