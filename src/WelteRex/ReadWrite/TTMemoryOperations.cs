@@ -479,7 +479,7 @@ namespace WelteRex.ReadWrite
         /// An element is skipped unless the saved bytes at CONDITIONBYTE match CONDITIONVALUE. The
         /// comparison ignores case. Elements without CONDITIONBYTE always pass.
         /// </summary>
-        private bool CondtionOk(XmlNode node)
+        private bool ConditionOk(XmlNode node)
         {
             if (node.Attributes["CONDITIONBYTE"] == null)
                 return true;
@@ -494,7 +494,7 @@ namespace WelteRex.ReadWrite
         /// from its own commands. At the top level (destNode null), the element itself is the node
         /// returned and it carries the config's XMLVERSION.
         /// </summary>
-        private XmlNode GetSubElelemnts(XmlNode srcRoot, XmlDocument destDoc, XmlNode destNode)
+        private XmlNode GetSubElements(XmlNode srcRoot, XmlDocument destDoc, XmlNode destNode)
         {
             XmlNode eles = destDoc.CreateNode(XmlNodeType.Element, "ELEMENTS", null);
             if (destNode != null)
@@ -502,7 +502,7 @@ namespace WelteRex.ReadWrite
             foreach (XmlNode nodeX in srcRoot.SelectNodes("ELEMENT"))
             {
 
-                if (!CondtionOk(nodeX))
+                if (!ConditionOk(nodeX))
                     continue;
 
                 XmlNode nodeY = destDoc.CreateNode(XmlNodeType.Element, "ELEMENT", null);
@@ -538,7 +538,7 @@ namespace WelteRex.ReadWrite
                 // The child ELEMENTS node is already appended inside the recursive call. Appending
                 // it again only moves it to the last position under nodeY.
                 if (children != null)
-                    nodeY.AppendChild(GetSubElelemnts(children, destDoc, nodeY));
+                    nodeY.AppendChild(GetSubElements(children, destDoc, nodeY));
 
             }
 
@@ -584,7 +584,7 @@ namespace WelteRex.ReadWrite
             device.InitBases(readConfig);
 
             XmlDocument retDoc = new XmlDocument();
-            retDoc.AppendChild(GetSubElelemnts(readConfig.LastChild.SelectSingleNode("ELEMENTS"), retDoc, null));
+            retDoc.AppendChild(GetSubElements(readConfig.LastChild.SelectSingleNode("ELEMENTS"), retDoc, null));
             ProcessPostOperations(Operation.Download);
             return retDoc;
         }
