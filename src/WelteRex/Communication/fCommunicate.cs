@@ -552,7 +552,7 @@ namespace WelteRex.Communication
             pbProcess.Visible = true;
             CommunicationData data = new CommunicationData();
             commWorker = new Communication();
-            commWorker.memOp = (IMemoryOperations)this.memOp;
+            commWorker.memOp = this.memOp;
 
             data.DeviceClass = DeviceClass;
             data.LogXml = LogXml;
