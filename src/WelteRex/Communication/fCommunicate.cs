@@ -279,10 +279,10 @@ namespace WelteRex.Communication
                 XmlNode node = doc.SelectSingleNode("/ELEMENTS/ELEMENT[@ID='HOST']");
                 if (node != null)
                 {
-                    XmlAttribute hostVAlue = node.Attributes["VALUE"];
-                    if (hostVAlue != null)
+                    XmlAttribute hostValue = node.Attributes["VALUE"];
+                    if (hostValue != null)
                     {
-                        this.ipTHost.Text = hostVAlue.Value;
+                        this.ipTHost.Text = hostValue.Value;
                     }
                 }
 
@@ -710,10 +710,10 @@ namespace WelteRex.Communication
         bool checkParams(Operation op, String prms)
         {
             Int32 itemsToOperator = 0;
-            XmlDocument _reg = new XmlDocument();
-            _reg.LoadXml(prms);
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(prms);
             // Only direct PARAM children of the root element are counted.
-            foreach (XmlNode _node in _reg.LastChild.SelectNodes("PARAM"))
+            foreach (XmlNode _node in doc.LastChild.SelectNodes("PARAM"))
             {
                 if ((op == Operation.Download) && (_node.Attributes["SHOWONREAD"] != null))
                 {
@@ -826,42 +826,42 @@ namespace WelteRex.Communication
                 var doSaveRestoreBaudrate = ExcludedFromSaving == null
                     || !ExcludedFromSaving.Where(x => x == "BAUDRATE").Contains("BAUDRATE");
 
-                InterfaceData m_instance = InterfaceData.Instances[DeviceName];
+                InterfaceData instance = InterfaceData.Instances[DeviceName];
 
                 // The saved tab is matched by Tag. If that medium's tab has since been removed, no
                 // page matches and the current selection stays.
                 foreach (TabPage page in tcComm.TabPages)
                 {
-                    if ((int)page.Tag == m_instance.SelectedTabIndex)
+                    if ((int)page.Tag == instance.SelectedTabIndex)
                     {
                         tcComm.SelectedTab = page;
                         break;
                     }
                 }
 
-                try { ddlRSComPort.Text = m_instance.ddlRSComPort_Text; }
+                try { ddlRSComPort.Text = instance.ddlRSComPort_Text; }
                 catch { }
                 // SelectedIndex may be -1 if nothing was selected when saved. An out-of-range
                 // index throws, and the outer catch then skips every field after it.
-                ddlRSParity.SelectedIndex = m_instance.ddlRSParity_SelectedIndex;
+                ddlRSParity.SelectedIndex = instance.ddlRSParity_SelectedIndex;
                 if (doSaveRestoreBaudrate)
-                    ddlRSBaudRate.SelectedIndex = m_instance.ddlRSBaudRate_SelectedIndex;
-                ddlRSStopBits.SelectedIndex = m_instance.ddlRSStopBits_SelectedIndex;
-                nuRSDatabits.Value = m_instance.nuRSDatabits_Value;
+                    ddlRSBaudRate.SelectedIndex = instance.ddlRSBaudRate_SelectedIndex;
+                ddlRSStopBits.SelectedIndex = instance.ddlRSStopBits_SelectedIndex;
+                nuRSDatabits.Value = instance.nuRSDatabits_Value;
 
-                try { ddlMComPort.Text = m_instance.ddlMComPort_Text; }
+                try { ddlMComPort.Text = instance.ddlMComPort_Text; }
                 catch { }
-                ddlMParity.SelectedIndex = m_instance.ddlMParity_SelectedIndex;
+                ddlMParity.SelectedIndex = instance.ddlMParity_SelectedIndex;
                 if (doSaveRestoreBaudrate)
-                    ddlMBaudRate.SelectedIndex = m_instance.ddlMBaudRate_SelectedIndex;
-                ddlMStopBits.SelectedIndex = m_instance.ddlMStopBits_SelectedIndex;
-                nuMDataBits.Value = m_instance.nuMDatabits_Value;
-                tbMNumber.Text = m_instance.tbMNumber_Text;
-                nuMRetry.Value = m_instance.nuMRetry_Value;
-                tbInitString.Text = m_instance.tbInitString_Text;
+                    ddlMBaudRate.SelectedIndex = instance.ddlMBaudRate_SelectedIndex;
+                ddlMStopBits.SelectedIndex = instance.ddlMStopBits_SelectedIndex;
+                nuMDataBits.Value = instance.nuMDatabits_Value;
+                tbMNumber.Text = instance.tbMNumber_Text;
+                nuMRetry.Value = instance.nuMRetry_Value;
+                tbInitString.Text = instance.tbInitString_Text;
 
-                ipTHost.Text = m_instance.ipTHost_Text;
-                nuTPort.Value = m_instance.nuTPort_Value;
+                ipTHost.Text = instance.ipTHost_Text;
+                nuTPort.Value = instance.nuTPort_Value;
             }
             catch
             { }
