@@ -95,7 +95,7 @@ namespace WelteRex.Communication
        /// </summary>
         public bool InterfaceOnly;
 
-        private Thread T;
+        private Thread workerThread;
 
         /// <summary>
         /// Event is raised after the communication form is loaded and before any communication operation. 
@@ -301,12 +301,12 @@ namespace WelteRex.Communication
 
         private void bClose_Click(object sender, EventArgs e)
         {
-            // T is assigned when the first run starts and is not cleared afterwards. Any close
-            // after a run therefore disconnects and aborts the worker thread.
-            if (T != null)
+            // workerThread is assigned when the first run starts and is not cleared afterwards.
+            // Any close after a run therefore disconnects and aborts the worker thread.
+            if (workerThread != null)
             {
                 commWorker.Disconnect();
-                T.Abort();
+                workerThread.Abort();
             }
             this.Close();
         }
@@ -575,8 +575,8 @@ namespace WelteRex.Communication
             Application.DoEvents();
 
             this.result = 0;
-            this.T = new Thread(new ParameterizedThreadStart(commWorker.Communicate));
-            T.Start(data);
+            this.workerThread = new Thread(new ParameterizedThreadStart(commWorker.Communicate));
+            workerThread.Start(data);
             // Waits for the worker thread to move data.result off 0. Application.DoEvents keeps
             // the form repainting and lets the Close button be clicked during the run. The 10 ms
             // sleep keeps the loop from spinning a core. A result of 2 is treated as an error, and
