@@ -72,7 +72,7 @@
 			this.lTHost = new System.Windows.Forms.Label();
 			this.bLoad = new System.Windows.Forms.Button();
 			this.bSave = new System.Windows.Forms.Button();
-			this.odConfigururation = new System.Windows.Forms.OpenFileDialog();
+			this.odConfiguration = new System.Windows.Forms.OpenFileDialog();
 			this.sdConfiguration = new System.Windows.Forms.SaveFileDialog();
 			this.bHelp = new System.Windows.Forms.Button();
 			this.lPort = new System.Windows.Forms.Label();
@@ -610,10 +610,10 @@
 			this.bSave.UseVisualStyleBackColor = true;
 			this.bSave.Click += new System.EventHandler(this.bSave_Click);
 			// 
-			// odConfigururation
+			// odConfiguration
 			// 
-			this.odConfigururation.DefaultExt = "XML";
-			this.odConfigururation.Filter = "*.XML|*.XML";
+			this.odConfiguration.DefaultExt = "XML";
+			this.odConfiguration.Filter = "*.XML|*.XML";
 			// 
 			// sdConfiguration
 			// 
@@ -877,7 +877,7 @@
 		private System.Windows.Forms.Label lMNumber;
 		private System.Windows.Forms.Button bLoad;
 		private System.Windows.Forms.Button bSave;
-		private System.Windows.Forms.OpenFileDialog odConfigururation;
+		private System.Windows.Forms.OpenFileDialog odConfiguration;
 		private System.Windows.Forms.SaveFileDialog sdConfiguration;
 		private System.Windows.Forms.NumericUpDown nuMRetry;
 		private System.Windows.Forms.Label lMRetry;

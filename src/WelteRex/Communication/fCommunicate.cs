@@ -911,9 +911,9 @@ namespace WelteRex.Communication
 
         private void LoadConfiguration()
         {
-            if (odConfigururation.ShowDialog() == DialogResult.OK)
+            if (odConfiguration.ShowDialog() == DialogResult.OK)
             {
-                string config = File.ReadAllText(odConfigururation.FileName);
+                string config = File.ReadAllText(odConfiguration.FileName);
                 this.SetConnectionProperties(config);
             }
         }
