@@ -83,12 +83,9 @@ namespace WelteRex.Communication
 
             try
             {
-                //load device properties
-                XmlDocument connectionProperties = commData.ConnectionProperties;
-                
                 // Assumes memOp was set by the caller; if it is null this throws inside the try,
                 // the catch skips Disconnect and records the error.
-                memOp.initDevice(connectionProperties, commData.CommType, commData.AdditionalParams, commData.swapDics);                
+                memOp.initDevice(commData.ConnectionProperties, commData.CommType, commData.AdditionalParams, commData.swapDics);                
                 // Subscribed after initDevice, so a mismatch raised during initDevice reaches no
                 // handler from here.
                 memOp.VersionMissmatch += memOp_VersionMissmatch;
