@@ -53,7 +53,7 @@ namespace WelteRex.Communication
         /// </summary>
         public string DeviceClass;
         /// <summary>
-        /// Passed parameters to be displayed before communicatidevice description.
+        /// Passed parameters to be displayed before communication.
         /// </summary>
         public string AdditionalParams,
         /// <summary>
