@@ -38,9 +38,7 @@ namespace WelteRex.Communication
          CommunicationData data = (CommunicationData)o;
          try
          {
-            XmlDocument connectionProperties1 = data.ConnectionProperties;
-
-            memOp.initDevice(connectionProperties1, data.CommType, data.AdditionalParams, data.swapDics);
+            memOp.initDevice(data.ConnectionProperties, data.CommType, data.AdditionalParams, data.swapDics);
             // Subscribed on every call, so passing the same memOp object again raises the prompt
             // once per subscription.
             memOp.VersionMissmatch += new VersionEventHandler(memOp_VersionMissmatch);
