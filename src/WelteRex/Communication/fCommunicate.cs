@@ -53,7 +53,7 @@ namespace WelteRex.Communication
         /// </summary>
         public string DeviceClass;
         /// <summary>
-        /// Passed parameters to be displayed before communicatidevice description.
+        /// Passed parameters to be displayed before communication.
         /// </summary>
         public string AdditionalParams,
         /// <summary>
@@ -95,7 +95,7 @@ namespace WelteRex.Communication
        /// </summary>
         public bool InterfaceOnly;
 
-        private Thread T;
+        private Thread workerThread;
 
         /// <summary>
         /// Event is raised after the communication form is loaded and before any communication operation. 
@@ -279,10 +279,10 @@ namespace WelteRex.Communication
                 XmlNode node = doc.SelectSingleNode("/ELEMENTS/ELEMENT[@ID='HOST']");
                 if (node != null)
                 {
-                    XmlAttribute hostVAlue = node.Attributes["VALUE"];
-                    if (hostVAlue != null)
+                    XmlAttribute hostValue = node.Attributes["VALUE"];
+                    if (hostValue != null)
                     {
-                        this.ipTHost.Text = hostVAlue.Value;
+                        this.ipTHost.Text = hostValue.Value;
                     }
                 }
 
@@ -301,12 +301,12 @@ namespace WelteRex.Communication
 
         private void bClose_Click(object sender, EventArgs e)
         {
-            // T is assigned when the first run starts and is not cleared afterwards. Any close
-            // after a run therefore disconnects and aborts the worker thread.
-            if (T != null)
+            // workerThread is assigned when the first run starts and is not cleared afterwards.
+            // Any close after a run therefore disconnects and aborts the worker thread.
+            if (workerThread != null)
             {
                 commWorker.Disconnect();
-                T.Abort();
+                workerThread.Abort();
             }
             this.Close();
         }
@@ -552,7 +552,7 @@ namespace WelteRex.Communication
             pbProcess.Visible = true;
             CommunicationData data = new CommunicationData();
             commWorker = new Communication();
-            commWorker.memOp = (IMemoryOperations)this.memOp;
+            commWorker.memOp = this.memOp;
 
             data.DeviceClass = DeviceClass;
             data.LogXml = LogXml;
@@ -575,8 +575,8 @@ namespace WelteRex.Communication
             Application.DoEvents();
 
             this.result = 0;
-            this.T = new Thread(new ParameterizedThreadStart(commWorker.Communicate));
-            T.Start(data);
+            this.workerThread = new Thread(new ParameterizedThreadStart(commWorker.Communicate));
+            workerThread.Start(data);
             // Waits for the worker thread to move data.result off 0. Application.DoEvents keeps
             // the form repainting and lets the Close button be clicked during the run. The 10 ms
             // sleep keeps the loop from spinning a core. A result of 2 is treated as an error, and
@@ -710,10 +710,10 @@ namespace WelteRex.Communication
         bool checkParams(Operation op, String prms)
         {
             Int32 itemsToOperator = 0;
-            XmlDocument _reg = new XmlDocument();
-            _reg.LoadXml(prms);
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(prms);
             // Only direct PARAM children of the root element are counted.
-            foreach (XmlNode _node in _reg.LastChild.SelectNodes("PARAM"))
+            foreach (XmlNode _node in doc.LastChild.SelectNodes("PARAM"))
             {
                 if ((op == Operation.Download) && (_node.Attributes["SHOWONREAD"] != null))
                 {
@@ -826,42 +826,42 @@ namespace WelteRex.Communication
                 var doSaveRestoreBaudrate = ExcludedFromSaving == null
                     || !ExcludedFromSaving.Where(x => x == "BAUDRATE").Contains("BAUDRATE");
 
-                InterfaceData m_instance = InterfaceData.Instances[DeviceName];
+                InterfaceData instance = InterfaceData.Instances[DeviceName];
 
                 // The saved tab is matched by Tag. If that medium's tab has since been removed, no
                 // page matches and the current selection stays.
                 foreach (TabPage page in tcComm.TabPages)
                 {
-                    if ((int)page.Tag == m_instance.SelectedTabIndex)
+                    if ((int)page.Tag == instance.SelectedTabIndex)
                     {
                         tcComm.SelectedTab = page;
                         break;
                     }
                 }
 
-                try { ddlRSComPort.Text = m_instance.ddlRSComPort_Text; }
+                try { ddlRSComPort.Text = instance.ddlRSComPort_Text; }
                 catch { }
                 // SelectedIndex may be -1 if nothing was selected when saved. An out-of-range
                 // index throws, and the outer catch then skips every field after it.
-                ddlRSParity.SelectedIndex = m_instance.ddlRSParity_SelectedIndex;
+                ddlRSParity.SelectedIndex = instance.ddlRSParity_SelectedIndex;
                 if (doSaveRestoreBaudrate)
-                    ddlRSBaudRate.SelectedIndex = m_instance.ddlRSBaudRate_SelectedIndex;
-                ddlRSStopBits.SelectedIndex = m_instance.ddlRSStopBits_SelectedIndex;
-                nuRSDatabits.Value = m_instance.nuRSDatabits_Value;
+                    ddlRSBaudRate.SelectedIndex = instance.ddlRSBaudRate_SelectedIndex;
+                ddlRSStopBits.SelectedIndex = instance.ddlRSStopBits_SelectedIndex;
+                nuRSDatabits.Value = instance.nuRSDatabits_Value;
 
-                try { ddlMComPort.Text = m_instance.ddlMComPort_Text; }
+                try { ddlMComPort.Text = instance.ddlMComPort_Text; }
                 catch { }
-                ddlMParity.SelectedIndex = m_instance.ddlMParity_SelectedIndex;
+                ddlMParity.SelectedIndex = instance.ddlMParity_SelectedIndex;
                 if (doSaveRestoreBaudrate)
-                    ddlMBaudRate.SelectedIndex = m_instance.ddlMBaudRate_SelectedIndex;
-                ddlMStopBits.SelectedIndex = m_instance.ddlMStopBits_SelectedIndex;
-                nuMDataBits.Value = m_instance.nuMDatabits_Value;
-                tbMNumber.Text = m_instance.tbMNumber_Text;
-                nuMRetry.Value = m_instance.nuMRetry_Value;
-                tbInitString.Text = m_instance.tbInitString_Text;
+                    ddlMBaudRate.SelectedIndex = instance.ddlMBaudRate_SelectedIndex;
+                ddlMStopBits.SelectedIndex = instance.ddlMStopBits_SelectedIndex;
+                nuMDataBits.Value = instance.nuMDatabits_Value;
+                tbMNumber.Text = instance.tbMNumber_Text;
+                nuMRetry.Value = instance.nuMRetry_Value;
+                tbInitString.Text = instance.tbInitString_Text;
 
-                ipTHost.Text = m_instance.ipTHost_Text;
-                nuTPort.Value = m_instance.nuTPort_Value;
+                ipTHost.Text = instance.ipTHost_Text;
+                nuTPort.Value = instance.nuTPort_Value;
             }
             catch
             { }
@@ -911,9 +911,9 @@ namespace WelteRex.Communication
 
         private void LoadConfiguration()
         {
-            if (odConfigururation.ShowDialog() == DialogResult.OK)
+            if (odConfiguration.ShowDialog() == DialogResult.OK)
             {
-                string config = File.ReadAllText(odConfigururation.FileName);
+                string config = File.ReadAllText(odConfiguration.FileName);
                 this.SetConnectionProperties(config);
             }
         }
