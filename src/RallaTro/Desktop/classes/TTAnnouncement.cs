@@ -19,7 +19,7 @@ namespace RallaTro.Desktop.classes
             page = aPage;
         }
 
-        public void ReadFromXMl(XmlNode node)
+        public void ReadFromXml(XmlNode node)
         {
             methodName = node.Attributes["METHODNAME"].Value.ToString();
             Message = node.Attributes["MESSAGE"].Value.ToString();

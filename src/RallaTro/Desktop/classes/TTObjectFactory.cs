@@ -293,7 +293,7 @@ namespace RallaTro.Desktop.classes
                 }
                 if (r != null)
                 {
-                    r.ReadFromXMl(node);
+                    r.ReadFromXml(node);
                     ret.Add(r);
                 }
             }
@@ -306,7 +306,7 @@ namespace RallaTro.Desktop.classes
             foreach (XmlNode node in Node.SelectNodes("ANNOUNCEMENT"))
             {
                 TTAnnouncement add = new TTAnnouncement(page);
-                add.ReadFromXMl(node);
+                add.ReadFromXml(node);
                 ret.Add(add);
             }
             return ret;

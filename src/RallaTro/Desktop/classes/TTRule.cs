@@ -18,7 +18,7 @@ namespace RallaTro.Desktop.classes
         /// <summary>
         /// ERRMSG is mandatory; a rule node without it throws a null reference.
         /// </summary>
-        public virtual void ReadFromXMl(XmlNode node)
+        public virtual void ReadFromXml(XmlNode node)
         {
             errMsg = node.Attributes["ERRMSG"].Value;
         }
@@ -40,9 +40,9 @@ namespace RallaTro.Desktop.classes
         public TTUniqueRule(TTPropertyPage aPage) : base(aPage)
         {
         }
-        public override void ReadFromXMl(XmlNode node)
+        public override void ReadFromXml(XmlNode node)
         {
-            base.ReadFromXMl(node);
+            base.ReadFromXml(node);
             XmlNodeList l = node.SelectNodes("PROPERTIES/PROPERTY");
             properties = new string[l.Count];
             for (int i = 0; i < l.Count; i++)
@@ -80,9 +80,9 @@ namespace RallaTro.Desktop.classes
         public TTDateRule(TTPropertyPage aPage) : base(aPage)
         {
         }
-        public override void ReadFromXMl(XmlNode node)
+        public override void ReadFromXml(XmlNode node)
         {
-            base.ReadFromXMl(node);
+            base.ReadFromXml(node);
             yearControl = node.Attributes["YEAR"].Value;
             monthControl = node.Attributes["MONTH"].Value;
             dayControl = node.Attributes["DAY"].Value;
@@ -127,9 +127,9 @@ namespace RallaTro.Desktop.classes
         public TTIntegratedRule(TTPropertyPage aPage) : base(aPage)
         {
         }
-        public override void ReadFromXMl(XmlNode node)
+        public override void ReadFromXml(XmlNode node)
         {
-            base.ReadFromXMl(node);
+            base.ReadFromXml(node);
             methodName = node.Attributes["METHOD"].Value.ToString();
         }
         public override string IsValid()
