@@ -21,8 +21,8 @@ namespace RallaTro.Desktop.classes
 
         public void ReadFromXml(XmlNode node)
         {
-            methodName = node.Attributes["METHODNAME"].Value.ToString();
-            Message = node.Attributes["MESSAGE"].Value.ToString();
+            methodName = node.Attributes["METHODNAME"].Value;
+            Message = node.Attributes["MESSAGE"].Value;
         }
         /// <summary>
         /// Same reflection pattern as integrated rules, but against IntegratedAnnouncements; the

@@ -58,8 +58,8 @@ namespace RallaTro.Desktop.classes
             }
             foreach (XmlNode el in doc.SelectNodes("ITEMS/ITEM"))
             {
-                string k = el.Attributes["NAME"].Value.ToString();
-                string v = el.Attributes["VALUE"].Value.ToString();
+                string k = el.Attributes["NAME"].Value;
+                string v = el.Attributes["VALUE"].Value;
                 // Maps an item VALUE to its position, so later duplicate values point at the later
                 // item.
                 _PositionMap[v] = pos;
@@ -72,7 +72,7 @@ namespace RallaTro.Desktop.classes
                     if (_Images == null)
                         _Images = new List<string>();
 
-                    string imageKey = el.Attributes["IMAGE"].Value.ToString().ToUpper();
+                    string imageKey = el.Attributes["IMAGE"].Value.ToUpper();
                     // Every item needs an image once any item has one, or image indexes stop
                     // matching item positions.
                     if (Images.Files.ContainsKey(imageKey))

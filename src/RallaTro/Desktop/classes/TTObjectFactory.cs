@@ -197,7 +197,7 @@ namespace RallaTro.Desktop.classes
         public static TTProperty CreateProperty(XmlNode Node)
         {
             TTProperty ret = null;
-            switch (Node.Attributes["TYPE"].Value.ToString())
+            switch (Node.Attributes["TYPE"].Value)
             {
                 case "LIST":
                     ret = new TTListProperty();
@@ -279,7 +279,7 @@ namespace RallaTro.Desktop.classes
             foreach (XmlNode node in Node.SelectNodes("RULE"))
             {
                 TTRule r = null;
-                switch (node.Attributes["TYPE"].Value.ToString())
+                switch (node.Attributes["TYPE"].Value)
                 {
                     case "UNIQUE":
                         r = new TTUniqueRule(page);

@@ -130,7 +130,7 @@ namespace RallaTro.Desktop.classes
         public override void ReadFromXml(XmlNode node)
         {
             base.ReadFromXml(node);
-            methodName = node.Attributes["METHOD"].Value.ToString();
+            methodName = node.Attributes["METHOD"].Value;
         }
         public override string IsValid()
         {

@@ -33,7 +33,7 @@ namespace RallaTro.Desktop.classes
 
             if (doc.Attributes["VALUE"] != null)
             {
-                value = doc.Attributes["VALUE"].Value.ToString();
+                value = doc.Attributes["VALUE"].Value;
             }
 
             // Days are built only once; a repeated InitFromXml keeps the existing ones.
