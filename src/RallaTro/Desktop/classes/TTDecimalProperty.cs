@@ -204,7 +204,7 @@ namespace RallaTro.Desktop.classes
 
         public override byte[] GetDefaultValue()
         {
-            byte[] bytes = System.BitConverter.GetBytes(System.Convert.ToInt32(_value1));
+            byte[] bytes = System.BitConverter.GetBytes(_value1);
             byte[] ret = new byte[Size];
             for (int i = 0; i < Size; i++)
             {

@@ -38,7 +38,7 @@ namespace RallaTro.Desktop.classes
         {
             // Little-endian int32. Bytes past the fourth are zero-filled, so VALUE 258 with Size 2
             // gives {0x02, 0x01}.
-            byte[] aux = BitConverter.GetBytes(Convert.ToInt32(_value));
+            byte[] aux = BitConverter.GetBytes(_value);
 
             byte[] result = new byte[Size];
             for (int i = 0; i < Size; ++i)
@@ -59,7 +59,7 @@ namespace RallaTro.Desktop.classes
         public override int GetAndResult()
         {
             // An And of -1 keeps every bit.
-            return Convert.ToInt32(_value) & And;
+            return _value & And;
         }
 
         public override void SetAndResult(int value)

@@ -209,7 +209,7 @@ namespace RallaTro.Desktop.classes
 
         public override byte[] GetDefaultValue()
         {
-            byte[] bytes = System.BitConverter.GetBytes(System.Convert.ToInt32(_value));
+            byte[] bytes = System.BitConverter.GetBytes(_value);
             byte[] ret = new byte[Size];
             for (int i = 0; i < Size; i++)
             {
