@@ -180,10 +180,9 @@ namespace RallaTro.Desktop.classes
         public override void SetValue(byte[] value)
         {
             int v = 0;
-            int l = value.Length;
             // Only 1, 2 and 4 byte values are decoded, little-endian and signed; any other length
             // is read as 0.
-            switch (l)
+            switch (value.Length)
             {
                 case 1:
                     v = value[0];

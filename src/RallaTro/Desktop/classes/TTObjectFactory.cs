@@ -143,8 +143,7 @@ namespace RallaTro.Desktop.classes
         {
             try
             {
-                string value = Doc.SelectSingleNode(string.Format("/ELEMENTS/ELEMENT[@ID='{0}']", elementId)).Attributes[attrId].Value;
-                return value;
+                return Doc.SelectSingleNode(string.Format("/ELEMENTS/ELEMENT[@ID='{0}']", elementId)).Attributes[attrId].Value;
             }
             catch
             {

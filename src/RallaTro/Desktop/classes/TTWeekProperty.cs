@@ -204,10 +204,9 @@ namespace RallaTro.Desktop.classes
             }
 
             byte[] result = new byte[size * 7];
-            int indexResult = 0;
             // The decoded VALUE bytes are copied from offset 0, and the bytes after them stay
             // zero. If the decoded bytes are longer than seven blocks, CopyTo throws.
-            TTObjectFactory.Hex2ByteArray(this.value).CopyTo(result, indexResult);
+            TTObjectFactory.Hex2ByteArray(this.value).CopyTo(result, 0);
             return result;
         }
 
