@@ -137,20 +137,16 @@ namespace RallaTro.Desktop.classes
             switch (Size)
             {
                 case 1:
-                    // These conversions discard their results; only the val assignments matter.
-                    Convert.ToString(value[0], _intBase);
                     val = value[0];
                     break;
 
                 case 2:
-                    Convert.ToString(BitConverter.ToInt16(value, 0), _intBase);
                     // Two bytes are read signed only when MIN allows negatives, so 0x8000 gives
                     // 32768 with a MIN of 0.
                     val = _min < 0 ? BitConverter.ToInt16(value, 0) : BitConverter.ToUInt16(value, 0);
                     break;
 
                 case 4:
-                    Convert.ToString(BitConverter.ToInt32(value, 0), _intBase);
                     val = BitConverter.ToInt32(value, 0);
                     break;
             }

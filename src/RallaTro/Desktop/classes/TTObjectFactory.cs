@@ -568,7 +568,6 @@ namespace RallaTro.Desktop.classes
                 // title.
                 if (!string.IsNullOrEmpty(retVal.TitlePlus) && retVal.TitlePlus == p.ID)
                 {
-                    Encoding.Unicode.GetString(p.data);
                     retVal.ExtendedTitle = Encoding.Unicode.GetString(p.data);
                 }
             }
