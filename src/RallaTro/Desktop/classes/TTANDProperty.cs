@@ -14,8 +14,8 @@ namespace RallaTro.Desktop.classes
     {
         private TableLayoutPanel _element;
 
-        private int value;
-        private int value_var;
+        private int defaultValue;
+        private int packedValue;
         private bool reverse;
 
         public List<TTProperty> Properties;
@@ -45,11 +45,11 @@ namespace RallaTro.Desktop.classes
             {
                 // VALUE is parsed as Int64 and then cast, so values up to 4294967295 keep their
                 // bit pattern as a negative int.
-                value = value_var = (int)Int64.Parse(doc.Attributes["VALUE"].Value);
+                defaultValue = packedValue = (int)Int64.Parse(doc.Attributes["VALUE"].Value);
             }
             else
             {
-                value = value_var = 0;
+                defaultValue = packedValue = 0;
             }
         }
 
@@ -149,25 +149,25 @@ namespace RallaTro.Desktop.classes
 
         public override void SetValue(byte[] value)
         {
-            this.value_var = 0;
+            this.packedValue = 0;
             // A one-byte array is read as a byte whatever Size is. For other arrays, a Size of 2
             // is read unsigned, and any Size other than 1, 2 or 4 leaves the packed value at 0.
             if (value.Length == 1)
             {
-                this.value_var = Convert.ToInt32(value[0]);
+                this.packedValue = Convert.ToInt32(value[0]);
             }
             else
             {
                 switch (Size)
                 {
                     case 1:
-                        this.value_var = Convert.ToInt32(value[0]);
+                        this.packedValue = Convert.ToInt32(value[0]);
                         break;
                     case 2:
-                        this.value_var = BitConverter.ToUInt16(value, 0);
+                        this.packedValue = BitConverter.ToUInt16(value, 0);
                         break;
                     case 4:
-                        this.value_var = BitConverter.ToInt32(value, 0);
+                        this.packedValue = BitConverter.ToInt32(value, 0);
                         break;
                 };
             }
@@ -177,7 +177,7 @@ namespace RallaTro.Desktop.classes
             {
                 // Each child receives the whole value shifted down by its Shift and is expected to
                 // mask out its own field.
-                ttProperty.SetAndResult(this.value_var >> ttProperty.Shift);
+                ttProperty.SetAndResult(this.packedValue >> ttProperty.Shift);
             }
 
         }
@@ -234,7 +234,7 @@ namespace RallaTro.Desktop.classes
         /// </summary>
         public override byte[] GetDefaultValue()
         {
-            byte[] aux = BitConverter.GetBytes(value);
+            byte[] aux = BitConverter.GetBytes(defaultValue);
             byte[] result = new byte[Size];
             for (int i = 0; i < Size; ++i)
             {
