@@ -20,7 +20,7 @@ namespace RallaTro.Desktop.classes
         private bool _readonly;
         private bool _numericonly;
         private string _regex;
-        private string value;
+        private string defaultValue;
         private TableLayoutPanel _panel = null;
         private TextBox _element = null;
         private TextBox _element2 = null;
@@ -88,11 +88,11 @@ namespace RallaTro.Desktop.classes
 
             if (doc.Attributes["VALUE"] != null)
             {
-                value = doc.Attributes["VALUE"].Value;
+                defaultValue = doc.Attributes["VALUE"].Value;
             }
             else
             {
-                value = "";
+                defaultValue = "";
             }
         }
 
@@ -123,10 +123,10 @@ namespace RallaTro.Desktop.classes
             _element2.PasswordChar = '*';
 
             // Only the empty marker, _length 'f' characters in either case, is shown as blank.
-            if (value.ToLower() != "".PadLeft(_length, 'f'))
+            if (defaultValue.ToLower() != "".PadLeft(_length, 'f'))
             {
-                _element.Text = value;
-                _element2.Text = value;
+                _element.Text = defaultValue;
+                _element2.Text = defaultValue;
             }
             else
             {
@@ -289,7 +289,7 @@ namespace RallaTro.Desktop.classes
         public override byte[] GetDefaultValue()
         {
             char[] inner = new char[_length];
-            string innerString = value;
+            string innerString = defaultValue;
 
             innerString.CopyTo(0, inner, 0, innerString.Length);
             UnicodeEncoding uniEncoding = new UnicodeEncoding();

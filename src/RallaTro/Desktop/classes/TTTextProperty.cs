@@ -22,7 +22,7 @@ namespace RallaTro.Desktop.classes
         // Regex разрешённых символов.
         private string _regex;
 
-        private string value;
+        private string defaultValue;
 
         private bool rtl;
 
@@ -59,7 +59,7 @@ namespace RallaTro.Desktop.classes
             if (doc.Attributes["READONLY"] != null) _readonly = doc.Attributes["READONLY"].Value == "1"; else _readonly = false;
             if (doc.Attributes["NUMERICONLY"] != null) _numericonly = doc.Attributes["NUMERICONLY"].Value == "1"; else _numericonly = false;
             if (doc.Attributes["REGEX"] != null) _regex = doc.Attributes["REGEX"].Value; else _regex = "";
-            if (doc.Attributes["VALUE"] != null) value = doc.Attributes["VALUE"].Value; else value = "";
+            if (doc.Attributes["VALUE"] != null) defaultValue = doc.Attributes["VALUE"].Value; else defaultValue = "";
             // RTL is only ever switched on here, never reset by a later node without the
             // attribute.
             if (doc.Attributes["RTL"] != null) rtl = doc.Attributes["RTL"].Value == "1";
@@ -74,7 +74,7 @@ namespace RallaTro.Desktop.classes
             // A length of 0 means no limit for a TextBox.
             _element.MaxLength = _length;
             _element.Enabled = !_readonly;
-            _element.Text = value;
+            _element.Text = defaultValue;
             _element.TextChanged += new EventHandler(_element_TextChanged);
             _element.Dock = DockStyle.Fill;
 
@@ -169,7 +169,7 @@ namespace RallaTro.Desktop.classes
         public override byte[] GetDefaultValue()
         {
             char[] stringPadding = new char[_length];
-            string S = this.value;
+            string S = this.defaultValue;
 
             //exception if overflow, xml invalid
             if (S.Length > stringPadding.Length)

@@ -20,7 +20,7 @@ namespace RallaTro.Desktop.classes
 
         private TableLayoutPanel _element;
 
-        private string value = "";
+        private string defaultValue = "";
 
         public TTWeekProperty()
         {
@@ -33,7 +33,7 @@ namespace RallaTro.Desktop.classes
 
             if (doc.Attributes["VALUE"] != null)
             {
-                value = doc.Attributes["VALUE"].Value;
+                defaultValue = doc.Attributes["VALUE"].Value;
             }
 
             // Days are built only once; a repeated InitFromXml keeps the existing ones.
@@ -206,7 +206,7 @@ namespace RallaTro.Desktop.classes
             byte[] result = new byte[size * 7];
             // The decoded VALUE bytes are copied from offset 0, and the bytes after them stay
             // zero. If the decoded bytes are longer than seven blocks, CopyTo throws.
-            TTObjectFactory.Hex2ByteArray(this.value).CopyTo(result, 0);
+            TTObjectFactory.Hex2ByteArray(this.defaultValue).CopyTo(result, 0);
             return result;
         }
 
