@@ -186,7 +186,7 @@ namespace RallaTro.Desktop.classes
         public TTTabProperty()
         {
             _items = new List<TTTabInfo>();
-            ReadOnly = false; ;
+            ReadOnly = false;
         }
 
         public override void InitFromXml(XmlNode doc)
@@ -475,14 +475,14 @@ namespace RallaTro.Desktop.classes
 
             foreach (var subproperty in item.Properties)
             {
-                var step2Prop = subproperty.GetSubProperties();
-                if (step2Prop != null)
+                var nestedProperties = subproperty.GetSubProperties();
+                if (nestedProperties != null)
                 {
-                    foreach (var prop in step2Prop)
+                    foreach (var prop in nestedProperties)
                     {
                         prop.Selected = true;
                     }
-                    properties.AddRange(step2Prop);
+                    properties.AddRange(nestedProperties);
                 }
             }
 
