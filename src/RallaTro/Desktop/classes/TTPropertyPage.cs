@@ -49,30 +49,30 @@ namespace RallaTro.Desktop.classes
 
             // Each of PROPERTIES, RULES and ANNOUNCEMENTS is optional; a missing section yields an
             // empty list, so later loops never see null.
-            XmlNode properties = doc.LastChild.SelectSingleNode("PROPERTIES");
-            if (properties != null)
+            XmlNode section = doc.LastChild.SelectSingleNode("PROPERTIES");
+            if (section != null)
             {
-                Properties = TTObjectFactory.GetProperties(properties);
+                Properties = TTObjectFactory.GetProperties(section);
             }
             else
             {
                 Properties = new List<TTProperty>();
             }
 
-            properties = doc.LastChild.SelectSingleNode("RULES");
-            if (properties != null)
+            section = doc.LastChild.SelectSingleNode("RULES");
+            if (section != null)
             {
-                Rules = TTObjectFactory.GetRules(properties, this);
+                Rules = TTObjectFactory.GetRules(section, this);
             }
             else
             {
                 Rules = new List<TTRule>();
             }
 
-            properties = doc.LastChild.SelectSingleNode("ANNOUNCEMENTS");
-            if (properties != null)
+            section = doc.LastChild.SelectSingleNode("ANNOUNCEMENTS");
+            if (section != null)
             {
-                Announcements = TTObjectFactory.GetAnnouncements(properties, this);
+                Announcements = TTObjectFactory.GetAnnouncements(section, this);
             }
             else
             {
@@ -280,10 +280,10 @@ namespace RallaTro.Desktop.classes
             {
                 if (item != prop)
                 {
-                    TTProperty dddd = Properties.FirstOrDefault(p => p.ID == item);
-                    if (dddd != null)
+                    TTProperty other = Properties.FirstOrDefault(p => p.ID == item);
+                    if (other != null)
                     {
-                        if (TTObjectFactory.ByteArray2Hex(dddd.GetValue()).ToUpper() == value)
+                        if (TTObjectFactory.ByteArray2Hex(other.GetValue()).ToUpper() == value)
                         {
                             return true;
                         }
