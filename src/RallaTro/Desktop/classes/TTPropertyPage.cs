@@ -317,7 +317,7 @@ namespace RallaTro.Desktop.classes
 
             foreach (var el in rootElement.UniqueGroups)
             {
-                //1. Find the element that has attribute extists, there is only eighter Extists or scopeElementId
+                // Find the element that has attribute extists, there is only eighter Extists or scopeElementId
                 TreeNode scopeElement = root;
                 // With a ScopeElementId the search is limited to the nearest ancestor, or the node
                 // itself, with that ID; if none is found the loop reaches null and the group is
@@ -360,7 +360,7 @@ namespace RallaTro.Desktop.classes
                         }
                     }
 
-                    // 2. Get all values from TreeNode and all children for current element (if any)
+                    // Get all values from TreeNode and all children for current element (if any)
                     foreach (var p in el.UniqueGroupItems)
                     {
                         if (p.ElementName == treeCurrentElement.ID)
