@@ -143,10 +143,10 @@ namespace RallaTro.Desktop.classes
 
             for (int i = 0; i < length; ++i)
             {
-                int hundreds = i/_length;
+                int block = i/_length;
                 int index = i%_length;
 
-                if (hundreds == 0)
+                if (block == 0)
                 {
                     aux[index] = value[i];
                 }
