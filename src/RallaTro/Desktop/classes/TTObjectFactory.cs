@@ -436,9 +436,9 @@ namespace RallaTro.Desktop.classes
 
             if (Root.Parent != null && Root.Parent.Parent == null)
             {
-                XmlAttribute langAttr = retVal.CreateAttribute("XMLVERSION");
-                langAttr.Value = root.XMLVersion;
-                eleRoot.Attributes.Append(langAttr);
+                XmlAttribute versionAttr = retVal.CreateAttribute("XMLVERSION");
+                versionAttr.Value = root.XMLVersion;
+                eleRoot.Attributes.Append(versionAttr);
             }
 
             XmlNode eleProperties = retVal.CreateNode(XmlNodeType.Element, "PROPERTIES", null);
@@ -716,7 +716,7 @@ namespace RallaTro.Desktop.classes
                 if (currentElement.CanChangeTo.Count > 0 && parentElement != null)
                 {
                     TTTreeElement childElement = null;
-                    string XmlPath = string.Format("//ELEMENT[@ID='{0}']/ELEMENTS/ELEMENT[{1}]", parentElement.ID,
+                    string childXPath = string.Format("//ELEMENT[@ID='{0}']/ELEMENTS/ELEMENT[{1}]", parentElement.ID,
                         elementNumber);
                     if (Array.IndexOf(level3dev, parentElement.ID) >= 0 && parentNode != null)
                     {
@@ -727,7 +727,7 @@ namespace RallaTro.Desktop.classes
                         }
                         if (parentparentElement != null)
                         {
-                            XmlPath = string.Format("//ELEMENT[@ID='{0}']/ELEMENTS/ELEMENT[@ID='{1}']/ELEMENTS/ELEMENT[{2}]"
+                            childXPath = string.Format("//ELEMENT[@ID='{0}']/ELEMENTS/ELEMENT[@ID='{1}']/ELEMENTS/ELEMENT[{2}]"
                                 , parentparentElement.ID, parentElement.ID, elementNumber);
                         }
                     }
@@ -740,11 +740,11 @@ namespace RallaTro.Desktop.classes
                         }
                         if (parentparentElement != null)
                         {
-                            XmlPath = string.Format("//ELEMENT[{0}]/ELEMENTS/ELEMENT[@ID='{1}']/ELEMENTS/ELEMENT[{2}]"
+                            childXPath = string.Format("//ELEMENT[{0}]/ELEMENTS/ELEMENT[@ID='{1}']/ELEMENTS/ELEMENT[{2}]"
                                 , parentparentElement.treeNode.Index + 1, parentElement.ID, elementNumber);
                         }
                     }
-                    XmlNode xmlChildElement = xmlNode.SelectSingleNode(XmlPath);
+                    XmlNode xmlChildElement = xmlNode.SelectSingleNode(childXPath);
                     if (xmlChildElement != null)
                     {
                         string xmlChildElementID = xmlChildElement.Attributes["ID"].Value;
@@ -790,9 +790,9 @@ namespace RallaTro.Desktop.classes
                     elementNumber++;
                 }
 
-                // currentElement2 is read from the tree node, so after a swap it is the
+                // currentNodeElement is read from the tree node, so after a swap it is the
                 // replacement element.
-                TTTreeElement currentElement2 = currentNode.Tag as TTTreeElement;
+                TTTreeElement currentNodeElement = currentNode.Tag as TTTreeElement;
                 foreach (TTElementProperties pp in currentElement.Properties)
                 {
                     foreach (XmlNode node in dataMap)
@@ -804,14 +804,14 @@ namespace RallaTro.Desktop.classes
                             pp.data = value;
                         }
                     }
-                    if (!string.IsNullOrEmpty(currentElement.TitlePlus) && currentElement.TitlePlus == pp.ID && currentElement2 != null)
+                    if (!string.IsNullOrEmpty(currentElement.TitlePlus) && currentElement.TitlePlus == pp.ID && currentNodeElement != null)
                     {
-                        currentElement2.ExtendedTitle = Encoding.Unicode.GetString(pp.data);
+                        currentNodeElement.ExtendedTitle = Encoding.Unicode.GetString(pp.data);
                     }
                 }
-                if (!string.IsNullOrEmpty(currentElement.TitlePlus) && currentElement2 != null)
+                if (!string.IsNullOrEmpty(currentElement.TitlePlus) && currentNodeElement != null)
                 {
-                    currentElement2.updateElTitle();
+                    currentNodeElement.updateElTitle();
                 }
             }
             // Children get their own counter starting at 1.
