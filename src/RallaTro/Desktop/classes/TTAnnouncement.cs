@@ -33,11 +33,11 @@ namespace RallaTro.Desktop.classes
             IntegratedAnnouncements classWithMethod = new IntegratedAnnouncements();
             Type typeClassWithMethod = classWithMethod.GetType();
 
-            object[] paramters = new object[2];
-            paramters[0] = page;
-            paramters[1] = this;
+            object[] parameters = new object[2];
+            parameters[0] = page;
+            parameters[1] = this;
 
-            typeClassWithMethod.InvokeMember(methodName, System.Reflection.BindingFlags.InvokeMethod, null, null, paramters);
+            typeClassWithMethod.InvokeMember(methodName, System.Reflection.BindingFlags.InvokeMethod, null, null, parameters);
 
             return checkResult;
         }

@@ -137,13 +137,13 @@ namespace RallaTro.Desktop.classes
             IntegratedRules classWithMethod = new IntegratedRules();
             Type typeClassWithMethod = classWithMethod.GetType();
 
-            object[] paramters = new object[2];
-            paramters[0] = page;
-            paramters[1] = this;
+            object[] parameters = new object[2];
+            parameters[0] = page;
+            parameters[1] = this;
 
             // Static public methods only; an unknown name or wrong signature throws
             // MissingMethodException.
-            typeClassWithMethod.InvokeMember(methodName, System.Reflection.BindingFlags.InvokeMethod, null, null, paramters);
+            typeClassWithMethod.InvokeMember(methodName, System.Reflection.BindingFlags.InvokeMethod, null, null, parameters);
 
             // checkResult is a field reused between calls; a rule method that returns without
             // setting it leaves the previous result.
