@@ -132,11 +132,11 @@ namespace RallaTro.Desktop.classes
 
         public override int GetAndResult()
         {
-            int VALUE = TTObjectFactory.BytesToInt(_no, Size);
+            int value = TTObjectFactory.BytesToInt(_no, Size);
 
             if (_element.Checked)
             {
-                VALUE = TTObjectFactory.BytesToInt(_yes, Size);
+                value = TTObjectFactory.BytesToInt(_yes, Size);
             }
 
             NotChanged();
@@ -144,10 +144,10 @@ namespace RallaTro.Desktop.classes
             // An And of -1 means no mask.
             if (And != -1)
             {
-                return VALUE & And;
+                return value & And;
             }
 
-            return VALUE;
+            return value;
         }
 
 

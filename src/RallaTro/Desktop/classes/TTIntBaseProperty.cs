@@ -193,10 +193,10 @@ namespace RallaTro.Desktop.classes
 
         public override bool Validate()
         {
-            int VALUE = 0;
+            int value = 0;
             try
             {
-                VALUE = Convert.ToInt32(_element.Text, _intBase);
+                value = Convert.ToInt32(_element.Text, _intBase);
             }
             catch
             {
@@ -209,7 +209,7 @@ namespace RallaTro.Desktop.classes
             // Range is checked on the parsed int, e.g. "FF" in base 16 is 255. A Size of 1 or 2
             // bytes holds no more than 255 or 65535, whatever MAX says.
             int max = Size < 4 ? Math.Min(_max, (1 << (8 * Size)) - 1) : _max;
-            if (VALUE < _min || VALUE > max)
+            if (value < _min || value > max)
             {
                 MessageBox.Show(String.Format(WelteRex.Language.Translations.Translate("NOTINMINMAX"), Text, _min, max));
                 return false;
