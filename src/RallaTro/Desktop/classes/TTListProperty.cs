@@ -150,8 +150,8 @@ namespace RallaTro.Desktop.classes
             {
                 // Looks up by the shown name; an empty selection returns null and throws on
                 // Length.
-                string[] k = _items.GetValues(_element.Text);
-                result = TTObjectFactory.StringToBytes(k.Length > 0 ? k[0] : "", Size);
+                string[] values = _items.GetValues(_element.Text);
+                result = TTObjectFactory.StringToBytes(values.Length > 0 ? values[0] : "", Size);
             }
             return result;
         }
