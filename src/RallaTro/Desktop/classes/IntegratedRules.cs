@@ -82,8 +82,8 @@ namespace RallaTro.Desktop.classes
             // Peripheral devices are looked up among the siblings of the page's parent node; if
             // none has that ID, position stays at the grandparent.
             TreeNode position = page.node.Parent.Parent;
-            int INGROUPNumber;
-            int Point;
+            int inputGroupNumber;
+            int point;
             int zoneType;
 
             foreach (TreeNode child in position.Nodes)
@@ -113,7 +113,7 @@ namespace RallaTro.Desktop.classes
             }
             // P1 is a 1-based group number and P2 a point number; zero in either means not
             // assigned and passes.
-            INGROUPNumber = int.Parse(p1Value);
+            inputGroupNumber = int.Parse(p1Value);
 
             TTProperty p2;
             if ((p2 = page.GetPropertyById("P2")) == null)
@@ -125,31 +125,31 @@ namespace RallaTro.Desktop.classes
             {
                 throw new Exception(string.Format("Parameter 'P2' has no value. Page is '{0}'", page.ID));
             }
-            Point = int.Parse(p2Value);
+            point = int.Parse(p2Value);
 
-            if (INGROUPNumber == 0 || Point == 0)
+            if (inputGroupNumber == 0 || point == 0)
             {
                 rule.checkResult = true;
                 return;
             }
 
             // Group N reads Nodes[N-1], so it needs at least N nodes.
-            if (position.Nodes.Count < INGROUPNumber)
+            if (position.Nodes.Count < inputGroupNumber)
             {
                 rule.checkResult = false;
                 return;
             }
             // Only the first byte of the TYPE element is used as the zone type.
-            zoneType = ((TTTreeElement)(position.Nodes[INGROUPNumber - 1]).Tag).GetElementByID("TYPE").data[0];
+            zoneType = ((TTTreeElement)(position.Nodes[inputGroupNumber - 1]).Tag).GetElementByID("TYPE").data[0];
             switch (zoneType)
             {
                 case 1: //magnet 
                     // Types 1, 2, 5 and 16 accept points 1 to 4; types 3, 4 and unknown types
                     // always fail.
-                    rule.checkResult = (Point <= 4);
+                    rule.checkResult = (point <= 4);
                     break;
                 case 2: //infra
-                    rule.checkResult = (Point <= 4);
+                    rule.checkResult = (point <= 4);
                     break;
                 case 3: //nc
                     rule.checkResult = false;
@@ -158,10 +158,10 @@ namespace RallaTro.Desktop.classes
                     rule.checkResult = false;
                     break;
                 case 5: //nc 3 state
-                    rule.checkResult = (Point <= 4);
+                    rule.checkResult = (point <= 4);
                     break;
                 case 16: //pir
-                    rule.checkResult = (Point <= 4);
+                    rule.checkResult = (point <= 4);
                     break;
                 default:
                     rule.checkResult = false;
@@ -211,8 +211,8 @@ namespace RallaTro.Desktop.classes
         public static void PanelCheckOutPutExist(TTPropertyPage page, TTIntegratedRule rule)
         {
             TreeNode position = page.node.Parent.Parent;
-            int OutGROUPNumber;
-            int Point;
+            int outputGroupNumber;
+            int point;
             int zoneType;
 
             foreach (TreeNode child in position.Nodes)
@@ -235,49 +235,49 @@ namespace RallaTro.Desktop.classes
             {
                 throw new Exception(string.Format("Parameter 'P1' has no value. Page is '{0}'", page.ID));
             }
-            OutGROUPNumber = int.Parse(page.GetPropertyById("P1").GetText());
+            outputGroupNumber = int.Parse(page.GetPropertyById("P1").GetText());
 
             string outPointValue = page.GetPropertyById("P2").GetText();
             if (outPointValue == string.Empty)
             {
                 throw new Exception(string.Format("Parameter 'P2' has no value. Page is '{0}'", page.ID));
             }
-            Point = int.Parse(outPointValue);
+            point = int.Parse(outPointValue);
 
-            if (OutGROUPNumber == 0 || Point == 0)
+            if (outputGroupNumber == 0 || point == 0)
             {
                 rule.checkResult = true;
                 return;
             }
 
             // As for inputs: group N needs at least N nodes.
-            if (position.Nodes.Count < OutGROUPNumber)
+            if (position.Nodes.Count < outputGroupNumber)
             {
                 rule.checkResult = false;
                 return;
             }
-            zoneType = ((TTTreeElement)(position.Nodes[OutGROUPNumber - 1]).Tag).GetElementByID("TYPE").data[0];
+            zoneType = ((TTTreeElement)(position.Nodes[outputGroupNumber - 1]).Tag).GetElementByID("TYPE").data[0];
             switch (zoneType)
             {
                 case 1: //Siren
-                    rule.checkResult = (Point <= 4);
+                    rule.checkResult = (point <= 4);
                     break;
                 case 2: //ADDONBLOCK
                     // Type 2 accepts up to 24 points; types 1, 4 and 15 up to 4; types 3, 5 and
                     // unknown always fail.
-                    rule.checkResult = (Point <= 24);
+                    rule.checkResult = (point <= 24);
                     break;
                 case 3: //AVADIMMER
                     rule.checkResult = false;
                     break;
                 case 4: //TELEDIMMER
-                    rule.checkResult = (Point <= 4);
+                    rule.checkResult = (point <= 4);
                     break;
                 case 5: //InputOutput
                     rule.checkResult = false;
                     break;
                 case 15: //5205
-                    rule.checkResult = (Point <= 4);
+                    rule.checkResult = (point <= 4);
                     break;
                 default:
                     rule.checkResult = false;
