@@ -295,7 +295,7 @@ namespace RallaTro.Desktop.classes
             {
                 // The DateTime constructor throws on out-of-range parts such as 2021-02-30 or an
                 // empty field, which turns into a failed check.
-                DateTime dt = new DateTime(int.Parse(y), int.Parse(m), int.Parse(d));
+                new DateTime(int.Parse(y), int.Parse(m), int.Parse(d));
                 rule.checkResult = true;
             }
             catch
@@ -312,7 +312,7 @@ namespace RallaTro.Desktop.classes
 
             try
             {
-                DateTime dt = new DateTime(int.Parse(y), int.Parse(m), int.Parse(d));
+                new DateTime(int.Parse(y), int.Parse(m), int.Parse(d));
                 rule.checkResult = true;
             }
             catch
