@@ -26,15 +26,15 @@ namespace RallaTro.Desktop.classes
                 var val = valueNode.Attributes["IGNOREVALUE"].Value;
                 // Encoding.Unicode is UTF-16 little-endian, so each character becomes two bytes,
                 // low byte first: "A" gives 41 00 and is stored as "4100".
-                byte[] tempByteArray = enc.GetBytes(val);
-                System.Text.StringBuilder temp = new System.Text.StringBuilder();
-                foreach (byte currByte in tempByteArray)
+                byte[] valueBytes = enc.GetBytes(val);
+                System.Text.StringBuilder hex = new System.Text.StringBuilder();
+                foreach (byte currByte in valueBytes)
                 {
                     // Two uppercase digits per byte keep the text at four characters per input
                     // character, so stored values can be compared as plain strings.
-                    temp.Append(currByte.ToString("x2").ToUpper());
+                    hex.Append(currByte.ToString("x2").ToUpper());
                 }
-                ug.IgnoreValues.Add(temp.ToString());
+                ug.IgnoreValues.Add(hex.ToString());
             }
 
 
