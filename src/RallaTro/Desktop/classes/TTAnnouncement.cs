@@ -19,10 +19,10 @@ namespace RallaTro.Desktop.classes
             page = aPage;
         }
 
-        public void ReadFromXMl(XmlNode node)
+        public void ReadFromXml(XmlNode node)
         {
-            methodName = node.Attributes["METHODNAME"].Value.ToString();
-            Message = node.Attributes["MESSAGE"].Value.ToString();
+            methodName = node.Attributes["METHODNAME"].Value;
+            Message = node.Attributes["MESSAGE"].Value;
         }
         /// <summary>
         /// Same reflection pattern as integrated rules, but against IntegratedAnnouncements; the
@@ -33,11 +33,11 @@ namespace RallaTro.Desktop.classes
             IntegratedAnnouncements classWithMethod = new IntegratedAnnouncements();
             Type typeClassWithMethod = classWithMethod.GetType();
 
-            object[] paramters = new object[2];
-            paramters[0] = page;
-            paramters[1] = this;
+            object[] parameters = new object[2];
+            parameters[0] = page;
+            parameters[1] = this;
 
-            typeClassWithMethod.InvokeMember(methodName, System.Reflection.BindingFlags.InvokeMethod, null, null, paramters);
+            typeClassWithMethod.InvokeMember(methodName, System.Reflection.BindingFlags.InvokeMethod, null, null, parameters);
 
             return checkResult;
         }

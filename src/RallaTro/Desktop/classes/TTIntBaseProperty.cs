@@ -137,20 +137,16 @@ namespace RallaTro.Desktop.classes
             switch (Size)
             {
                 case 1:
-                    // These conversions discard their results; only the val assignments matter.
-                    Convert.ToString(value[0], _intBase);
                     val = value[0];
                     break;
 
                 case 2:
-                    Convert.ToString(BitConverter.ToInt16(value, 0), _intBase);
                     // Two bytes are read signed only when MIN allows negatives, so 0x8000 gives
                     // 32768 with a MIN of 0.
                     val = _min < 0 ? BitConverter.ToInt16(value, 0) : BitConverter.ToUInt16(value, 0);
                     break;
 
                 case 4:
-                    Convert.ToString(BitConverter.ToInt32(value, 0), _intBase);
                     val = BitConverter.ToInt32(value, 0);
                     break;
             }
@@ -186,7 +182,7 @@ namespace RallaTro.Desktop.classes
 
         public override byte[] GetDefaultValue()
         {
-            byte[] bytes = System.BitConverter.GetBytes(System.Convert.ToInt32(_value));
+            byte[] bytes = System.BitConverter.GetBytes(_value);
             byte[] ret = new byte[Size];
             for (int i = 0; i < Size; i++)
             {
@@ -197,10 +193,10 @@ namespace RallaTro.Desktop.classes
 
         public override bool Validate()
         {
-            int VALUE = 0;
+            int value = 0;
             try
             {
-                VALUE = Convert.ToInt32(_element.Text, _intBase);
+                value = Convert.ToInt32(_element.Text, _intBase);
             }
             catch
             {
@@ -213,7 +209,7 @@ namespace RallaTro.Desktop.classes
             // Range is checked on the parsed int, e.g. "FF" in base 16 is 255. A Size of 1 or 2
             // bytes holds no more than 255 or 65535, whatever MAX says.
             int max = Size < 4 ? Math.Min(_max, (1 << (8 * Size)) - 1) : _max;
-            if (VALUE < _min || VALUE > max)
+            if (value < _min || value > max)
             {
                 MessageBox.Show(String.Format(WelteRex.Language.Translations.Translate("NOTINMINMAX"), Text, _min, max));
                 return false;

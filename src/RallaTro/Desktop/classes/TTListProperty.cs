@@ -58,8 +58,8 @@ namespace RallaTro.Desktop.classes
             }
             foreach (XmlNode el in doc.SelectNodes("ITEMS/ITEM"))
             {
-                string k = el.Attributes["NAME"].Value.ToString();
-                string v = el.Attributes["VALUE"].Value.ToString();
+                string k = el.Attributes["NAME"].Value;
+                string v = el.Attributes["VALUE"].Value;
                 // Maps an item VALUE to its position, so later duplicate values point at the later
                 // item.
                 _PositionMap[v] = pos;
@@ -72,7 +72,7 @@ namespace RallaTro.Desktop.classes
                     if (_Images == null)
                         _Images = new List<string>();
 
-                    string imageKey = el.Attributes["IMAGE"].Value.ToString().ToUpper();
+                    string imageKey = el.Attributes["IMAGE"].Value.ToUpper();
                     // Every item needs an image once any item has one, or image indexes stop
                     // matching item positions.
                     if (Images.Files.ContainsKey(imageKey))
@@ -150,8 +150,8 @@ namespace RallaTro.Desktop.classes
             {
                 // Looks up by the shown name; an empty selection returns null and throws on
                 // Length.
-                string[] k = _items.GetValues(_element.Text);
-                result = TTObjectFactory.StringToBytes(k.Length > 0 ? k[0] : "", Size);
+                string[] values = _items.GetValues(_element.Text);
+                result = TTObjectFactory.StringToBytes(values.Length > 0 ? values[0] : "", Size);
             }
             return result;
         }
@@ -180,10 +180,9 @@ namespace RallaTro.Desktop.classes
         public override void SetValue(byte[] value)
         {
             int v = 0;
-            int l = value.Length;
             // Only 1, 2 and 4 byte values are decoded, little-endian and signed; any other length
             // is read as 0.
-            switch (l)
+            switch (value.Length)
             {
                 case 1:
                     v = value[0];

@@ -143,8 +143,7 @@ namespace RallaTro.Desktop.classes
         {
             try
             {
-                string value = Doc.SelectSingleNode(string.Format("/ELEMENTS/ELEMENT[@ID='{0}']", elementId)).Attributes[attrId].Value;
-                return value;
+                return Doc.SelectSingleNode(string.Format("/ELEMENTS/ELEMENT[@ID='{0}']", elementId)).Attributes[attrId].Value;
             }
             catch
             {
@@ -197,7 +196,7 @@ namespace RallaTro.Desktop.classes
         public static TTProperty CreateProperty(XmlNode Node)
         {
             TTProperty ret = null;
-            switch (Node.Attributes["TYPE"].Value.ToString())
+            switch (Node.Attributes["TYPE"].Value)
             {
                 case "LIST":
                     ret = new TTListProperty();
@@ -279,7 +278,7 @@ namespace RallaTro.Desktop.classes
             foreach (XmlNode node in Node.SelectNodes("RULE"))
             {
                 TTRule r = null;
-                switch (node.Attributes["TYPE"].Value.ToString())
+                switch (node.Attributes["TYPE"].Value)
                 {
                     case "UNIQUE":
                         r = new TTUniqueRule(page);
@@ -293,7 +292,7 @@ namespace RallaTro.Desktop.classes
                 }
                 if (r != null)
                 {
-                    r.ReadFromXMl(node);
+                    r.ReadFromXml(node);
                     ret.Add(r);
                 }
             }
@@ -306,7 +305,7 @@ namespace RallaTro.Desktop.classes
             foreach (XmlNode node in Node.SelectNodes("ANNOUNCEMENT"))
             {
                 TTAnnouncement add = new TTAnnouncement(page);
-                add.ReadFromXMl(node);
+                add.ReadFromXml(node);
                 ret.Add(add);
             }
             return ret;
@@ -437,9 +436,9 @@ namespace RallaTro.Desktop.classes
 
             if (Root.Parent != null && Root.Parent.Parent == null)
             {
-                XmlAttribute langAttr = retVal.CreateAttribute("XMLVERSION");
-                langAttr.Value = root.XMLVersion;
-                eleRoot.Attributes.Append(langAttr);
+                XmlAttribute versionAttr = retVal.CreateAttribute("XMLVERSION");
+                versionAttr.Value = root.XMLVersion;
+                eleRoot.Attributes.Append(versionAttr);
             }
 
             XmlNode eleProperties = retVal.CreateNode(XmlNodeType.Element, "PROPERTIES", null);
@@ -569,7 +568,6 @@ namespace RallaTro.Desktop.classes
                 // title.
                 if (!string.IsNullOrEmpty(retVal.TitlePlus) && retVal.TitlePlus == p.ID)
                 {
-                    Encoding.Unicode.GetString(p.data);
                     retVal.ExtendedTitle = Encoding.Unicode.GetString(p.data);
                 }
             }
@@ -718,7 +716,7 @@ namespace RallaTro.Desktop.classes
                 if (currentElement.CanChangeTo.Count > 0 && parentElement != null)
                 {
                     TTTreeElement childElement = null;
-                    string XmlPath = string.Format("//ELEMENT[@ID='{0}']/ELEMENTS/ELEMENT[{1}]", parentElement.ID,
+                    string childXPath = string.Format("//ELEMENT[@ID='{0}']/ELEMENTS/ELEMENT[{1}]", parentElement.ID,
                         elementNumber);
                     if (Array.IndexOf(level3dev, parentElement.ID) >= 0 && parentNode != null)
                     {
@@ -729,7 +727,7 @@ namespace RallaTro.Desktop.classes
                         }
                         if (parentparentElement != null)
                         {
-                            XmlPath = string.Format("//ELEMENT[@ID='{0}']/ELEMENTS/ELEMENT[@ID='{1}']/ELEMENTS/ELEMENT[{2}]"
+                            childXPath = string.Format("//ELEMENT[@ID='{0}']/ELEMENTS/ELEMENT[@ID='{1}']/ELEMENTS/ELEMENT[{2}]"
                                 , parentparentElement.ID, parentElement.ID, elementNumber);
                         }
                     }
@@ -742,11 +740,11 @@ namespace RallaTro.Desktop.classes
                         }
                         if (parentparentElement != null)
                         {
-                            XmlPath = string.Format("//ELEMENT[{0}]/ELEMENTS/ELEMENT[@ID='{1}']/ELEMENTS/ELEMENT[{2}]"
+                            childXPath = string.Format("//ELEMENT[{0}]/ELEMENTS/ELEMENT[@ID='{1}']/ELEMENTS/ELEMENT[{2}]"
                                 , parentparentElement.treeNode.Index + 1, parentElement.ID, elementNumber);
                         }
                     }
-                    XmlNode xmlChildElement = xmlNode.SelectSingleNode(XmlPath);
+                    XmlNode xmlChildElement = xmlNode.SelectSingleNode(childXPath);
                     if (xmlChildElement != null)
                     {
                         string xmlChildElementID = xmlChildElement.Attributes["ID"].Value;
@@ -792,9 +790,9 @@ namespace RallaTro.Desktop.classes
                     elementNumber++;
                 }
 
-                // currentElement2 is read from the tree node, so after a swap it is the
+                // currentNodeElement is read from the tree node, so after a swap it is the
                 // replacement element.
-                TTTreeElement currentElement2 = currentNode.Tag as TTTreeElement;
+                TTTreeElement currentNodeElement = currentNode.Tag as TTTreeElement;
                 foreach (TTElementProperties pp in currentElement.Properties)
                 {
                     foreach (XmlNode node in dataMap)
@@ -806,14 +804,14 @@ namespace RallaTro.Desktop.classes
                             pp.data = value;
                         }
                     }
-                    if (!string.IsNullOrEmpty(currentElement.TitlePlus) && currentElement.TitlePlus == pp.ID && currentElement2 != null)
+                    if (!string.IsNullOrEmpty(currentElement.TitlePlus) && currentElement.TitlePlus == pp.ID && currentNodeElement != null)
                     {
-                        currentElement2.ExtendedTitle = Encoding.Unicode.GetString(pp.data);
+                        currentNodeElement.ExtendedTitle = Encoding.Unicode.GetString(pp.data);
                     }
                 }
-                if (!string.IsNullOrEmpty(currentElement.TitlePlus) && currentElement2 != null)
+                if (!string.IsNullOrEmpty(currentElement.TitlePlus) && currentNodeElement != null)
                 {
-                    currentElement2.updateElTitle();
+                    currentNodeElement.updateElTitle();
                 }
             }
             // Children get their own counter starting at 1.
