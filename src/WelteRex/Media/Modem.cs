@@ -70,9 +70,9 @@ namespace WelteRex.Media
 		private int sleep_between_receive_and_send = 200;
 
 		/// <summary>
-		/// The o
+		/// Guards connectState and response, which port_DataReceived also uses
 		/// </summary>
-		private object o = new object();
+		private object connectStateLock = new object();
 		/// <summary>
 		/// The response from modem
 		/// </summary>
@@ -155,7 +155,7 @@ namespace WelteRex.Media
 		private void port_DataReceived(object sender, System.IO.Ports.SerialDataReceivedEventArgs e) {
 			try {
 				
-				lock(this.o)
+				lock(this.connectStateLock)
 				{
 					bool flag = false;
 					flag = (this.connectState == 1);
@@ -270,12 +270,12 @@ namespace WelteRex.Media
 			// after it.
 			Console.WriteLine("InitializeModem");
 			this.isConnected = false;
-			lock(this.o) {
+			lock(this.connectStateLock) {
 				this.connectState = 0;
 			}
 			this.response = string.Empty;
 			this.modem_init_string = connectionProperties.LastChild.Attributes[@"INITSTRING"].Value;
-			lock(this.o) {
+			lock(this.connectStateLock) {
 				this.response = "";
 			}
 			ConnectToPort(connectionProperties);
@@ -324,7 +324,7 @@ namespace WelteRex.Media
 					Thread.Sleep(1000);
 					// connectState is read under the lock because port_DataReceived also writes
 					// it.
-					lock(this.o)
+					lock(this.connectStateLock)
 					{
 						flag = (this.connectState == 1);
 					}
