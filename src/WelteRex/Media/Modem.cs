@@ -157,17 +157,17 @@ namespace WelteRex.Media
 				
 				lock(this.connectStateLock)
 				{
-					bool flag = false;
-					flag = (this.connectState == 1);
-					if (flag) 
+					bool connected = false;
+					connected = (this.connectState == 1);
+					if (connected) 
 					{
 						return;
 					}
 					this.response += this.port.ReadExisting();			
 					LogData("Read from modem: '" + this.response + "'");
 					LogData("Waiting for 'CONNECT'");
-					flag = this.response.Contains(modem_connect_string);
-					if (flag)
+					connected = this.response.Contains(modem_connect_string);
+					if (connected)
 					{
 						LogData("Connect received!");
 						this.connectState = 1;
@@ -306,16 +306,16 @@ namespace WelteRex.Media
 			// CONNECT split between two reads is still found.
 			DateTime timeFrom = DateTime.Now;
 			StringBuilder response = new StringBuilder();
-			bool flag;
+			bool connected;
 				do {
-					flag = false;
+					connected = false;
 					int numBytesRead = this.port.BytesToRead;
 					if (numBytesRead > 0) {
 						string s = this.port.ReadExisting();
 						if (!string.IsNullOrEmpty(s)) {
 							response.Append(s);
-							flag = response.ToString().Contains(this.modem_connect_string);							
-							if (flag) {
+							connected = response.ToString().Contains(this.modem_connect_string);							
+							if (connected) {
 								LogData("Connect received!");
 								this.connectState = 1;
 							}
@@ -326,15 +326,15 @@ namespace WelteRex.Media
 					// it.
 					lock(this.connectStateLock)
 					{
-						flag = (this.connectState == 1);
+						connected = (this.connectState == 1);
 					}
-					if (flag) {
+					if (connected) {
 						this.FireOnConnectedEvent(this, new EventArgs());
 						break;
 					}
 				} while (((TimeSpan)(DateTime.Now - timeFrom)).TotalMilliseconds <= this.Connect_TimeOut_mSec);
 			// On timeout the port is closed before throwing, so the next connect opens it fresh.
-			if (!flag) {
+			if (!connected) {
 				LogData("WaitForConnect: timeout");
 				try {
 					this.port.Close();
