@@ -157,8 +157,7 @@ namespace WelteRex.Media
 				
 				lock(this.connectStateLock)
 				{
-					bool connected = false;
-					connected = (this.connectState == 1);
+					bool connected = (this.connectState == 1);
 					if (connected) 
 					{
 						return;
@@ -332,7 +331,7 @@ namespace WelteRex.Media
 						this.FireOnConnectedEvent(this, new EventArgs());
 						break;
 					}
-				} while (((TimeSpan)(DateTime.Now - timeFrom)).TotalMilliseconds <= this.Connect_TimeOut_mSec);
+				} while ((DateTime.Now - timeFrom).TotalMilliseconds <= this.Connect_TimeOut_mSec);
 			// On timeout the port is closed before throwing, so the next connect opens it fresh.
 			if (!connected) {
 				LogData("WaitForConnect: timeout");
