@@ -369,9 +369,9 @@ namespace WelteRex.Media
 			// CONNECT or timeout.
 			InitializeModem(connectionProperties);
 			PickUp();
-			String NewNmber = connectionProperties.LastChild.Attributes[@"MYNUMBER"].Value;
-			this.port.WriteLine("ATDTt" + NewNmber);
-			LogData("Write: ATDTt" + NewNmber);
+			String phoneNumber = connectionProperties.LastChild.Attributes[@"MYNUMBER"].Value;
+			this.port.WriteLine("ATDTt" + phoneNumber);
+			LogData("Write: ATDTt" + phoneNumber);
 			WaitForConnect();
 		}
 
