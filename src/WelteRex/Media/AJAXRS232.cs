@@ -56,7 +56,7 @@ namespace WelteRex.Media
             byte[] res = new byte[4096];
             // Each event reads whatever has arrived so far, up to 4096 bytes. A single reply can
             // therefore be split across several events or merged with the next one.
-            int len = port.Read(res, 0, (int)res.Length);//считывает все, что пришло в порт. считывает в буфер.
+            int len = port.Read(res, 0, res.Length);//считывает все, что пришло в порт. считывает в буфер.
             byte[] outResult = new byte[len];
             Array.Copy(res, outResult, len);
 

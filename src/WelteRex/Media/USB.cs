@@ -71,7 +71,7 @@ namespace WelteRex.Media
                 byte[] rep = new byte[_Device.HidCaps.OutputReportByteLength];
                 rep[0] = reportId;
 
-                int len = Math.Min(cmd.Length - pos, (int)_Device.HidCaps.OutputReportByteLength - 1);
+                int len = Math.Min(cmd.Length - pos, _Device.HidCaps.OutputReportByteLength - 1);
 
                 Buffer.BlockCopy(cmd, pos, rep, 1, len);
                 reps.Add(rep);
