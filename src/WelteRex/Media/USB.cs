@@ -102,28 +102,28 @@ namespace WelteRex.Media
         /// <returns></returns>
         public override byte[] JustReadResult(int timeout)
         {
-            byte[] temp = new byte[4096];
-            int packetCount = 0;
-            DataChunkEventArgs evtArgs = new DataChunkEventArgs(temp);
+            byte[] readBuffer = new byte[4096];
+            int bytesRead = 0;
+            DataChunkEventArgs evtArgs = new DataChunkEventArgs(readBuffer);
 
             // Reads whole reports and drops each report's first byte. It stops when a subscriber
             // sets CancelRead or when less than one output-report length of space is left in the
             // 4096-byte buffer.
-            while (packetCount < temp.Length - _Device.HidCaps.OutputReportByteLength && evtArgs.CancelRead == false)
+            while (bytesRead < readBuffer.Length - _Device.HidCaps.OutputReportByteLength && evtArgs.CancelRead == false)
             {
                 // timeout applies to each report read, not to the whole response.
-                byte[] ret = _Device.ReadReport(timeout);
-                Buffer.BlockCopy(ret, 1, temp, packetCount, ret.Length - 1);
-                packetCount += ret.Length - 1;
-                evtArgs.ReadBytes = packetCount;
+                byte[] report = _Device.ReadReport(timeout);
+                Buffer.BlockCopy(report, 1, readBuffer, bytesRead, report.Length - 1);
+                bytesRead += report.Length - 1;
+                evtArgs.ReadBytes = bytesRead;
                 this.FireOnReadDataChunkEvent(evtArgs);
             }
             // The result is cut to the FinalCommandLength set by the subscriber, not to the number
             // of bytes read.
-            byte[] _tempPacket = new byte[evtArgs.FinalCommandLength];
-            Buffer.BlockCopy(temp, 0, _tempPacket, 0, _tempPacket.Length);
+            byte[] result = new byte[evtArgs.FinalCommandLength];
+            Buffer.BlockCopy(readBuffer, 0, result, 0, result.Length);
             this.FireOnSentEvent(this, new EventArgs());
-            return _tempPacket;
+            return result;
         }
 
         /// <summary>
