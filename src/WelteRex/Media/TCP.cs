@@ -22,15 +22,15 @@ namespace WelteRex.Media
         {
             // HOST must be a literal IPv4 address. No DNS lookup is done, and the socket is
             // created for InterNetwork only.
-            string _host = connectionProperties.LastChild.Attributes[@"HOST"].Value;
-            int _port = int.Parse(connectionProperties.LastChild.Attributes[@"PORT"].Value);
+            string host = connectionProperties.LastChild.Attributes[@"HOST"].Value;
+            int port = int.Parse(connectionProperties.LastChild.Attributes[@"PORT"].Value);
             IPAddress hostAddress = null;
-            IPAddress.TryParse(_host, out hostAddress);
+            IPAddress.TryParse(host, out hostAddress);
             sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
             try
             {
-                IPEndPoint currentHostEP = new IPEndPoint(hostAddress,_port);
+                IPEndPoint currentHostEP = new IPEndPoint(hostAddress,port);
                 sock.Connect(currentHostEP);
 
             }
