@@ -11,14 +11,14 @@ namespace WelteRex.Media
 		/// <summary>
 		/// Initializes a new instance of the <see cref="DataChunkEventArgs"/> class.
 		/// </summary>
-		/// <param name="rb">The rb.</param>
-		public DataChunkEventArgs(byte[] rb) {
+		/// <param name="readBuffer">The buffer the reader fills.</param>
+		public DataChunkEventArgs(byte[] readBuffer) {
 			// USB.JustReadResult returns exactly FinalCommandLength bytes. A subscriber must set
 			// it before setting CancelRead, or the result is empty.
 			this.FinalCommandLength = 0;
 			this.ReadBytes = 0;
 			// The reader fills this same array, so bytes past ReadBytes are not yet valid.
-			this.ReadBuffer  = rb;
+			this.ReadBuffer  = readBuffer;
 			this.CancelRead = false;
 		}
 		/// <summary>
@@ -65,9 +65,9 @@ namespace WelteRex.Media
 		/// Initializes a new instance of the <see cref="ConnectException"/> class.
 		/// </summary>
 		/// <param name="message">The message.</param>
-		/// <param name="st">The st.</param>
-		public ConnectException(string message, CommunicationStatus st) : base(message) {
-			this.Status = st;
+		/// <param name="status">The status.</param>
+		public ConnectException(string message, CommunicationStatus status) : base(message) {
+			this.Status = status;
 		}
 		/// <summary>
 		/// Initializes a new instance of the <see cref="ConnectException"/> class.
@@ -80,17 +80,17 @@ namespace WelteRex.Media
 		/// Initializes a new instance of the <see cref="ConnectException"/> class.
 		/// </summary>
 		/// <param name="ex">The ex.</param>
-		/// <param name="st">The st.</param>
-		public ConnectException(Exception ex, CommunicationStatus st) : base(ex.Message,ex) {
-			this.Status = st;
+		/// <param name="status">The status.</param>
+		public ConnectException(Exception ex, CommunicationStatus status) : base(ex.Message,ex) {
+			this.Status = status;
 		}
 		/// <summary>
 		/// Initializes a new instance of the <see cref="ConnectException"/> class.
 		/// </summary>
-		/// <param name="st">The st.</param>
-		public ConnectException(CommunicationStatus st) : base(st.ToString()) {
+		/// <param name="status">The status.</param>
+		public ConnectException(CommunicationStatus status) : base(status.ToString()) {
 			// The message is the status name, for example "TIMEOUT".
-			this.Status = st;
+			this.Status = status;
 		}
 	}
 }
