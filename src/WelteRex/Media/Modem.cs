@@ -500,9 +500,9 @@ namespace WelteRex.Media
 					buf_result[i] = buf[(index_begin_of_message/4) + i];
 				}
 			} else {
-				byte[] rr = new byte[buf_position];
-				Array.Copy(buf,rr,buf_position);
-				LogData("timeout : buffer = " +  this.DisplayArray(rr) + "\n");
+				byte[] received = new byte[buf_position];
+				Array.Copy(buf,received,buf_position);
+				LogData("timeout : buffer = " +  this.DisplayArray(received) + "\n");
 				buf_result = null;
 			}
 			return buf_result;
