@@ -198,7 +198,7 @@ namespace WelteRex.USB {
             oDetail.Size = IntPtr.Size == 8 ? 8 : 5;
 
             // Call the method again to obtain  the device path.
-            if (!NativeMethods.SetupDiGetDeviceInterfaceDetail(hInfoSet, ref oInterface, ref oDetail, (uint)bufferSize, ref bufferSize, IntPtr.Zero)) {
+            if (!NativeMethods.SetupDiGetDeviceInterfaceDetail(hInfoSet, ref oInterface, ref oDetail, bufferSize, ref bufferSize, IntPtr.Zero)) {
                 // The exception carries the last Win32 error set by the second
                 // SetupDiGetDeviceInterfaceDetail call.
                 throw new Win32Exception();
