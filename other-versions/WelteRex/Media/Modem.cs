@@ -73,22 +73,22 @@ namespace WelteRex.Media
 
         bool isConnected = false;
 
-        int i__;
+        int connectState;
         string response = "";
-        private object o = new object();
+        private object connectStateLock = new object();
 
         /// <summary>
-        /// Appends modem text to response under lock o and sets i__ to 1 once the connect string
-        /// appears. After that, incoming data is left unread here. Errors are logged and shown in a
-        /// message box instead of propagating from the port's event thread.
+        /// Appends modem text to response under connectStateLock and sets connectState to 1 once
+        /// the connect string appears. After that, incoming data is left unread here. Errors are
+        /// logged and shown in a message box instead of propagating from the port's event thread.
         /// </summary>
         private void port_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
             try
             {
-                lock (o)
+                lock (connectStateLock)
                 {
-                    if (i__ == 1)
+                    if (connectState == 1)
                         return;
                     response += port.ReadExisting();
                     LogData("Read from modem: '" + response + "'");
@@ -96,7 +96,7 @@ namespace WelteRex.Media
                     if (response.Contains(modem_connect_string))
                     {
                         LogData("Connect received!");
-                        i__ = 1;
+                        connectState = 1;
                     }
                 }
             }
@@ -187,19 +187,20 @@ namespace WelteRex.Media
 
         /// <summary>
         /// Clears the connect state first so text from an earlier session cannot count as a new
-        /// CONNECT. The lock on o is used because port_DataReceived shares this state. The reply to
-        /// the init string is not read here; it stays buffered and WaitForConnect scans it.
+        /// CONNECT. The lock on connectStateLock is used because port_DataReceived shares this
+        /// state. The reply to the init string is not read here; it stays buffered and
+        /// WaitForConnect scans it.
         /// </summary>
         protected void InitializeModem(System.Xml.XmlDocument connectionProperties)
         {
             isConnected = false;
-            lock (o)
+            lock (connectStateLock)
             {
-                i__ = 0;
+                connectState = 0;
             }
             response = String.Empty;
             modem_init_string = connectionProperties.LastChild.Attributes["INITSTRING"].Value;
-            lock (o)
+            lock (connectStateLock)
             {
                 response = "";
             }
@@ -221,8 +222,8 @@ namespace WelteRex.Media
         /// <summary>
         /// Polls about once a second until the connect string is seen or Connect_TimeOut_mSec has
         /// passed, and always checks at least once. Text is accumulated across reads, so a
-        /// "CONNECT" split between two reads still matches. The check on i__ also counts a connect
-        /// seen by port_DataReceived. With 100000 ms that is roughly 100 polls.
+        /// "CONNECT" split between two reads still matches. The check on connectState also counts
+        /// a connect seen by port_DataReceived. With 100000 ms that is roughly 100 polls.
         /// </summary>
         protected void WaitForConnect()
         {
@@ -244,14 +245,14 @@ namespace WelteRex.Media
                         if (connected)
                         {
                             LogData("Connect received!");
-                            i__ = 1;
+                            connectState = 1;
                         }
                     }
                 }
                 Thread.Sleep(1000);
-                lock (o)
+                lock (connectStateLock)
                 {
-                    connected = i__ == 1;
+                    connected = connectState == 1;
                 }
                 if (connected)
                 {
