@@ -45,18 +45,18 @@ namespace WelteRex.Media
         {
             port = new SerialPort();
 
-            String s = Path.GetDirectoryName(Application.ExecutablePath) + "\\config\\modem_config.xml";
-            xml_conf.LoadXml(File.ReadAllText(s));
+            String configPath = Path.GetDirectoryName(Application.ExecutablePath) + "\\config\\modem_config.xml";
+            xml_conf.LoadXml(File.ReadAllText(configPath));
 
             Connect_TimeOut_mSec = Convert.ToInt32(xml_conf.SelectSingleNode("/ELEMENTS/ELEMENT[@ID='CONNECT_TIMEOUT_MSECONDS']").Attributes["VALUE"].Value);
             Receive_TimeOut_mSec = Convert.ToInt32(xml_conf.SelectSingleNode("/ELEMENTS/ELEMENT[@ID='RECEIVE_TIMEOUT_MSECONDS']").Attributes["VALUE"].Value);
             Receive_Repeat_Count = Convert.ToInt32(xml_conf.SelectSingleNode("/ELEMENTS/ELEMENT[@ID='RECEIVE_REPEAT_COUNT']").Attributes["VALUE"].Value);
             RECEIVE_BUF_LEN = Convert.ToInt32(xml_conf.SelectSingleNode("/ELEMENTS/ELEMENT[@ID='RECEIVE_BUF_LEN']").Attributes["VALUE"].Value);
-            XmlNode X = xml_conf.SelectSingleNode("/ELEMENTS/ELEMENT[@ID='DEBUG_LOG']");
-            if (X != null)
+            XmlNode debugLogNode = xml_conf.SelectSingleNode("/ELEMENTS/ELEMENT[@ID='DEBUG_LOG']");
+            if (debugLogNode != null)
             {
-                XmlAttribute A = X.Attributes["VALUE"];
-                if (A != null) _DebugLog = A.Value.ToUpper() == "TRUE";
+                XmlAttribute valueAttribute = debugLogNode.Attributes["VALUE"];
+                if (valueAttribute != null) _DebugLog = valueAttribute.Value.ToUpper() == "TRUE";
             }
             // Only a default; InitializeModem replaces it with the INITSTRING attribute on every
             // connect.
