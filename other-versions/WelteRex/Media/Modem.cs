@@ -396,23 +396,23 @@ namespace WelteRex.Media
         /// </summary>
         private byte[] ReadResult(ref bool flag)
         {
-            Boolean bRes = true;
+            Boolean frameComplete = true;
             int iToRead = 0;
             int count = 0;
             byte[] buf = new byte[RECEIVE_BUF_LEN];
             String s = "";
-            int p1 = s.IndexOf("0xaa0x55");
-            int p2 = s.IndexOf("0xaa0x03");
+            int messageBegin = s.IndexOf("0xaa0x55");
+            int messageEnd = s.IndexOf("0xaa0x03");
             DateTime dt = DateTime.Now;
-            while ((p1 < 0) || (p2 < 0) || (p1 >= p2))
+            while ((messageBegin < 0) || (messageEnd < 0) || (messageBegin >= messageEnd))
             {
                 // An end marker at or before the start marker gives null.
-                if (p2 > 0) return null;
+                if (messageEnd > 0) return null;
                 Thread.Sleep(2);
                 iToRead = port.BytesToRead;
                 if ((DateTime.Now - dt).TotalMilliseconds > Receive_TimeOut_mSec)
                 {
-                    bRes = false;
+                    frameComplete = false;
                     break;
                 }
                 if (iToRead > 0)
@@ -428,8 +428,8 @@ namespace WelteRex.Media
 
                     count += iToRead;
                 }
-                p1 = s.IndexOf("0xaa0x55");
-                if (p1 != -1)
+                messageBegin = s.IndexOf("0xaa0x55");
+                if (messageBegin != -1)
                 {
                     Match m = Regex.Match(s, @"((0xaa)+)0x03$");
                     if (m.Success)
@@ -438,7 +438,7 @@ namespace WelteRex.Media
                         // not. E.g. aa aa aa 03 ends the frame, aa aa 03 does not.
                         if ((m.Groups[1].Length / 4) % 2 == 1)
                         {
-                            p2 = s.LastIndexOf("0xaa0x03");
+                            messageEnd = s.LastIndexOf("0xaa0x03");
                         }
                     }
                 }
@@ -446,29 +446,29 @@ namespace WelteRex.Media
                 {
                     if (count > (RECEIVE_BUF_LEN - 1))
                     {
-                        bRes = false;
+                        frameComplete = false;
                         break;
                     }
                 }
             }
-            byte[] BB;
-            if (bRes)
+            byte[] result;
+            if (frameComplete)
             {
-                // Length in bytes from the start marker through both end bytes, since p2 points at
-                // the 8-character "0xaa0x03". E.g. aa 55 01 aa 03: p1 = 0, p2 = 12, (12 + 8 - 0) /
-                // 4 = 5.
-                int len = (p2 + 8 - p1) / 4;
-                BB = new byte[len];
-                for (iToRead = 0; iToRead < len; iToRead++) BB[iToRead] = buf[(p1 / 4) + iToRead];
+                // Length in bytes from the start marker through both end bytes, since messageEnd
+                // points at the 8-character "0xaa0x03". E.g. aa 55 01 aa 03: messageBegin = 0,
+                // messageEnd = 12, (12 + 8 - 0) / 4 = 5.
+                int len = (messageEnd + 8 - messageBegin) / 4;
+                result = new byte[len];
+                for (iToRead = 0; iToRead < len; iToRead++) result[iToRead] = buf[(messageBegin / 4) + iToRead];
             }
             else
             {
-                byte[] b1 = new byte[count];
-                Array.Copy(buf, b1, count);
-                LogData("timeout : buffer = " + DisplayArray(b1) + "\n");
-                BB = null;
+                byte[] received = new byte[count];
+                Array.Copy(buf, received, count);
+                LogData("timeout : buffer = " + DisplayArray(received) + "\n");
+                result = null;
             }
-            return BB;
+            return result;
         }
         /// <summary>
         /// timeout only decides whether to pause; the pause length is
