@@ -551,15 +551,15 @@ namespace WelteRex.Media
 
         private byte[] ReadWholeResult(byte[] response)
         {
-            int rn = port.Read(response, 0, response.Length);
-            if (rn == 0)
+            int bytesRead = port.Read(response, 0, response.Length);
+            if (bytesRead == 0)
             {
                 return null;
             }
-            byte[] len = new byte[rn];
-            Array.Copy(response, 0, len, 0, rn);
+            byte[] result = new byte[bytesRead];
+            Array.Copy(response, 0, result, 0, bytesRead);
             this.FireOnSentEvent(this, new EventArgs());
-            return len;
+            return result;
         }
         public override byte[] SendCommand(byte[] command, int timeout)
         {

@@ -167,15 +167,15 @@ namespace WelteRex.Media
         {
             // One read returns whatever is already buffered, at least one byte, so a reply still
             // arriving can come back partial.
-            int rn = port.Read(response, 0, response.Length);
-            if (rn == 0)
+            int bytesRead = port.Read(response, 0, response.Length);
+            if (bytesRead == 0)
             {
                 return null;
             }
-            byte[] len = new byte[rn];
-            Array.Copy(response, 0, len, 0, rn);
+            byte[] result = new byte[bytesRead];
+            Array.Copy(response, 0, result, 0, bytesRead);
             this.FireOnSentEvent(this, new EventArgs());
-            return len;
+            return result;
         }
 
         public override byte[] SendCommand(byte[] command, int timeout)
@@ -230,9 +230,9 @@ namespace WelteRex.Media
             // raised; the result is never null.
             Thread.Sleep(timeout);
             int len = port.Read(response, 0, response.Length);
-            byte[] bRes = new byte[len];
-            Array.Copy(response, 0, bRes, 0, len);
-            return bRes;
+            byte[] result = new byte[len];
+            Array.Copy(response, 0, result, 0, len);
+            return result;
         }
 
         public override void JustSendCommand(byte[] command, int timeout)
