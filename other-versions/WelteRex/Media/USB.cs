@@ -17,11 +17,11 @@ namespace WelteRex.Media
         public bool CancelRead;
         public int ReadBytes;
         public byte[] ReadBuffer;
-        public DataChunkEventArgs(byte[] rb)
+        public DataChunkEventArgs(byte[] readBuffer)
         {
             FinalCommandLength = 0;
             ReadBytes = 0;
-            ReadBuffer = rb;
+            ReadBuffer = readBuffer;
             CancelRead = false;
         }
     }
@@ -40,10 +40,10 @@ namespace WelteRex.Media
         {
             Status = CommunicationStatus.CONNECT_ERROR;
         }
-        public ConnectException(string message, CommunicationStatus st)
+        public ConnectException(string message, CommunicationStatus status)
             : base(message)
         {
-            Status = st;
+            Status = status;
         }
         public ConnectException(Exception ex)
             : base(ex.Message, ex)
@@ -51,16 +51,16 @@ namespace WelteRex.Media
             Status = CommunicationStatus.CONNECT_ERROR;
         }
 
-        public ConnectException(Exception ex, CommunicationStatus st)
+        public ConnectException(Exception ex, CommunicationStatus status)
             : base(ex.Message, ex)
         {
-            Status = st;
+            Status = status;
         }
 
-        public ConnectException(CommunicationStatus st)
-            : base(st.ToString())
+        public ConnectException(CommunicationStatus status)
+            : base(status.ToString())
         {
-            Status = st;
+            Status = status;
         }
     }
 
