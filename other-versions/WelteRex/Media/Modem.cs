@@ -45,18 +45,18 @@ namespace WelteRex.Media
         {
             port = new SerialPort();
 
-            String s = Path.GetDirectoryName(Application.ExecutablePath) + "\\config\\modem_config.xml";
-            xml_conf.LoadXml(File.ReadAllText(s));
+            String configPath = Path.GetDirectoryName(Application.ExecutablePath) + "\\config\\modem_config.xml";
+            xml_conf.LoadXml(File.ReadAllText(configPath));
 
             Connect_TimeOut_mSec = Convert.ToInt32(xml_conf.SelectSingleNode("/ELEMENTS/ELEMENT[@ID='CONNECT_TIMEOUT_MSECONDS']").Attributes["VALUE"].Value);
             Receive_TimeOut_mSec = Convert.ToInt32(xml_conf.SelectSingleNode("/ELEMENTS/ELEMENT[@ID='RECEIVE_TIMEOUT_MSECONDS']").Attributes["VALUE"].Value);
             Receive_Repeat_Count = Convert.ToInt32(xml_conf.SelectSingleNode("/ELEMENTS/ELEMENT[@ID='RECEIVE_REPEAT_COUNT']").Attributes["VALUE"].Value);
             RECEIVE_BUF_LEN = Convert.ToInt32(xml_conf.SelectSingleNode("/ELEMENTS/ELEMENT[@ID='RECEIVE_BUF_LEN']").Attributes["VALUE"].Value);
-            XmlNode X = xml_conf.SelectSingleNode("/ELEMENTS/ELEMENT[@ID='DEBUG_LOG']");
-            if (X != null)
+            XmlNode debugLogNode = xml_conf.SelectSingleNode("/ELEMENTS/ELEMENT[@ID='DEBUG_LOG']");
+            if (debugLogNode != null)
             {
-                XmlAttribute A = X.Attributes["VALUE"];
-                if (A != null) _DebugLog = A.Value.ToUpper() == "TRUE";
+                XmlAttribute valueAttribute = debugLogNode.Attributes["VALUE"];
+                if (valueAttribute != null) _DebugLog = valueAttribute.Value.ToUpper() == "TRUE";
             }
             // Only a default; InitializeModem replaces it with the INITSTRING attribute on every
             // connect.
@@ -73,22 +73,22 @@ namespace WelteRex.Media
 
         bool isConnected = false;
 
-        int i__;
+        int connectState;
         string response = "";
-        private object o = new object();
+        private object connectStateLock = new object();
 
         /// <summary>
-        /// Appends modem text to response under lock o and sets i__ to 1 once the connect string
-        /// appears. After that, incoming data is left unread here. Errors are logged and shown in a
-        /// message box instead of propagating from the port's event thread.
+        /// Appends modem text to response under connectStateLock and sets connectState to 1 once
+        /// the connect string appears. After that, incoming data is left unread here. Errors are
+        /// logged and shown in a message box instead of propagating from the port's event thread.
         /// </summary>
         private void port_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
             try
             {
-                lock (o)
+                lock (connectStateLock)
                 {
-                    if (i__ == 1)
+                    if (connectState == 1)
                         return;
                     response += port.ReadExisting();
                     LogData("Read from modem: '" + response + "'");
@@ -96,7 +96,7 @@ namespace WelteRex.Media
                     if (response.Contains(modem_connect_string))
                     {
                         LogData("Connect received!");
-                        i__ = 1;
+                        connectState = 1;
                     }
                 }
             }
@@ -187,19 +187,20 @@ namespace WelteRex.Media
 
         /// <summary>
         /// Clears the connect state first so text from an earlier session cannot count as a new
-        /// CONNECT. The lock on o is used because port_DataReceived shares this state. The reply to
-        /// the init string is not read here; it stays buffered and WaitForConnect scans it.
+        /// CONNECT. The lock on connectStateLock is used because port_DataReceived shares this
+        /// state. The reply to the init string is not read here; it stays buffered and
+        /// WaitForConnect scans it.
         /// </summary>
         protected void InitializeModem(System.Xml.XmlDocument connectionProperties)
         {
             isConnected = false;
-            lock (o)
+            lock (connectStateLock)
             {
-                i__ = 0;
+                connectState = 0;
             }
             response = String.Empty;
             modem_init_string = connectionProperties.LastChild.Attributes["INITSTRING"].Value;
-            lock (o)
+            lock (connectStateLock)
             {
                 response = "";
             }
@@ -221,8 +222,8 @@ namespace WelteRex.Media
         /// <summary>
         /// Polls about once a second until the connect string is seen or Connect_TimeOut_mSec has
         /// passed, and always checks at least once. Text is accumulated across reads, so a
-        /// "CONNECT" split between two reads still matches. The check on i__ also counts a connect
-        /// seen by port_DataReceived. With 100000 ms that is roughly 100 polls.
+        /// "CONNECT" split between two reads still matches. The check on connectState also counts
+        /// a connect seen by port_DataReceived. With 100000 ms that is roughly 100 polls.
         /// </summary>
         protected void WaitForConnect()
         {
@@ -244,14 +245,14 @@ namespace WelteRex.Media
                         if (connected)
                         {
                             LogData("Connect received!");
-                            i__ = 1;
+                            connectState = 1;
                         }
                     }
                 }
                 Thread.Sleep(1000);
-                lock (o)
+                lock (connectStateLock)
                 {
-                    connected = i__ == 1;
+                    connected = connectState == 1;
                 }
                 if (connected)
                 {
@@ -395,23 +396,23 @@ namespace WelteRex.Media
         /// </summary>
         private byte[] ReadResult(ref bool flag)
         {
-            Boolean bRes = true;
+            Boolean frameComplete = true;
             int iToRead = 0;
             int count = 0;
             byte[] buf = new byte[RECEIVE_BUF_LEN];
             String s = "";
-            int p1 = s.IndexOf("0xaa0x55");
-            int p2 = s.IndexOf("0xaa0x03");
+            int messageBegin = s.IndexOf("0xaa0x55");
+            int messageEnd = s.IndexOf("0xaa0x03");
             DateTime dt = DateTime.Now;
-            while ((p1 < 0) || (p2 < 0) || (p1 >= p2))
+            while ((messageBegin < 0) || (messageEnd < 0) || (messageBegin >= messageEnd))
             {
                 // An end marker at or before the start marker gives null.
-                if (p2 > 0) return null;
+                if (messageEnd > 0) return null;
                 Thread.Sleep(2);
                 iToRead = port.BytesToRead;
                 if ((DateTime.Now - dt).TotalMilliseconds > Receive_TimeOut_mSec)
                 {
-                    bRes = false;
+                    frameComplete = false;
                     break;
                 }
                 if (iToRead > 0)
@@ -427,8 +428,8 @@ namespace WelteRex.Media
 
                     count += iToRead;
                 }
-                p1 = s.IndexOf("0xaa0x55");
-                if (p1 != -1)
+                messageBegin = s.IndexOf("0xaa0x55");
+                if (messageBegin != -1)
                 {
                     Match m = Regex.Match(s, @"((0xaa)+)0x03$");
                     if (m.Success)
@@ -437,7 +438,7 @@ namespace WelteRex.Media
                         // not. E.g. aa aa aa 03 ends the frame, aa aa 03 does not.
                         if ((m.Groups[1].Length / 4) % 2 == 1)
                         {
-                            p2 = s.LastIndexOf("0xaa0x03");
+                            messageEnd = s.LastIndexOf("0xaa0x03");
                         }
                     }
                 }
@@ -445,29 +446,29 @@ namespace WelteRex.Media
                 {
                     if (count > (RECEIVE_BUF_LEN - 1))
                     {
-                        bRes = false;
+                        frameComplete = false;
                         break;
                     }
                 }
             }
-            byte[] BB;
-            if (bRes)
+            byte[] result;
+            if (frameComplete)
             {
-                // Length in bytes from the start marker through both end bytes, since p2 points at
-                // the 8-character "0xaa0x03". E.g. aa 55 01 aa 03: p1 = 0, p2 = 12, (12 + 8 - 0) /
-                // 4 = 5.
-                int len = (p2 + 8 - p1) / 4;
-                BB = new byte[len];
-                for (iToRead = 0; iToRead < len; iToRead++) BB[iToRead] = buf[(p1 / 4) + iToRead];
+                // Length in bytes from the start marker through both end bytes, since messageEnd
+                // points at the 8-character "0xaa0x03". E.g. aa 55 01 aa 03: messageBegin = 0,
+                // messageEnd = 12, (12 + 8 - 0) / 4 = 5.
+                int len = (messageEnd + 8 - messageBegin) / 4;
+                result = new byte[len];
+                for (iToRead = 0; iToRead < len; iToRead++) result[iToRead] = buf[(messageBegin / 4) + iToRead];
             }
             else
             {
-                byte[] b1 = new byte[count];
-                Array.Copy(buf, b1, count);
-                LogData("timeout : buffer = " + DisplayArray(b1) + "\n");
-                BB = null;
+                byte[] received = new byte[count];
+                Array.Copy(buf, received, count);
+                LogData("timeout : buffer = " + DisplayArray(received) + "\n");
+                result = null;
             }
-            return BB;
+            return result;
         }
         /// <summary>
         /// timeout only decides whether to pause; the pause length is
@@ -550,15 +551,15 @@ namespace WelteRex.Media
 
         private byte[] ReadWholeResult(byte[] response)
         {
-            int rn = port.Read(response, 0, response.Length);
-            if (rn == 0)
+            int bytesRead = port.Read(response, 0, response.Length);
+            if (bytesRead == 0)
             {
                 return null;
             }
-            byte[] len = new byte[rn];
-            Array.Copy(response, 0, len, 0, rn);
+            byte[] result = new byte[bytesRead];
+            Array.Copy(response, 0, result, 0, bytesRead);
             this.FireOnSentEvent(this, new EventArgs());
-            return len;
+            return result;
         }
         public override byte[] SendCommand(byte[] command, int timeout)
         {

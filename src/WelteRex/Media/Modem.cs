@@ -70,9 +70,9 @@ namespace WelteRex.Media
 		private int sleep_between_receive_and_send = 200;
 
 		/// <summary>
-		/// The o
+		/// Guards connectState and response, which port_DataReceived also uses
 		/// </summary>
-		private object o = new object();
+		private object connectStateLock = new object();
 		/// <summary>
 		/// The response from modem
 		/// </summary>
@@ -155,19 +155,18 @@ namespace WelteRex.Media
 		private void port_DataReceived(object sender, System.IO.Ports.SerialDataReceivedEventArgs e) {
 			try {
 				
-				lock(this.o)
+				lock(this.connectStateLock)
 				{
-					bool flag = false;
-					flag = (this.connectState == 1);
-					if (flag) 
+					bool connected = (this.connectState == 1);
+					if (connected) 
 					{
 						return;
 					}
 					this.response += this.port.ReadExisting();			
 					LogData("Read from modem: '" + this.response + "'");
 					LogData("Waiting for 'CONNECT'");
-					flag = this.response.Contains(modem_connect_string);
-					if (flag)
+					connected = this.response.Contains(modem_connect_string);
+					if (connected)
 					{
 						LogData("Connect received!");
 						this.connectState = 1;
@@ -270,12 +269,12 @@ namespace WelteRex.Media
 			// after it.
 			Console.WriteLine("InitializeModem");
 			this.isConnected = false;
-			lock(this.o) {
+			lock(this.connectStateLock) {
 				this.connectState = 0;
 			}
 			this.response = string.Empty;
 			this.modem_init_string = connectionProperties.LastChild.Attributes[@"INITSTRING"].Value;
-			lock(this.o) {
+			lock(this.connectStateLock) {
 				this.response = "";
 			}
 			ConnectToPort(connectionProperties);
@@ -306,16 +305,16 @@ namespace WelteRex.Media
 			// CONNECT split between two reads is still found.
 			DateTime timeFrom = DateTime.Now;
 			StringBuilder response = new StringBuilder();
-			bool flag;
+			bool connected;
 				do {
-					flag = false;
+					connected = false;
 					int numBytesRead = this.port.BytesToRead;
 					if (numBytesRead > 0) {
 						string s = this.port.ReadExisting();
 						if (!string.IsNullOrEmpty(s)) {
 							response.Append(s);
-							flag = response.ToString().Contains(this.modem_connect_string);							
-							if (flag) {
+							connected = response.ToString().Contains(this.modem_connect_string);							
+							if (connected) {
 								LogData("Connect received!");
 								this.connectState = 1;
 							}
@@ -324,17 +323,17 @@ namespace WelteRex.Media
 					Thread.Sleep(1000);
 					// connectState is read under the lock because port_DataReceived also writes
 					// it.
-					lock(this.o)
+					lock(this.connectStateLock)
 					{
-						flag = (this.connectState == 1);
+						connected = (this.connectState == 1);
 					}
-					if (flag) {
+					if (connected) {
 						this.FireOnConnectedEvent(this, new EventArgs());
 						break;
 					}
-				} while (((TimeSpan)(DateTime.Now - timeFrom)).TotalMilliseconds <= this.Connect_TimeOut_mSec);
+				} while ((DateTime.Now - timeFrom).TotalMilliseconds <= this.Connect_TimeOut_mSec);
 			// On timeout the port is closed before throwing, so the next connect opens it fresh.
-			if (!flag) {
+			if (!connected) {
 				LogData("WaitForConnect: timeout");
 				try {
 					this.port.Close();
@@ -370,9 +369,9 @@ namespace WelteRex.Media
 			// CONNECT or timeout.
 			InitializeModem(connectionProperties);
 			PickUp();
-			String NewNmber = connectionProperties.LastChild.Attributes[@"MYNUMBER"].Value;
-			this.port.WriteLine("ATDTt" + NewNmber);
-			LogData("Write: ATDTt" + NewNmber);
+			String phoneNumber = connectionProperties.LastChild.Attributes[@"MYNUMBER"].Value;
+			this.port.WriteLine("ATDTt" + phoneNumber);
+			LogData("Write: ATDTt" + phoneNumber);
 			WaitForConnect();
 		}
 
@@ -501,9 +500,9 @@ namespace WelteRex.Media
 					buf_result[i] = buf[(index_begin_of_message/4) + i];
 				}
 			} else {
-				byte[] rr = new byte[buf_position];
-				Array.Copy(buf,rr,buf_position);
-				LogData("timeout : buffer = " +  this.DisplayArray(rr) + "\n");
+				byte[] received = new byte[buf_position];
+				Array.Copy(buf,received,buf_position);
+				LogData("timeout : buffer = " +  this.DisplayArray(received) + "\n");
 				buf_result = null;
 			}
 			return buf_result;
