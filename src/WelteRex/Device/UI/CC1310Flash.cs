@@ -51,12 +51,12 @@ namespace WelteRex.Device.UI
             myPort.Parity = Parity.None;
             myPort.Open();
 
-            IntPtr intPtr = ComHandle(myPort);
-            SetGPIO(intPtr, 1, false); // BOOT low: bootloader backdoor
+            IntPtr comHandle = ComHandle(myPort);
+            SetGPIO(comHandle, 1, false); // BOOT low: bootloader backdoor
             Thread.Sleep(500);
-            SetGPIO(intPtr, 0, false); // RESET
+            SetGPIO(comHandle, 0, false); // RESET
             Thread.Sleep(500);
-            SetGPIO(intPtr, 0, true);
+            SetGPIO(comHandle, 0, true);
             Thread.Sleep(500);
             myPort.Close();
         }
@@ -108,12 +108,12 @@ namespace WelteRex.Device.UI
         /// </summary>
         public override void GPIOForFinish(SerialPort myPort)
         {
-            IntPtr intPtr = ComHandle(myPort);
-            SetGPIO(intPtr, 1, true);
+            IntPtr comHandle = ComHandle(myPort);
+            SetGPIO(comHandle, 1, true);
             Thread.Sleep(500);
-            SetGPIO(intPtr, 0, false);
+            SetGPIO(comHandle, 0, false);
             Thread.Sleep(500);
-            SetGPIO(intPtr, 0, true);
+            SetGPIO(comHandle, 0, true);
             Thread.Sleep(500);
             myPort.Close();
         }
@@ -135,8 +135,8 @@ namespace WelteRex.Device.UI
         /// </summary>
         private static IntPtr ComHandle(SerialPort myPort)
         {
-            object s = typeof(SerialPort).GetField("internalSerialStream", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(myPort);
-            SafeFileHandle fh = (SafeFileHandle)s.GetType().GetField("_handle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s);
+            object serialStream = typeof(SerialPort).GetField("internalSerialStream", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(myPort);
+            SafeFileHandle fh = (SafeFileHandle)serialStream.GetType().GetField("_handle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(serialStream);
             return fh.DangerousGetHandle();
         }
 

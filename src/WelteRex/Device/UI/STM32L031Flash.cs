@@ -144,23 +144,23 @@ namespace WelteRex.Device.UI
             Thread.Sleep(2000);
 
             // GPIO - RESET/BOOT - exit bootloader
-            object s = typeof(SerialPort).GetField("internalSerialStream", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_SerialPort);
-            SafeFileHandle fh = (SafeFileHandle)s.GetType().GetField("_handle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s);
-            IntPtr intPtr = fh.DangerousGetHandle();
+            object serialStream = typeof(SerialPort).GetField("internalSerialStream", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_SerialPort);
+            SafeFileHandle fh = (SafeFileHandle)serialStream.GetType().GetField("_handle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(serialStream);
+            IntPtr comHandle = fh.DangerousGetHandle();
 
             Thread.Sleep(2000);
-            SetGPIO(intPtr, 1, false);
+            SetGPIO(comHandle, 1, false);
 
             // 2nd phase : set flash mode and start application
             Thread.Sleep(2000);
 
-            SetGPIO(intPtr, 0, false); // Boot= 0b
+            SetGPIO(comHandle, 0, false); // Boot= 0b
 
             Thread.Sleep(2000); // TIR3 low duration required to reboot in flash mode
 
             Thread.Sleep(2000);
 
-            SetGPIO(intPtr, 0, true);
+            SetGPIO(comHandle, 0, true);
 
             Thread.Sleep(2000);
 
@@ -320,18 +320,18 @@ namespace WelteRex.Device.UI
         /// </summary>
         public override void GPIOForFinish(SerialPort myPort)
         {
-            object s = typeof(SerialPort).GetField("internalSerialStream", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(myPort);
-            SafeFileHandle fh = (SafeFileHandle)s.GetType().GetField("_handle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s);
-            IntPtr intPtr = fh.DangerousGetHandle();
+            object serialStream = typeof(SerialPort).GetField("internalSerialStream", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(myPort);
+            SafeFileHandle fh = (SafeFileHandle)serialStream.GetType().GetField("_handle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(serialStream);
+            IntPtr comHandle = fh.DangerousGetHandle();
 
             // 3rd phase : set flash mode and start application
-            SetGPIO(intPtr, 1, true);
+            SetGPIO(comHandle, 1, true);
 
             // RESET Target
             Thread.Sleep(1000);
-            SetGPIO(intPtr, 0, false);
+            SetGPIO(comHandle, 0, false);
             Thread.Sleep(1000);
-            SetGPIO(intPtr, 0, true);
+            SetGPIO(comHandle, 0, true);
             Thread.Sleep(1000);
             myPort.Close();
         }
@@ -348,19 +348,19 @@ namespace WelteRex.Device.UI
                 myPort.Open();
             }
             // GPIO - RESET/BOOT - exit bootloader
-            object s = typeof(SerialPort).GetField("internalSerialStream", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(myPort);
-            SafeFileHandle fh = (SafeFileHandle)s.GetType().GetField("_handle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s);
-            IntPtr intPtr = fh.DangerousGetHandle();
+            object serialStream = typeof(SerialPort).GetField("internalSerialStream", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(myPort);
+            SafeFileHandle fh = (SafeFileHandle)serialStream.GetType().GetField("_handle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(serialStream);
+            IntPtr comHandle = fh.DangerousGetHandle();
 
-            SetGPIO(intPtr, 1, true);   // Boot= 1b
+            SetGPIO(comHandle, 1, true);   // Boot= 1b
             Thread.Sleep(1000); // 50ms min duration
-            SetGPIO(intPtr, 2, true);   // Boot= x1b pour n'avoir que RESET
+            SetGPIO(comHandle, 2, true);   // Boot= x1b pour n'avoir que RESET
             Thread.Sleep(1000);
 
             // 2nd phase : set flash mode and start application
-            SetGPIO(intPtr, 0, false); // Boot= 0b
+            SetGPIO(comHandle, 0, false); // Boot= 0b
             Thread.Sleep(1000); // TIR3 low duration required to reboot in flash mode
-            SetGPIO(intPtr, 0, true);
+            SetGPIO(comHandle, 0, true);
             Thread.Sleep(1000); ;
 
             myPort.Close();
