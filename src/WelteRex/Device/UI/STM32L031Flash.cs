@@ -133,18 +133,17 @@ namespace WelteRex.Device.UI
         /// </summary>
         public override void GPIOForStart(SerialPort myPort, ILog logger)
         {
-            var m_SerialPort = myPort;
-            if (m_SerialPort.IsOpen)
-                m_SerialPort.Close();
-            m_SerialPort.BaudRate = baudRate;
-            m_SerialPort.ReadTimeout = 1000;
-            m_SerialPort.Parity = Parity.Even;
-            m_SerialPort.Open();
+            if (myPort.IsOpen)
+                myPort.Close();
+            myPort.BaudRate = baudRate;
+            myPort.ReadTimeout = 1000;
+            myPort.Parity = Parity.Even;
+            myPort.Open();
 
             Thread.Sleep(2000);
 
             // GPIO - RESET/BOOT - exit bootloader
-            object serialStream = typeof(SerialPort).GetField("internalSerialStream", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_SerialPort);
+            object serialStream = typeof(SerialPort).GetField("internalSerialStream", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(myPort);
             SafeFileHandle fh = (SafeFileHandle)serialStream.GetType().GetField("_handle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(serialStream);
             IntPtr comHandle = fh.DangerousGetHandle();
 
@@ -167,7 +166,7 @@ namespace WelteRex.Device.UI
             // An extra pause before the port closes so the first Get after reopening does not read
             // stale bytes.
             Thread.Sleep(200);  // Prevent issue with incorrect reading on first Get command
-            m_SerialPort.Close();
+            myPort.Close();
         }
 
         /// <summary>
