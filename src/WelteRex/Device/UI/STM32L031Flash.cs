@@ -1049,7 +1049,7 @@ namespace WelteRex.Device.UI
                 LPSTBL_Request rQ = new LPSTBL_Request();
 
                 rQ._target = new LPTARGET_DESCRIPTOR();
-                rQ._cmd = 0x00;
+                rQ._cmd = GET_CMD;
                 var status = Send_RQ(rQ);
 
                 if (status != SUCCESS)
@@ -1204,7 +1204,7 @@ namespace WelteRex.Device.UI
         {
             byte[] Erase = new byte[7];
             byte[] buffer = new byte[1];
-            Erase[0] = (byte)0x44;
+            Erase[0] = ERASE_EXT_CMD;
             Erase[1] = ComputeChecksum(Erase, 0, 1);
             Erase[2] = (byte)0x00;
             Erase[3] = (byte)0x00;
@@ -1306,7 +1306,7 @@ namespace WelteRex.Device.UI
         {
             byte[] Begin_write = new byte[9];
             byte[] Ack = new byte[1];
-            Begin_write[0] = (byte)0x31;
+            Begin_write[0] = WRITE_CMD;
             // With a single byte and the 0xFF seed this yields the complement of the command,
             // which is the pair the bootloader expects after every command byte. Example: 0x31
             // gives 0xCE.
@@ -1378,7 +1378,7 @@ namespace WelteRex.Device.UI
         {
             byte[] Erase = new byte[5];
             byte[] Acknowledge = new byte[1];
-            Erase[0] = (byte)0x43;
+            Erase[0] = ERASE_CMD;
             Erase[1] = ComputeChecksum(Erase, 0, 1);
             Erase[2] = (byte)(0x00);
             Erase[3] = (byte)(pageNumber);
