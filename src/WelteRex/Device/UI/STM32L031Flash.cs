@@ -17,7 +17,7 @@ namespace WelteRex.Device.UI
 
         //les adresses à lire 
         private uint ADDR_F1_OPB = (0x1FFFF800);
-        private uint ADDR_F2_OPB = (uint)(0x1FFFF800 - 14336);
+        private uint ADDR_F2_OPB = (0x1FFFF800 - 14336);
         private uint ADDR_L1_OPB = (0x1ff80000);
 
         private uint ADDR_USER_OPB = (0x1FFFF800);   // USER data
@@ -642,11 +642,11 @@ namespace WelteRex.Device.UI
                     rQ_Buffer[0] = (byte)((pRQ._address >> 24) & 0xFF);
                     uint w8Response3 = (uint)(0 ^ rQ_Buffer[0]);
                     rQ_Buffer[1] = (byte)((pRQ._address >> 16) & 0xFF);
-                    uint w8Response4 = (uint)(w8Response3 ^ rQ_Buffer[1]);
+                    uint w8Response4 = w8Response3 ^ rQ_Buffer[1];
                     rQ_Buffer[2] = (byte)((pRQ._address >> 8) & 0xFF);
-                    uint w8Response5 = (uint)(w8Response4 ^ rQ_Buffer[2]);
+                    uint w8Response5 = w8Response4 ^ rQ_Buffer[2];
                     rQ_Buffer[3] = (byte)((pRQ._address >> 0) & 0xFF);
-                    uint w8Response6 = (uint)(w8Response5 ^ rQ_Buffer[3]);
+                    uint w8Response6 = w8Response5 ^ rQ_Buffer[3];
                     // Address checksum is the XOR of the four address bytes, sent as the fifth
                     // byte only in ST79 mode.
                     rQ_Buffer[4] = (byte)(w8Response6 & 0xFF);
@@ -700,7 +700,7 @@ namespace WelteRex.Device.UI
                     }
 
                     /* read data */
-                    if (Cur_COM_receiveData((uint)pRQ._length, pRQ._data) != pRQ._length)
+                    if (Cur_COM_receiveData(pRQ._length, pRQ._data) != pRQ._length)
                     {
                         return READ_FAIL;
                     }
@@ -724,11 +724,11 @@ namespace WelteRex.Device.UI
                     rQ_Buffer[0] = (byte)((pRQ._address >> 24) & 0xFF);
                     w8Response = (uint)(0 ^ rQ_Buffer[0]);
                     rQ_Buffer[1] = (byte)((pRQ._address >> 16) & 0xFF);
-                    w8Response = (uint)(w8Response ^ rQ_Buffer[1]);
+                    w8Response = w8Response ^ rQ_Buffer[1];
                     rQ_Buffer[2] = (byte)((pRQ._address >> 8) & 0xFF);
-                    w8Response = (uint)(w8Response ^ rQ_Buffer[2]);
+                    w8Response = w8Response ^ rQ_Buffer[2];
                     rQ_Buffer[3] = (byte)((pRQ._address >> 0) & 0xFF);
-                    w8Response = (uint)(w8Response ^ rQ_Buffer[3]);
+                    w8Response = w8Response ^ rQ_Buffer[3];
                     rQ_Buffer[4] = (byte)(w8Response & 0xFF);
 
                     if (Cur_COM_sendData(datalen, 0, rQ_Buffer) != datalen)
@@ -759,11 +759,11 @@ namespace WelteRex.Device.UI
                     rQ_Buffer[0] = (byte)((pRQ._address >> 24) & 0xFF);
                     w8Response2 = (uint)(0 ^ rQ_Buffer[0]);
                     rQ_Buffer[1] = (byte)((pRQ._address >> 16) & 0xFF);
-                    w8Response2 = (uint)(w8Response2 ^ rQ_Buffer[1]);
+                    w8Response2 = w8Response2 ^ rQ_Buffer[1];
                     rQ_Buffer[2] = (byte)((pRQ._address >> 8) & 0xFF);
-                    w8Response2 = (uint)(w8Response2 ^ rQ_Buffer[2]);
+                    w8Response2 = w8Response2 ^ rQ_Buffer[2];
                     rQ_Buffer[3] = (byte)((pRQ._address >> 0) & 0xFF);
-                    w8Response2 = (uint)(w8Response2 ^ rQ_Buffer[3]);
+                    w8Response2 = w8Response2 ^ rQ_Buffer[3];
                     rQ_Buffer[4] = (byte)(w8Response2 & 0xFF);
 
                     if (Cur_COM_sendData(datalen, 0, rQ_Buffer) != datalen)
@@ -1097,11 +1097,11 @@ namespace WelteRex.Device.UI
             {
                 if (status == "OK")
                 {
-                    string str = string.Format("{0} \t page/sector {1} \t @0x {2:X8} \t size {3:F2}(KB) \t [OK] \n", msg, page, addr, (float)size);
+                    string str = string.Format("{0} \t page/sector {1} \t @0x {2:X8} \t size {3:F2}(KB) \t [OK] \n", msg, page, addr, size);
                 }
                 else
                 {
-                    string str = string.Format("{0} \t page/sector {1} \t @0x {2:X8} \t size {3:F2}(KB) \t [KO] \n", msg, page, addr, (float)size);
+                    string str = string.Format("{0} \t page/sector {1} \t @0x {2:X8} \t size {3:F2}(KB) \t [KO] \n", msg, page, addr, size);
                 }
             }
         }
@@ -1206,8 +1206,8 @@ namespace WelteRex.Device.UI
             byte[] buffer = new byte[1];
             Erase[0] = ERASE_EXT_CMD;
             Erase[1] = ComputeChecksum(Erase, 0, 1);
-            Erase[2] = (byte)0x00;
-            Erase[3] = (byte)0x00;
+            Erase[2] = 0x00;
+            Erase[3] = 0x00;
 
             //tbs ce sont les adresses demandées par l'utilisateur
             Erase[4] = (byte)(pageNumber >> 8);
@@ -1282,8 +1282,8 @@ namespace WelteRex.Device.UI
 				if (Write(address, buf, offset, toWrite) == -1)
 					return -1;
 
-				size -= (int)toWrite;
-				offset += (int)toWrite;
+				size -= toWrite;
+				offset += toWrite;
 				address += (uint)toWrite;
 
 				p += toWrite;
@@ -1380,7 +1380,7 @@ namespace WelteRex.Device.UI
             byte[] Acknowledge = new byte[1];
             Erase[0] = ERASE_CMD;
             Erase[1] = ComputeChecksum(Erase, 0, 1);
-            Erase[2] = (byte)(0x00);
+            Erase[2] = 0x00;
             Erase[3] = (byte)(pageNumber);
             // The complement cancels the 0xFF seed and leaves count ^ page. Example: page 5 gives
             // 0x00 ^ 0x05 = 0x05.
