@@ -640,16 +640,16 @@ namespace WelteRex.Device.UI
 
                     /* Target address */
                     rQ_Buffer[0] = (byte)((pRQ._address >> 24) & 0xFF);
-                    uint w8Response3 = (uint)(0 ^ rQ_Buffer[0]);
+                    uint readAddressChecksum = (uint)(0 ^ rQ_Buffer[0]);
                     rQ_Buffer[1] = (byte)((pRQ._address >> 16) & 0xFF);
-                    uint w8Response4 = w8Response3 ^ rQ_Buffer[1];
+                    readAddressChecksum = readAddressChecksum ^ rQ_Buffer[1];
                     rQ_Buffer[2] = (byte)((pRQ._address >> 8) & 0xFF);
-                    uint w8Response5 = w8Response4 ^ rQ_Buffer[2];
+                    readAddressChecksum = readAddressChecksum ^ rQ_Buffer[2];
                     rQ_Buffer[3] = (byte)((pRQ._address >> 0) & 0xFF);
-                    uint w8Response6 = w8Response5 ^ rQ_Buffer[3];
+                    readAddressChecksum = readAddressChecksum ^ rQ_Buffer[3];
                     // Address checksum is the XOR of the four address bytes, sent as the fifth
                     // byte only in ST79 mode.
-                    rQ_Buffer[4] = (byte)(w8Response6 & 0xFF);
+                    rQ_Buffer[4] = (byte)(readAddressChecksum & 0xFF);
 
                     if (Cur_COM_sendData(datalen, 0, rQ_Buffer) != datalen)
                     {
@@ -708,7 +708,7 @@ namespace WelteRex.Device.UI
                     break;
                 case GO_CMD:
                     pRQ._target = Target.Clone();
-                    uint w8Response = 0;
+                    uint goAddressChecksum = 0;
 
                     if (ACK_VALUE == ACKS.ST79)
                     {
@@ -722,14 +722,14 @@ namespace WelteRex.Device.UI
 
                     /* Target address */
                     rQ_Buffer[0] = (byte)((pRQ._address >> 24) & 0xFF);
-                    w8Response = (uint)(0 ^ rQ_Buffer[0]);
+                    goAddressChecksum = (uint)(0 ^ rQ_Buffer[0]);
                     rQ_Buffer[1] = (byte)((pRQ._address >> 16) & 0xFF);
-                    w8Response = w8Response ^ rQ_Buffer[1];
+                    goAddressChecksum = goAddressChecksum ^ rQ_Buffer[1];
                     rQ_Buffer[2] = (byte)((pRQ._address >> 8) & 0xFF);
-                    w8Response = w8Response ^ rQ_Buffer[2];
+                    goAddressChecksum = goAddressChecksum ^ rQ_Buffer[2];
                     rQ_Buffer[3] = (byte)((pRQ._address >> 0) & 0xFF);
-                    w8Response = w8Response ^ rQ_Buffer[3];
-                    rQ_Buffer[4] = (byte)(w8Response & 0xFF);
+                    goAddressChecksum = goAddressChecksum ^ rQ_Buffer[3];
+                    rQ_Buffer[4] = (byte)(goAddressChecksum & 0xFF);
 
                     if (Cur_COM_sendData(datalen, 0, rQ_Buffer) != datalen)
                     {
@@ -744,7 +744,7 @@ namespace WelteRex.Device.UI
                     break;
                 case WRITE_CMD:
                     pRQ._target = Target.Clone();
-                    uint w8Response2 = 0;
+                    uint writeAddressChecksum = 0;
                     if (ACK_VALUE == ACKS.ST79)
                     {
                         datalen = 5;
@@ -757,14 +757,14 @@ namespace WelteRex.Device.UI
 
                     /* Target address */
                     rQ_Buffer[0] = (byte)((pRQ._address >> 24) & 0xFF);
-                    w8Response2 = (uint)(0 ^ rQ_Buffer[0]);
+                    writeAddressChecksum = (uint)(0 ^ rQ_Buffer[0]);
                     rQ_Buffer[1] = (byte)((pRQ._address >> 16) & 0xFF);
-                    w8Response2 = w8Response2 ^ rQ_Buffer[1];
+                    writeAddressChecksum = writeAddressChecksum ^ rQ_Buffer[1];
                     rQ_Buffer[2] = (byte)((pRQ._address >> 8) & 0xFF);
-                    w8Response2 = w8Response2 ^ rQ_Buffer[2];
+                    writeAddressChecksum = writeAddressChecksum ^ rQ_Buffer[2];
                     rQ_Buffer[3] = (byte)((pRQ._address >> 0) & 0xFF);
-                    w8Response2 = w8Response2 ^ rQ_Buffer[3];
-                    rQ_Buffer[4] = (byte)(w8Response2 & 0xFF);
+                    writeAddressChecksum = writeAddressChecksum ^ rQ_Buffer[3];
+                    rQ_Buffer[4] = (byte)(writeAddressChecksum & 0xFF);
 
                     if (Cur_COM_sendData(datalen, 0, rQ_Buffer) != datalen)
                     {
