@@ -1269,7 +1269,7 @@ namespace WelteRex.Device.UI
         /// </summary>
         public int WriteMemory(uint address, byte[] buf, int offset, int size)
 		{
-			int p = 0;
+			int written = 0;
 			int nbytes = size;
 
 			while (size > 0)
@@ -1286,12 +1286,12 @@ namespace WelteRex.Device.UI
 				offset += toWrite;
 				address += (uint)toWrite;
 
-				p += toWrite;
+				written += toWrite;
 
 				// Progress is bytes sent as a share of the whole image. With 600 bytes it reports
 				// 42, 85, then 100. An empty buffer never enters the loop, so the division by zero
 				// never happens.
-				OnRaiseProgressEvent(new ProgressEventArgs(p * 100 / nbytes));
+				OnRaiseProgressEvent(new ProgressEventArgs(written * 100 / nbytes));
 			}
 			return SUCCESS;
 		}
@@ -1425,7 +1425,7 @@ namespace WelteRex.Device.UI
             {
                 Cur_COM.Write(rQ_Buffer, offset, len);
             }
-            catch (Exception binGen)
+            catch (Exception ex)
             {
                 return -1;
             }
@@ -1451,7 +1451,7 @@ namespace WelteRex.Device.UI
             {
                 i = Cur_COM.Read(data, 0, (int)lg);
             }
-            catch (Exception binGen)
+            catch (Exception ex)
             {
                 return -1;
             }
