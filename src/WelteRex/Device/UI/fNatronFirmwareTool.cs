@@ -31,7 +31,7 @@ namespace WelteRex.Device.UI
         private byte[] _firmware2;
         private UInt32 byteCount2;
 
-        private bool _inWite = false;
+        private bool _inWrite = false;
         private const int CP_NOCLOSE_BUTTON = 0x200;
         private log4net.ILog logger = log4net.LogManager.GetLogger(typeof(Device.Natron));
 
@@ -59,7 +59,7 @@ namespace WelteRex.Device.UI
             {
                 // Disable close button
                 CreateParams myCp = base.CreateParams;
-                if (_inWite)
+                if (_inWrite)
                     myCp.ClassStyle = myCp.ClassStyle | CP_NOCLOSE_BUTTON;//disable cloding button 'X' while update
                 return myCp;
             }
@@ -146,7 +146,7 @@ namespace WelteRex.Device.UI
                 }
 
 
-                _inWite = true;
+                _inWrite = true;
                 progressBar.Visible = true;
                 progressBar.ProgressBar.Value = 0;
                 buttonBrowseFirmware.Enabled = false;
@@ -168,7 +168,7 @@ namespace WelteRex.Device.UI
             }
             finally
             {
-                _inWite = false;
+                _inWrite = false;
                 progressBar.Visible = false;
                 if (_media != null)
                 {
@@ -672,7 +672,7 @@ namespace WelteRex.Device.UI
 
         private void fFirmwareUpdater_FormClosing(object sender, FormClosingEventArgs e)
         {
-            e.Cancel = _inWite; // Disable close button while update
+            e.Cancel = _inWrite; // Disable close button while update
         }
 
         private void buttonClose_Click(object sender, EventArgs e)
