@@ -670,7 +670,7 @@ namespace WelteRex.Device.UI
             progressBar.ProgressBar.Value = e.Progress;
         }
 
-        private void fFirmwareUpdater_FormClosing(object sender, FormClosingEventArgs e)
+        private void fNatronFirmwareTool_FormClosing(object sender, FormClosingEventArgs e)
         {
             e.Cancel = _inWrite; // Disable close button while update
         }
@@ -680,7 +680,7 @@ namespace WelteRex.Device.UI
             Close();
         }
 
-        private void fEclipseFirmwareTool_Load(object sender, EventArgs e)
+        private void fNatronFirmwareTool_Load(object sender, EventArgs e)
         {
             TranslateMe();
         }
@@ -818,8 +818,8 @@ namespace WelteRex.Device.UI
             this.Name = "fNatronFirmwareTool";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "Firmware Update";
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.fFirmwareUpdater_FormClosing);
-            this.Load += new System.EventHandler(this.fEclipseFirmwareTool_Load);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.fNatronFirmwareTool_FormClosing);
+            this.Load += new System.EventHandler(this.fNatronFirmwareTool_Load);
             this.statusStrip.ResumeLayout(false);
             this.statusStrip.PerformLayout();
             this.ResumeLayout(false);
