@@ -192,18 +192,18 @@ namespace WelteRex.Device.UI
             port.Open();
             byte[] buf = new byte[] {0xAC, 0x0F, 0x05, 0x00, 0x00 };
 
-            var commands = new byte[8];
+            var answerData = new byte[8];
             Natron.AddCrc(buf, buf.Length);
             var answerList = Natron.ParseResult(media_SendCommand(port, buf, 300));
             foreach(var answer in answerList)
             {
                 if(answer[1] == 0x0F)
                 {
-                    Array.Copy(answer, 6, commands, 0, commands.Length);
+                    Array.Copy(answer, 6, answerData, 0, answerData.Length);
                 }
             }
     
-            var hex = new string(new char[] { (char)commands[0], (char)commands[1] });
+            var hex = new string(new char[] { (char)answerData[0], (char)answerData[1] });
 
             port.Close();
             byte decValue;
