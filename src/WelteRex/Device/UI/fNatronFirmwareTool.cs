@@ -231,9 +231,7 @@ namespace WelteRex.Device.UI
             byte[] response = new byte[4096];
             try
             {
-                byte[] result = this.ReadResult(port, response);
-                
-                return result;
+                return this.ReadResult(port, response);
             }
             catch (TimeoutException) { throw new TimeoutException(); }
             catch (Exception) { throw new Exception("read " + port.PortName + " problem!"); }
