@@ -17,7 +17,7 @@ namespace WelteRex.Device.UI
 
         //les adresses à lire 
         private uint ADDR_F1_OPB = (0x1FFFF800);
-        private uint ADDR_F2_OPB = (uint)(0x1FFFF800 - 14336);
+        private uint ADDR_F2_OPB = (0x1FFFF800 - 14336);
         private uint ADDR_L1_OPB = (0x1ff80000);
 
         private uint ADDR_USER_OPB = (0x1FFFF800);   // USER data
@@ -133,41 +133,40 @@ namespace WelteRex.Device.UI
         /// </summary>
         public override void GPIOForStart(SerialPort myPort, ILog logger)
         {
-            var m_SerialPort = myPort;
-            if (m_SerialPort.IsOpen)
-                m_SerialPort.Close();
-            m_SerialPort.BaudRate = baudRate;
-            m_SerialPort.ReadTimeout = 1000;
-            m_SerialPort.Parity = Parity.Even;
-            m_SerialPort.Open();
+            if (myPort.IsOpen)
+                myPort.Close();
+            myPort.BaudRate = baudRate;
+            myPort.ReadTimeout = 1000;
+            myPort.Parity = Parity.Even;
+            myPort.Open();
 
             Thread.Sleep(2000);
 
             // GPIO - RESET/BOOT - exit bootloader
-            object s = typeof(SerialPort).GetField("internalSerialStream", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_SerialPort);
-            SafeFileHandle fh = (SafeFileHandle)s.GetType().GetField("_handle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s);
-            IntPtr intPtr = fh.DangerousGetHandle();
+            object serialStream = typeof(SerialPort).GetField("internalSerialStream", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(myPort);
+            SafeFileHandle fh = (SafeFileHandle)serialStream.GetType().GetField("_handle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(serialStream);
+            IntPtr comHandle = fh.DangerousGetHandle();
 
             Thread.Sleep(2000);
-            SetGPIO(intPtr, 1, false);
+            SetGPIO(comHandle, 1, false);
 
             // 2nd phase : set flash mode and start application
             Thread.Sleep(2000);
 
-            SetGPIO(intPtr, 0, false); // Boot= 0b
+            SetGPIO(comHandle, 0, false); // Boot= 0b
 
             Thread.Sleep(2000); // TIR3 low duration required to reboot in flash mode
 
             Thread.Sleep(2000);
 
-            SetGPIO(intPtr, 0, true);
+            SetGPIO(comHandle, 0, true);
 
             Thread.Sleep(2000);
 
             // An extra pause before the port closes so the first Get after reopening does not read
             // stale bytes.
             Thread.Sleep(200);  // Prevent issue with incorrect reading on first Get command
-            m_SerialPort.Close();
+            myPort.Close();
         }
 
         /// <summary>
@@ -320,18 +319,18 @@ namespace WelteRex.Device.UI
         /// </summary>
         public override void GPIOForFinish(SerialPort myPort)
         {
-            object s = typeof(SerialPort).GetField("internalSerialStream", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(myPort);
-            SafeFileHandle fh = (SafeFileHandle)s.GetType().GetField("_handle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s);
-            IntPtr intPtr = fh.DangerousGetHandle();
+            object serialStream = typeof(SerialPort).GetField("internalSerialStream", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(myPort);
+            SafeFileHandle fh = (SafeFileHandle)serialStream.GetType().GetField("_handle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(serialStream);
+            IntPtr comHandle = fh.DangerousGetHandle();
 
             // 3rd phase : set flash mode and start application
-            SetGPIO(intPtr, 1, true);
+            SetGPIO(comHandle, 1, true);
 
             // RESET Target
             Thread.Sleep(1000);
-            SetGPIO(intPtr, 0, false);
+            SetGPIO(comHandle, 0, false);
             Thread.Sleep(1000);
-            SetGPIO(intPtr, 0, true);
+            SetGPIO(comHandle, 0, true);
             Thread.Sleep(1000);
             myPort.Close();
         }
@@ -348,19 +347,19 @@ namespace WelteRex.Device.UI
                 myPort.Open();
             }
             // GPIO - RESET/BOOT - exit bootloader
-            object s = typeof(SerialPort).GetField("internalSerialStream", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(myPort);
-            SafeFileHandle fh = (SafeFileHandle)s.GetType().GetField("_handle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s);
-            IntPtr intPtr = fh.DangerousGetHandle();
+            object serialStream = typeof(SerialPort).GetField("internalSerialStream", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(myPort);
+            SafeFileHandle fh = (SafeFileHandle)serialStream.GetType().GetField("_handle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(serialStream);
+            IntPtr comHandle = fh.DangerousGetHandle();
 
-            SetGPIO(intPtr, 1, true);   // Boot= 1b
+            SetGPIO(comHandle, 1, true);   // Boot= 1b
             Thread.Sleep(1000); // 50ms min duration
-            SetGPIO(intPtr, 2, true);   // Boot= x1b pour n'avoir que RESET
+            SetGPIO(comHandle, 2, true);   // Boot= x1b pour n'avoir que RESET
             Thread.Sleep(1000);
 
             // 2nd phase : set flash mode and start application
-            SetGPIO(intPtr, 0, false); // Boot= 0b
+            SetGPIO(comHandle, 0, false); // Boot= 0b
             Thread.Sleep(1000); // TIR3 low duration required to reboot in flash mode
-            SetGPIO(intPtr, 0, true);
+            SetGPIO(comHandle, 0, true);
             Thread.Sleep(1000); ;
 
             myPort.Close();
@@ -641,16 +640,16 @@ namespace WelteRex.Device.UI
 
                     /* Target address */
                     rQ_Buffer[0] = (byte)((pRQ._address >> 24) & 0xFF);
-                    uint w8Response3 = (uint)(0 ^ rQ_Buffer[0]);
+                    uint readAddressChecksum = (uint)(0 ^ rQ_Buffer[0]);
                     rQ_Buffer[1] = (byte)((pRQ._address >> 16) & 0xFF);
-                    uint w8Response4 = (uint)(w8Response3 ^ rQ_Buffer[1]);
+                    readAddressChecksum = readAddressChecksum ^ rQ_Buffer[1];
                     rQ_Buffer[2] = (byte)((pRQ._address >> 8) & 0xFF);
-                    uint w8Response5 = (uint)(w8Response4 ^ rQ_Buffer[2]);
+                    readAddressChecksum = readAddressChecksum ^ rQ_Buffer[2];
                     rQ_Buffer[3] = (byte)((pRQ._address >> 0) & 0xFF);
-                    uint w8Response6 = (uint)(w8Response5 ^ rQ_Buffer[3]);
+                    readAddressChecksum = readAddressChecksum ^ rQ_Buffer[3];
                     // Address checksum is the XOR of the four address bytes, sent as the fifth
                     // byte only in ST79 mode.
-                    rQ_Buffer[4] = (byte)(w8Response6 & 0xFF);
+                    rQ_Buffer[4] = (byte)(readAddressChecksum & 0xFF);
 
                     if (Cur_COM_sendData(datalen, 0, rQ_Buffer) != datalen)
                     {
@@ -701,7 +700,7 @@ namespace WelteRex.Device.UI
                     }
 
                     /* read data */
-                    if (Cur_COM_receiveData((uint)pRQ._length, pRQ._data) != pRQ._length)
+                    if (Cur_COM_receiveData(pRQ._length, pRQ._data) != pRQ._length)
                     {
                         return READ_FAIL;
                     }
@@ -709,7 +708,7 @@ namespace WelteRex.Device.UI
                     break;
                 case GO_CMD:
                     pRQ._target = Target.Clone();
-                    uint w8Response = 0;
+                    uint goAddressChecksum = 0;
 
                     if (ACK_VALUE == ACKS.ST79)
                     {
@@ -723,14 +722,14 @@ namespace WelteRex.Device.UI
 
                     /* Target address */
                     rQ_Buffer[0] = (byte)((pRQ._address >> 24) & 0xFF);
-                    w8Response = (uint)(0 ^ rQ_Buffer[0]);
+                    goAddressChecksum = (uint)(0 ^ rQ_Buffer[0]);
                     rQ_Buffer[1] = (byte)((pRQ._address >> 16) & 0xFF);
-                    w8Response = (uint)(w8Response ^ rQ_Buffer[1]);
+                    goAddressChecksum = goAddressChecksum ^ rQ_Buffer[1];
                     rQ_Buffer[2] = (byte)((pRQ._address >> 8) & 0xFF);
-                    w8Response = (uint)(w8Response ^ rQ_Buffer[2]);
+                    goAddressChecksum = goAddressChecksum ^ rQ_Buffer[2];
                     rQ_Buffer[3] = (byte)((pRQ._address >> 0) & 0xFF);
-                    w8Response = (uint)(w8Response ^ rQ_Buffer[3]);
-                    rQ_Buffer[4] = (byte)(w8Response & 0xFF);
+                    goAddressChecksum = goAddressChecksum ^ rQ_Buffer[3];
+                    rQ_Buffer[4] = (byte)(goAddressChecksum & 0xFF);
 
                     if (Cur_COM_sendData(datalen, 0, rQ_Buffer) != datalen)
                     {
@@ -745,7 +744,7 @@ namespace WelteRex.Device.UI
                     break;
                 case WRITE_CMD:
                     pRQ._target = Target.Clone();
-                    uint w8Response2 = 0;
+                    uint writeAddressChecksum = 0;
                     if (ACK_VALUE == ACKS.ST79)
                     {
                         datalen = 5;
@@ -758,14 +757,14 @@ namespace WelteRex.Device.UI
 
                     /* Target address */
                     rQ_Buffer[0] = (byte)((pRQ._address >> 24) & 0xFF);
-                    w8Response2 = (uint)(0 ^ rQ_Buffer[0]);
+                    writeAddressChecksum = (uint)(0 ^ rQ_Buffer[0]);
                     rQ_Buffer[1] = (byte)((pRQ._address >> 16) & 0xFF);
-                    w8Response2 = (uint)(w8Response2 ^ rQ_Buffer[1]);
+                    writeAddressChecksum = writeAddressChecksum ^ rQ_Buffer[1];
                     rQ_Buffer[2] = (byte)((pRQ._address >> 8) & 0xFF);
-                    w8Response2 = (uint)(w8Response2 ^ rQ_Buffer[2]);
+                    writeAddressChecksum = writeAddressChecksum ^ rQ_Buffer[2];
                     rQ_Buffer[3] = (byte)((pRQ._address >> 0) & 0xFF);
-                    w8Response2 = (uint)(w8Response2 ^ rQ_Buffer[3]);
-                    rQ_Buffer[4] = (byte)(w8Response2 & 0xFF);
+                    writeAddressChecksum = writeAddressChecksum ^ rQ_Buffer[3];
+                    rQ_Buffer[4] = (byte)(writeAddressChecksum & 0xFF);
 
                     if (Cur_COM_sendData(datalen, 0, rQ_Buffer) != datalen)
                     {
@@ -1050,7 +1049,7 @@ namespace WelteRex.Device.UI
                 LPSTBL_Request rQ = new LPSTBL_Request();
 
                 rQ._target = new LPTARGET_DESCRIPTOR();
-                rQ._cmd = 0x00;
+                rQ._cmd = GET_CMD;
                 var status = Send_RQ(rQ);
 
                 if (status != SUCCESS)
@@ -1098,11 +1097,11 @@ namespace WelteRex.Device.UI
             {
                 if (status == "OK")
                 {
-                    string str = string.Format("{0} \t page/sector {1} \t @0x {2:X8} \t size {3:F2}(KB) \t [OK] \n", msg, page, addr, (float)size);
+                    string str = string.Format("{0} \t page/sector {1} \t @0x {2:X8} \t size {3:F2}(KB) \t [OK] \n", msg, page, addr, size);
                 }
                 else
                 {
-                    string str = string.Format("{0} \t page/sector {1} \t @0x {2:X8} \t size {3:F2}(KB) \t [KO] \n", msg, page, addr, (float)size);
+                    string str = string.Format("{0} \t page/sector {1} \t @0x {2:X8} \t size {3:F2}(KB) \t [KO] \n", msg, page, addr, size);
                 }
             }
         }
@@ -1205,10 +1204,10 @@ namespace WelteRex.Device.UI
         {
             byte[] Erase = new byte[7];
             byte[] buffer = new byte[1];
-            Erase[0] = (byte)0x44;
+            Erase[0] = ERASE_EXT_CMD;
             Erase[1] = ComputeChecksum(Erase, 0, 1);
-            Erase[2] = (byte)0x00;
-            Erase[3] = (byte)0x00;
+            Erase[2] = 0x00;
+            Erase[3] = 0x00;
 
             //tbs ce sont les adresses demandées par l'utilisateur
             Erase[4] = (byte)(pageNumber >> 8);
@@ -1270,7 +1269,7 @@ namespace WelteRex.Device.UI
         /// </summary>
         public int WriteMemory(uint address, byte[] buf, int offset, int size)
 		{
-			int p = 0;
+			int written = 0;
 			int nbytes = size;
 
 			while (size > 0)
@@ -1283,16 +1282,16 @@ namespace WelteRex.Device.UI
 				if (Write(address, buf, offset, toWrite) == -1)
 					return -1;
 
-				size -= (int)toWrite;
-				offset += (int)toWrite;
+				size -= toWrite;
+				offset += toWrite;
 				address += (uint)toWrite;
 
-				p += toWrite;
+				written += toWrite;
 
 				// Progress is bytes sent as a share of the whole image. With 600 bytes it reports
 				// 42, 85, then 100. An empty buffer never enters the loop, so the division by zero
 				// never happens.
-				OnRaiseProgressEvent(new ProgressEventArgs(p * 100 / nbytes));
+				OnRaiseProgressEvent(new ProgressEventArgs(written * 100 / nbytes));
 			}
 			return SUCCESS;
 		}
@@ -1307,7 +1306,7 @@ namespace WelteRex.Device.UI
         {
             byte[] Begin_write = new byte[9];
             byte[] Ack = new byte[1];
-            Begin_write[0] = (byte)0x31;
+            Begin_write[0] = WRITE_CMD;
             // With a single byte and the 0xFF seed this yields the complement of the command,
             // which is the pair the bootloader expects after every command byte. Example: 0x31
             // gives 0xCE.
@@ -1379,9 +1378,9 @@ namespace WelteRex.Device.UI
         {
             byte[] Erase = new byte[5];
             byte[] Acknowledge = new byte[1];
-            Erase[0] = (byte)0x43;
+            Erase[0] = ERASE_CMD;
             Erase[1] = ComputeChecksum(Erase, 0, 1);
-            Erase[2] = (byte)(0x00);
+            Erase[2] = 0x00;
             Erase[3] = (byte)(pageNumber);
             // The complement cancels the 0xFF seed and leaves count ^ page. Example: page 5 gives
             // 0x00 ^ 0x05 = 0x05.
@@ -1426,7 +1425,7 @@ namespace WelteRex.Device.UI
             {
                 Cur_COM.Write(rQ_Buffer, offset, len);
             }
-            catch (Exception binGen)
+            catch (Exception ex)
             {
                 return -1;
             }
@@ -1452,7 +1451,7 @@ namespace WelteRex.Device.UI
             {
                 i = Cur_COM.Read(data, 0, (int)lg);
             }
-            catch (Exception binGen)
+            catch (Exception ex)
             {
                 return -1;
             }

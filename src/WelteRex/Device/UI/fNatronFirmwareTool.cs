@@ -31,7 +31,7 @@ namespace WelteRex.Device.UI
         private byte[] _firmware2;
         private UInt32 byteCount2;
 
-        private bool _inWite = false;
+        private bool _inWrite = false;
         private const int CP_NOCLOSE_BUTTON = 0x200;
         private log4net.ILog logger = log4net.LogManager.GetLogger(typeof(Device.Natron));
 
@@ -59,7 +59,7 @@ namespace WelteRex.Device.UI
             {
                 // Disable close button
                 CreateParams myCp = base.CreateParams;
-                if (_inWite)
+                if (_inWrite)
                     myCp.ClassStyle = myCp.ClassStyle | CP_NOCLOSE_BUTTON;//disable cloding button 'X' while update
                 return myCp;
             }
@@ -146,7 +146,7 @@ namespace WelteRex.Device.UI
                 }
 
 
-                _inWite = true;
+                _inWrite = true;
                 progressBar.Visible = true;
                 progressBar.ProgressBar.Value = 0;
                 buttonBrowseFirmware.Enabled = false;
@@ -168,7 +168,7 @@ namespace WelteRex.Device.UI
             }
             finally
             {
-                _inWite = false;
+                _inWrite = false;
                 progressBar.Visible = false;
                 if (_media != null)
                 {
@@ -192,18 +192,18 @@ namespace WelteRex.Device.UI
             port.Open();
             byte[] buf = new byte[] {0xAC, 0x0F, 0x05, 0x00, 0x00 };
 
-            var commands = new byte[8];
+            var answerData = new byte[8];
             Natron.AddCrc(buf, buf.Length);
             var answerList = Natron.ParseResult(media_SendCommand(port, buf, 300));
             foreach(var answer in answerList)
             {
                 if(answer[1] == 0x0F)
                 {
-                    Array.Copy(answer, 6, commands, 0, commands.Length);
+                    Array.Copy(answer, 6, answerData, 0, answerData.Length);
                 }
             }
     
-            var hex = new string(new char[] { (char)commands[0], (char)commands[1] });
+            var hex = new string(new char[] { (char)answerData[0], (char)answerData[1] });
 
             port.Close();
             byte decValue;
@@ -231,9 +231,7 @@ namespace WelteRex.Device.UI
             byte[] response = new byte[4096];
             try
             {
-                byte[] result = this.ReadResult(port, response);
-                
-                return result;
+                return this.ReadResult(port, response);
             }
             catch (TimeoutException) { throw new TimeoutException(); }
             catch (Exception) { throw new Exception("read " + port.PortName + " problem!"); }
@@ -670,9 +668,9 @@ namespace WelteRex.Device.UI
             progressBar.ProgressBar.Value = e.Progress;
         }
 
-        private void fFirmwareUpdater_FormClosing(object sender, FormClosingEventArgs e)
+        private void fNatronFirmwareTool_FormClosing(object sender, FormClosingEventArgs e)
         {
-            e.Cancel = _inWite; // Disable close button while update
+            e.Cancel = _inWrite; // Disable close button while update
         }
 
         private void buttonClose_Click(object sender, EventArgs e)
@@ -680,7 +678,7 @@ namespace WelteRex.Device.UI
             Close();
         }
 
-        private void fEclipseFirmwareTool_Load(object sender, EventArgs e)
+        private void fNatronFirmwareTool_Load(object sender, EventArgs e)
         {
             TranslateMe();
         }
@@ -818,8 +816,8 @@ namespace WelteRex.Device.UI
             this.Name = "fNatronFirmwareTool";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "Firmware Update";
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.fFirmwareUpdater_FormClosing);
-            this.Load += new System.EventHandler(this.fEclipseFirmwareTool_Load);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.fNatronFirmwareTool_FormClosing);
+            this.Load += new System.EventHandler(this.fNatronFirmwareTool_Load);
             this.statusStrip.ResumeLayout(false);
             this.statusStrip.PerformLayout();
             this.ResumeLayout(false);
