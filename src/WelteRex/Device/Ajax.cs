@@ -79,22 +79,22 @@ namespace WelteRex.Device
         {
             byte[] length = BitConverter.GetBytes(Convert.ToInt16(command.Length));
 
-            byte[] _command = new byte[command.Length + 3];
-            _command[0] = 0x01;
-            _command[1] = length[0];
-            _command[2] = length[1];
-            Buffer.BlockCopy(command, 0, _command, 3, command.Length);
+            byte[] frame = new byte[command.Length + 3];
+            frame[0] = 0x01;
+            frame[1] = length[0];
+            frame[2] = length[1];
+            Buffer.BlockCopy(command, 0, frame, 3, command.Length);
 
 
-            byte[] ret = media.SendCommand(_command, 0);
+            byte[] ret = media.SendCommand(frame, 0);
             if (ret == null)   return null;
             if (ret.Length < 4)  return null;
             if (ret[1] != 0) return null;
             // Drops the 4-byte header counted by media_OnReadDataChunk, so every offset used by
             // the callers (8, 12) is relative to the byte after it.
-            byte[] ret2 = new byte[ret.Length - 4]; 
-            Buffer.BlockCopy(ret, 4, ret2, 0, ret2.Length);
-            return ret2;
+            byte[] body = new byte[ret.Length - 4]; 
+            Buffer.BlockCopy(ret, 4, body, 0, body.Length);
+            return body;
         }
 
         void MediaSent(object sender, EventArgs e)
@@ -137,10 +137,10 @@ namespace WelteRex.Device
             {
                 return;
             }
-            byte[] byteArray1 = new byte[2];
-            byteArray1[0] = ans[4];
-            byteArray1[1] = ans[5];
-            short recordCount = BitConverter.ToInt16(byteArray1, 0);
+            byte[] recordCountBytes = new byte[2];
+            recordCountBytes[0] = ans[4];
+            recordCountBytes[1] = ans[5];
+            short recordCount = BitConverter.ToInt16(recordCountBytes, 0);
 
             command = new byte[1];
             command[0] = 0x84;
@@ -157,10 +157,10 @@ namespace WelteRex.Device
             {
                 return;
             }
-            byte[] byteArray2 = new byte[2];
-            byteArray2[0] = ans[4];
-            byteArray2[1] = ans[5];
-            short lastRecord = BitConverter.ToInt16(byteArray2, 0);
+            byte[] lastRecordBytes = new byte[2];
+            lastRecordBytes[0] = ans[4];
+            lastRecordBytes[1] = ans[5];
+            short lastRecord = BitConverter.ToInt16(lastRecordBytes, 0);
             result.AppendLine("<table width=\"100%\">");
             result.AppendLine("<tr>");
             result.AppendLine("<td>Action</td>");
@@ -461,17 +461,17 @@ namespace WelteRex.Device
             int pos = 0;
             // Chunks are 256 bytes and only the last one is shorter. Example: 600 bytes go as 256
             // at 0, 256 at 256, then 88 at 512. Empty content sends only the size header.
-            short remdata = 256;
+            short chunkSize = 256;
             while (pos < content.Length)
             {
-                if (content.Length - pos < remdata)
+                if (content.Length - pos < chunkSize)
                 {
-                    remdata = Convert.ToInt16(content.Length - pos);
+                    chunkSize = Convert.ToInt16(content.Length - pos);
                 }
-                byte[] dt = new byte[remdata];
-                Array.Copy(content, pos, dt, 0, remdata);
-                WriteFilePart(command[3], dt, pos, remdata);
-                pos += remdata;
+                byte[] chunk = new byte[chunkSize];
+                Array.Copy(content, pos, chunk, 0, chunkSize);
+                WriteFilePart(command[3], chunk, pos, chunkSize);
+                pos += chunkSize;
             }
             return new byte[5];
         }
@@ -492,11 +492,11 @@ namespace WelteRex.Device
             cmd[5] = 0x01;
             cmd[6] = file_id;
             cmd[7] = 0x00;
-            byte[] fa = BitConverter.GetBytes(file_addr);
-            cmd[8] = fa[0];
-            cmd[9] = fa[1];
-            cmd[10] = fa[2];
-            cmd[11] = fa[3];
+            byte[] addrBytes = BitConverter.GetBytes(file_addr);
+            cmd[8] = addrBytes[0];
+            cmd[9] = addrBytes[1];
+            cmd[10] = addrBytes[2];
+            cmd[11] = addrBytes[3];
             for (int i = 0; i < file_len; i++)
             {
                 cmd[12 + i] = data[i];
@@ -527,7 +527,7 @@ namespace WelteRex.Device
             {
                 return new byte[1];
             }
-            List<byte> fla = new List<byte>();
+            List<byte> fileData = new List<byte>();
             int file_addr = 0;
             // ReadFilePart always returns exactly the size asked for, so file_len drops by 512 per
             // pass and by the remainder on the last. Example: 1200 bytes reads 512 at 0, 512 at
@@ -545,9 +545,9 @@ namespace WelteRex.Device
                 }
                 file_addr += 512;
                 file_len -= data_array.Length;
-                fla.AddRange(data_array);
+                fileData.AddRange(data_array);
             }
-            return fla.ToArray();
+            return fileData.ToArray();
 
         }
 
@@ -619,8 +619,8 @@ namespace WelteRex.Device
         public static void PHONE2TEXT(byte[] data, int bytePos, int length, ref string result)
         {           
             string temp = "";
-            int length2 = data[bytePos];
-            for (int n = bytePos + 1; n <= bytePos + length2; n++)
+            int digitCount = data[bytePos];
+            for (int n = bytePos + 1; n <= bytePos + digitCount; n++)
             {
                 byte loNibble = Convert.ToByte(data[n] & 0x0F);
                 temp += Convert.ToString(loNibble, 16);
