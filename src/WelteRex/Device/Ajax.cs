@@ -702,11 +702,10 @@ namespace WelteRex.Device
         /// </summary>
         public static void TEXT2NUM(string data, ref byte[] result)
         {
-            string resultString = data;
-            byte[] resultArray = new byte[resultString.Length];
-            for (int i = 0; i < resultString.Length; i++)
+            byte[] resultArray = new byte[data.Length];
+            for (int i = 0; i < data.Length; i++)
             {
-                resultArray[i] = byte.Parse(resultString.Substring(i, 1));
+                resultArray[i] = byte.Parse(data.Substring(i, 1));
             }
             result = resultArray;
         }
