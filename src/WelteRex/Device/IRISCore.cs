@@ -171,11 +171,11 @@ namespace WelteRex.Device
         /// </summary>
         public static string IrisLogRow(TTDevice device, short index, bool flag)
         {
-            byte[] e = device.SendCommand(new byte[] { 0x21, (byte)(index & 0xFF), (byte)(index >> 8) });
-            if (e == null || e.Length < 8)
+            byte[] entry = device.SendCommand(new byte[] { 0x21, (byte)(index & 0xFF), (byte)(index >> 8) });
+            if (entry == null || entry.Length < 8)
                 return "";
             return string.Format("<tr><td>{0}</td><td>{1:00}.{2:00}.{3}</td><td>{4:00}:{5:00}</td><td>{6}</td><td>{7}</td><td>{8}</td></tr>",
-                index + 1, e[2], e[1], 2000 + e[0], e[3], e[4], e[5], e[6], e[7]);
+                index + 1, entry[2], entry[1], 2000 + entry[0], entry[3], entry[4], entry[5], entry[6], entry[7]);
         }
     }
 }
