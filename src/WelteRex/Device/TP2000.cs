@@ -292,38 +292,38 @@ namespace WelteRex.Device
             switch (zt)
             {
                 case 0:
-                    System.Array.Copy(System.BitConverter.GetBytes((Int16)CIDPO), 0, retBuf, 12, 2);
-                    System.Array.Copy(System.BitConverter.GetBytes((Int16)REPO), 0, retBuf, 14, 2);
-                    retBuf[16] = Convert.ToByte(ZIDLOR);
-                    retBuf[17] = Convert.ToByte(ZREPO);
+                    System.Array.Copy(System.BitConverter.GetBytes(CIDPO), 0, retBuf, 12, 2);
+                    System.Array.Copy(System.BitConverter.GetBytes(REPO), 0, retBuf, 14, 2);
+                    retBuf[16] = ZIDLOR;
+                    retBuf[17] = ZREPO;
                     break;
                 case 0x10:
                     CIDPO = Convert.ToInt16((CIDPO << 4) | ZIDHO);
                     REPO = Convert.ToInt16((REPO << 4) | ZREPHO);
-                    System.Array.Copy(System.BitConverter.GetBytes((Int16)CIDPO), 0, retBuf, 12, 2);
-                    System.Array.Copy(System.BitConverter.GetBytes((Int16)REPO), 0, retBuf, 14, 2);
-                    retBuf[16] = Convert.ToByte(ZIDLOR);
-                    retBuf[17] = Convert.ToByte(ZREPO);
+                    System.Array.Copy(System.BitConverter.GetBytes(CIDPO), 0, retBuf, 12, 2);
+                    System.Array.Copy(System.BitConverter.GetBytes(REPO), 0, retBuf, 14, 2);
+                    retBuf[16] = ZIDLOR;
+                    retBuf[17] = ZREPO;
                     break;
                 case 0x20:
-                    System.Array.Copy(System.BitConverter.GetBytes((Int16)CIDPO), 0, retBuf, 12, 2);
-                    System.Array.Copy(System.BitConverter.GetBytes((Int16)REPO), 0, retBuf, 14, 2);
-                    retBuf[16] = Convert.ToByte(ZIDLOR);
-                    retBuf[17] = Convert.ToByte(ZREPO);
+                    System.Array.Copy(System.BitConverter.GetBytes(CIDPO), 0, retBuf, 12, 2);
+                    System.Array.Copy(System.BitConverter.GetBytes(REPO), 0, retBuf, 14, 2);
+                    retBuf[16] = ZIDLOR;
+                    retBuf[17] = ZREPO;
                     break;
                 case 0x30:
-                    System.Array.Copy(System.BitConverter.GetBytes((Int16)CIDPO), 0, retBuf, 12, 2);
-                    System.Array.Copy(System.BitConverter.GetBytes((Int16)REPO), 0, retBuf, 14, 2);
-                    retBuf[16] = Convert.ToByte(ZIDLOR);
-                    retBuf[17] = Convert.ToByte(ZREPO);
+                    System.Array.Copy(System.BitConverter.GetBytes(CIDPO), 0, retBuf, 12, 2);
+                    System.Array.Copy(System.BitConverter.GetBytes(REPO), 0, retBuf, 14, 2);
+                    retBuf[16] = ZIDLOR;
+                    retBuf[17] = ZREPO;
                     break;
             }
 
             retBuf[46] = Convert.ToByte(input[26] | input[29]);
-            retBuf[60] = Convert.ToByte(input[27]);
+            retBuf[60] = input[27];
             if (retBuf[60] == 0 && !is8x)
             {
-                retBuf[60] = Convert.ToByte(residentData[27]);
+                retBuf[60] = residentData[27];
             }
 
             // Entry 31 goes to the high nibble; a value above 15 makes Convert.ToByte throw.
@@ -479,20 +479,20 @@ namespace WelteRex.Device
                     break;
                 case 0x30:
                     // Type 0x30 keeps all 16 bits; types 0 and 0x20 keep the low 13.
-                    CIDPO = Convert.ToInt16(System.BitConverter.ToInt16(input, 12));
-                    REPO = Convert.ToInt16(System.BitConverter.ToInt16(input, 14));
+                    CIDPO = System.BitConverter.ToInt16(input, 12);
+                    REPO = System.BitConverter.ToInt16(input, 14);
                     ZIDLOR = input[16];
                     ZREPO = input[17];
                     CIDPOE = 0;
                     REPOE = 0;
                     break;
             }
-            ls.AddRange(System.BitConverter.GetBytes((Int16)CIDPO));
+            ls.AddRange(System.BitConverter.GetBytes(CIDPO));
             ls.Add(ZIDLOR);
-            ls.AddRange(System.BitConverter.GetBytes((Int16)REPO));
+            ls.AddRange(System.BitConverter.GetBytes(REPO));
             ls.Add((ZREPO));
             ls.Add(Convert.ToByte(input[46] & 0x30));
-            ls.Add(Convert.ToByte(input[60]));
+            ls.Add(input[60]);
             ls.Add(Convert.ToByte(input[51] & 0x08));
             ls.Add(Convert.ToByte(input[46] & 0x0F));
             ls.Add(Convert.ToByte(input[61] & 0x0F));
@@ -513,67 +513,67 @@ namespace WelteRex.Device
             // Each output block is eight entries: five flag bits of byte 23 + i, byte 34 + i, and
             // a 0/1 and 0/2 pair from byte 62 or 63. The flag bits stay in place (0x08..0x80) so
             // the write side can OR them back.
-            ls.Add(Convert.ToByte(input[23] & (byte)0x8));
-            ls.Add(Convert.ToByte(input[23] & (byte)0x10));
-            ls.Add(Convert.ToByte(input[23] & (byte)0x20));
-            ls.Add(Convert.ToByte(input[23] & (byte)0x40));
-            ls.Add(Convert.ToByte(input[23] & (byte)0x80));
+            ls.Add(Convert.ToByte(input[23] & 0x8));
+            ls.Add(Convert.ToByte(input[23] & 0x10));
+            ls.Add(Convert.ToByte(input[23] & 0x20));
+            ls.Add(Convert.ToByte(input[23] & 0x40));
+            ls.Add(Convert.ToByte(input[23] & 0x80));
             ls.Add(input[34]);
             ls.Add(Convert.ToByte(input[62] & 0x1));
             ls.Add(Convert.ToByte((input[62] & 0x2)));
-            ls.Add(Convert.ToByte(input[24] & (byte)0x8));
-            ls.Add(Convert.ToByte(input[24] & (byte)0x10));
-            ls.Add(Convert.ToByte(input[24] & (byte)0x20));
-            ls.Add(Convert.ToByte(input[24] & (byte)0x40));
-            ls.Add(Convert.ToByte(input[24] & (byte)0x80));
+            ls.Add(Convert.ToByte(input[24] & 0x8));
+            ls.Add(Convert.ToByte(input[24] & 0x10));
+            ls.Add(Convert.ToByte(input[24] & 0x20));
+            ls.Add(Convert.ToByte(input[24] & 0x40));
+            ls.Add(Convert.ToByte(input[24] & 0x80));
             ls.Add(input[35]);
             ls.Add(Convert.ToByte((input[62] & 0x4) >> 2));
             ls.Add(Convert.ToByte((input[62] & 0x8) >> 2));
-            ls.Add(Convert.ToByte(input[25] & (byte)0x8));
-            ls.Add(Convert.ToByte(input[25] & (byte)0x10));
-            ls.Add(Convert.ToByte(input[25] & (byte)0x20));
-            ls.Add(Convert.ToByte(input[25] & (byte)0x40));
-            ls.Add(Convert.ToByte(input[25] & (byte)0x80));
+            ls.Add(Convert.ToByte(input[25] & 0x8));
+            ls.Add(Convert.ToByte(input[25] & 0x10));
+            ls.Add(Convert.ToByte(input[25] & 0x20));
+            ls.Add(Convert.ToByte(input[25] & 0x40));
+            ls.Add(Convert.ToByte(input[25] & 0x80));
             ls.Add(input[36]);
             ls.Add(Convert.ToByte((input[62] & 0x10) >> 4));
             ls.Add(Convert.ToByte((input[62] & 0x20) >> 4));
-            ls.Add(Convert.ToByte(input[26] & (byte)0x8));
-            ls.Add(Convert.ToByte(input[26] & (byte)0x10));
-            ls.Add(Convert.ToByte(input[26] & (byte)0x20));
-            ls.Add(Convert.ToByte(input[26] & (byte)0x40));
-            ls.Add(Convert.ToByte(input[26] & (byte)0x80));
+            ls.Add(Convert.ToByte(input[26] & 0x8));
+            ls.Add(Convert.ToByte(input[26] & 0x10));
+            ls.Add(Convert.ToByte(input[26] & 0x20));
+            ls.Add(Convert.ToByte(input[26] & 0x40));
+            ls.Add(Convert.ToByte(input[26] & 0x80));
             ls.Add(input[37]);
             ls.Add(Convert.ToByte((input[62] & 0x40) >> 6));
             ls.Add(Convert.ToByte((input[62] & 0x80) >> 6));
-            ls.Add(Convert.ToByte(input[27] & (byte)0x8));
-            ls.Add(Convert.ToByte(input[27] & (byte)0x10));
-            ls.Add(Convert.ToByte(input[27] & (byte)0x20));
-            ls.Add(Convert.ToByte(input[27] & (byte)0x40));
-            ls.Add(Convert.ToByte(input[27] & (byte)0x80));
+            ls.Add(Convert.ToByte(input[27] & 0x8));
+            ls.Add(Convert.ToByte(input[27] & 0x10));
+            ls.Add(Convert.ToByte(input[27] & 0x20));
+            ls.Add(Convert.ToByte(input[27] & 0x40));
+            ls.Add(Convert.ToByte(input[27] & 0x80));
             ls.Add(input[38]);
-            ls.Add(Convert.ToByte(input[63] & (byte)0x1));
-            ls.Add(Convert.ToByte(input[63] & (byte)0x2));
-            ls.Add(Convert.ToByte(input[28] & (byte)0x8));
-            ls.Add(Convert.ToByte(input[28] & (byte)0x10));
-            ls.Add(Convert.ToByte(input[28] & (byte)0x20));
-            ls.Add(Convert.ToByte(input[28] & (byte)0x40));
-            ls.Add(Convert.ToByte(input[28] & (byte)0x80));
+            ls.Add(Convert.ToByte(input[63] & 0x1));
+            ls.Add(Convert.ToByte(input[63] & 0x2));
+            ls.Add(Convert.ToByte(input[28] & 0x8));
+            ls.Add(Convert.ToByte(input[28] & 0x10));
+            ls.Add(Convert.ToByte(input[28] & 0x20));
+            ls.Add(Convert.ToByte(input[28] & 0x40));
+            ls.Add(Convert.ToByte(input[28] & 0x80));
             ls.Add(input[39]);
             ls.Add(Convert.ToByte((input[63] & 0x4) >> 2));
             ls.Add(Convert.ToByte((input[63] & 0x8) >> 2));
-            ls.Add(Convert.ToByte(input[29] & (byte)0x8));
-            ls.Add(Convert.ToByte(input[29] & (byte)0x10));
-            ls.Add(Convert.ToByte(input[29] & (byte)0x20));
-            ls.Add(Convert.ToByte(input[29] & (byte)0x40));
-            ls.Add(Convert.ToByte(input[29] & (byte)0x80));
+            ls.Add(Convert.ToByte(input[29] & 0x8));
+            ls.Add(Convert.ToByte(input[29] & 0x10));
+            ls.Add(Convert.ToByte(input[29] & 0x20));
+            ls.Add(Convert.ToByte(input[29] & 0x40));
+            ls.Add(Convert.ToByte(input[29] & 0x80));
             ls.Add(input[40]);
             ls.Add(Convert.ToByte((input[63] & 0x10) >> 4));
             ls.Add(Convert.ToByte((input[63] & 0x20) >> 4));
-            ls.Add(Convert.ToByte(input[30] & (byte)0x8));
-            ls.Add(Convert.ToByte(input[30] & (byte)0x10));
-            ls.Add(Convert.ToByte(input[30] & (byte)0x20));
-            ls.Add(Convert.ToByte(input[30] & (byte)0x40));
-            ls.Add(Convert.ToByte(input[30] & (byte)0x80));
+            ls.Add(Convert.ToByte(input[30] & 0x8));
+            ls.Add(Convert.ToByte(input[30] & 0x10));
+            ls.Add(Convert.ToByte(input[30] & 0x20));
+            ls.Add(Convert.ToByte(input[30] & 0x40));
+            ls.Add(Convert.ToByte(input[30] & 0x80));
             ls.Add(input[41]);
             ls.Add(Convert.ToByte((input[63] & 0x40) >> 6));
             ls.Add(Convert.ToByte((input[63] & 0x80) >> 6));
@@ -586,8 +586,8 @@ namespace WelteRex.Device
             {
                 for (int i = 85; i < 92; i++)
                 {
-                    ls.Add(Convert.ToByte(input[i] & (byte)0x1));
-                    ls.Add(Convert.ToByte(input[i] & (byte)0x2));
+                    ls.Add(Convert.ToByte(input[i] & 0x1));
+                    ls.Add(Convert.ToByte(input[i] & 0x2));
                     ls.Add(Convert.ToByte((input[i] & 0x4) >> 2));
                     ls.Add(Convert.ToByte((input[i] & 0x8) >> 2));
                     ls.Add(Convert.ToByte((input[i] & 0x10) >> 4));
@@ -597,12 +597,12 @@ namespace WelteRex.Device
                 }
                 for (int i = 92; i < 111; i++)
                 {
-                    ls.Add(Convert.ToByte(input[i] & (byte)0x7));
-                    ls.Add(Convert.ToByte(input[i] & (byte)0x8));
-                    ls.Add(Convert.ToByte(input[i] & (byte)0x10));
-                    ls.Add(Convert.ToByte(input[i] & (byte)0x20));
-                    ls.Add(Convert.ToByte(input[i] & (byte)0x40));
-                    ls.Add(Convert.ToByte(input[i] & (byte)0x80));
+                    ls.Add(Convert.ToByte(input[i] & 0x7));
+                    ls.Add(Convert.ToByte(input[i] & 0x8));
+                    ls.Add(Convert.ToByte(input[i] & 0x10));
+                    ls.Add(Convert.ToByte(input[i] & 0x20));
+                    ls.Add(Convert.ToByte(input[i] & 0x40));
+                    ls.Add(Convert.ToByte(input[i] & 0x80));
                 }
             }
             else
@@ -622,7 +622,7 @@ namespace WelteRex.Device
             ls.Add(Convert.ToByte(input[29] & 0x07));
             ls.Add(Convert.ToByte(input[30] & 0x07));
 
-            ls.Add(Convert.ToByte(input[6] & (byte)0x1));
+            ls.Add(Convert.ToByte(input[6] & 0x1));
             ls.Add(Convert.ToByte((input[6] & 0x2) >> 1));
             ls.Add(Convert.ToByte((input[6] & 0x4) >> 2));
             ls.Add(Convert.ToByte((input[6] & 0x8) >> 3));
@@ -630,11 +630,11 @@ namespace WelteRex.Device
             ls.Add(Convert.ToByte((input[6] & 0x20) >> 5));
             ls.Add(Convert.ToByte((input[6] & 0x40) >> 6));
             ls.Add(Convert.ToByte((input[6] & 0x80) >> 7));
-            ls.Add(Convert.ToByte(input[18] & (byte)0x3));
+            ls.Add(Convert.ToByte(input[18] & 0x3));
             ls.Add(Convert.ToByte((input[18] & 0xC) >> 2));
             ls.Add(Convert.ToByte((input[18] & 0x30) >> 4));
             ls.Add(Convert.ToByte((input[18] & 0xC0) >> 6));
-            ls.Add(Convert.ToByte(input[19] & (byte)0x3));
+            ls.Add(Convert.ToByte(input[19] & 0x3));
             ls.Add(Convert.ToByte((input[19] & 0xC) >> 2));
             ls.Add(Convert.ToByte((input[19] & 0x30) >> 4));
             ls.Add(Convert.ToByte((input[19] & 0xC0) >> 6));
@@ -686,7 +686,7 @@ namespace WelteRex.Device
             // Neither command is cached.
             byte[] buf = device.SendCommand(new byte[] { 0x17, 0x1d });
 
-            int numLines = Convert.ToInt16(buf[2]);
+            int numLines = buf[2];
             numLines--;
             while (numLines >= 0)
             {
@@ -888,7 +888,7 @@ namespace WelteRex.Device
             string str = "";
             for (int i = bytePos; i < bytePos + length; i++)
             {
-                Byte b = Convert.ToByte(data[i]);
+                Byte b = data[i];
                 // Two digits per byte: 0x05 gives "05" and 0xAB gives "ab".
                 str += b.ToString("x2");
             }
