@@ -690,9 +690,9 @@ namespace WelteRex.Device
             numLines--;
             while (numLines >= 0)
             {
-                byte[] buf1 = device.SendCommand(new byte[] { 0x19, 0x1d, Convert.ToByte(numLines) });
+                byte[] entry = device.SendCommand(new byte[] { 0x19, 0x1d, Convert.ToByte(numLines) });
                 result.Append(String.Format("<tr><td>{0}</td><td>{1}</td><td>{2}</td><td>{3}</td><td>{4}</td><td>{5}</td><td>{6}</td>",
-                        EventCode(buf1[2]), buf1[3], buf1[4], buf1[6], buf1[7], buf1[8], buf1[9]));
+                        EventCode(entry[2]), entry[3], entry[4], entry[6], entry[7], entry[8], entry[9]));
                 numLines--;
             }
 
