@@ -202,7 +202,7 @@ namespace WelteRex.Device
                 residentData = this.SendCommand(new byte[] { 0x24, 0x1d });
             }
             // 8x units take 111 bytes and others 77.
-            byte[] retBuf = is8x ? new byte[111] : new byte[77]; ;
+            byte[] retBuf = is8x ? new byte[111] : new byte[77];
             //in case all general outputs were switched to not used need to clear all out flags
             byte GOACT = input[307];
             // Bit 1 of entries 310, 312, 314 and 108 holds the upper bit of each two-bit pair in
