@@ -147,14 +147,14 @@ namespace WelteRex.Device
         }
 
         //--------------------- WrBitsCmd
-        private void WrBitsCmd(byte ByteToBeCoded, byte[] p)
+        private void WrBitsCmd(byte ByteToBeCoded, byte[] positions)
         {
             byte bits = TPRMI[ByteToBeCoded];
             for (byte i = 0; i < 8; i++)
             {
                 if ((bits & bitMask[i]) != 0)
                 {
-                    BaseWrd[p[i] >> 3] |= bitMask[p[i] & 7];
+                    BaseWrd[positions[i] >> 3] |= bitMask[positions[i] & 7];
                 }
             }
         }
