@@ -361,8 +361,8 @@ namespace WelteRex.Device
                     }
                 case 0x30: //Long password
                     {
-                        part2_pass = Convert.ToInt16(BitConverter.ToInt16(input, 12));
-                        part3_pass = Convert.ToInt16(BitConverter.ToInt16(input, 14));
+                        part2_pass = BitConverter.ToInt16(input, 12);
+                        part3_pass = BitConverter.ToInt16(input, 14);
                         part2_time = input[16];
                         part3_time = input[17];
                         part2_kge_new = 0;
@@ -553,7 +553,7 @@ namespace WelteRex.Device
             byte[] answer = device.SendCommand(cmd);
             // Reply byte 2 holds the number of log entries. It is used as a byte-sized index, so
             // it can be at most 255 entries.
-            int Num = Convert.ToInt16(answer[2]);
+            int Num = answer[2];
             Num -= 1;
             while (Num >= 0)
                 {
@@ -719,7 +719,7 @@ namespace WelteRex.Device
             string hexcode = "";
             for (int i = bytePos; i < bytePos + length; i++)
             {
-                byte tempbyte = Convert.ToByte(data[i]);
+                byte tempbyte = data[i];
                 hexcode=hexcode + tempbyte.ToString("x2");
             }
             result = CommonFuncs.GetUnicodeValue(hexcode);
