@@ -81,8 +81,7 @@ namespace WelteRex.Device
             //First check for command in bases
             if (bases.ContainsKey(commandCode))
             {
-                byte[] res = bases[commandCode];
-                return res;   
+                return bases[commandCode];
             }
             // Only write command 0x25 is repacked from the flat settings layout into the panel's
             // 111-byte memory image before framing.
@@ -719,8 +718,7 @@ namespace WelteRex.Device
             string hexcode = "";
             for (int i = bytePos; i < bytePos + length; i++)
             {
-                byte tempbyte = data[i];
-                hexcode=hexcode + tempbyte.ToString("x2");
+                hexcode=hexcode + data[i].ToString("x2");
             }
             result = CommonFuncs.GetUnicodeValue(hexcode);
         }
