@@ -393,12 +393,12 @@ namespace WelteRex.Device
             dataList.Add(input[7]);
             // These bytes put back the low two bits that the write side moved into byte 64. The
             // write side clears them again with & 0xfc.
-            byte b7 = Convert.ToByte(input[32] | ((input[64] & 0x4) >> 2) | ((input[64] & 0x8) >> 2)); //3-1-input  Yes
-            byte b8 = Convert.ToByte(input[31] | (input[64] & 0x1) | (input[64] & 0x2)); //2-2-input  Yes
-            byte b9 = Convert.ToByte(input[33] | ((input[64] & 0x10) >> 4) | ((input[64] & 0x20) >> 4)); //4-4-input
-            dataList.Add(b7);
-            dataList.Add(b8);
-            dataList.Add(b9);
+            byte auxOn = Convert.ToByte(input[32] | ((input[64] & 0x4) >> 2) | ((input[64] & 0x8) >> 2)); //3-1-input  Yes
+            byte auxDown = Convert.ToByte(input[31] | (input[64] & 0x1) | (input[64] & 0x2)); //2-2-input  Yes
+            byte auxDur = Convert.ToByte(input[33] | ((input[64] & 0x10) >> 4) | ((input[64] & 0x20) >> 4)); //4-4-input
+            dataList.Add(auxOn);
+            dataList.Add(auxDown);
+            dataList.Add(auxDur);
             dataList.Add(Convert.ToByte(input[23] & 0x08));//z1_s1
             dataList.Add(Convert.ToByte(input[23] & 0x10));//z2_s1
             dataList.Add(Convert.ToByte(input[23] & 0x20));//z3_s1
@@ -465,8 +465,8 @@ namespace WelteRex.Device
             dataList.Add(input[41]); // j8
             dataList.Add(Convert.ToByte((input[63] & 0x40) >> 6)); //z_type15
             dataList.Add(Convert.ToByte((input[63] & 0x80) >> 6)); //z_type16
-            byte Four= Convert.ToByte(((input[64] & 0x40) >> 6) | (((input[64] & 0x80)) >> 6)) ;
-            dataList.Add(Four); //New
+            byte aipOnBpsOn= Convert.ToByte(((input[64] & 0x40) >> 6) | (((input[64] & 0x80)) >> 6)) ;
+            dataList.Add(aipOnBpsOn); //New
             dataList.Add(part2_kge_new);
             dataList.Add(part3_kge_new);
             int A = 85;
