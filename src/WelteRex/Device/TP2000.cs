@@ -888,9 +888,8 @@ namespace WelteRex.Device
             string str = "";
             for (int i = bytePos; i < bytePos + length; i++)
             {
-                Byte b = data[i];
                 // Two digits per byte: 0x05 gives "05" and 0xAB gives "ab".
-                str += b.ToString("x2");
+                str += data[i].ToString("x2");
             }
             result = CommonFuncs.GetUnicodeValue(str);
         }
