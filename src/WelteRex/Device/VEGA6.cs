@@ -81,8 +81,7 @@ namespace WelteRex.Device
             //First check for command in bases
             if (bases.ContainsKey(commandCode))
             {
-                byte[] res = bases[commandCode];
-                return res;   
+                return bases[commandCode];
             }
             // Only write command 0x25 is repacked from the flat settings layout into the panel's
             // 111-byte memory image before framing.
@@ -361,8 +360,8 @@ namespace WelteRex.Device
                     }
                 case 0x30: //Long password
                     {
-                        part2_pass = Convert.ToInt16(BitConverter.ToInt16(input, 12));
-                        part3_pass = Convert.ToInt16(BitConverter.ToInt16(input, 14));
+                        part2_pass = BitConverter.ToInt16(input, 12);
+                        part3_pass = BitConverter.ToInt16(input, 14);
                         part2_time = input[16];
                         part3_time = input[17];
                         part2_kge_new = 0;
@@ -394,12 +393,12 @@ namespace WelteRex.Device
             dataList.Add(input[7]);
             // These bytes put back the low two bits that the write side moved into byte 64. The
             // write side clears them again with & 0xfc.
-            byte b7 = Convert.ToByte(input[32] | ((input[64] & 0x4) >> 2) | ((input[64] & 0x8) >> 2)); //3-1-input  Yes
-            byte b8 = Convert.ToByte(input[31] | (input[64] & 0x1) | (input[64] & 0x2)); //2-2-input  Yes
-            byte b9 = Convert.ToByte(input[33] | ((input[64] & 0x10) >> 4) | ((input[64] & 0x20) >> 4)); //4-4-input
-            dataList.Add(b7);
-            dataList.Add(b8);
-            dataList.Add(b9);
+            byte auxOn = Convert.ToByte(input[32] | ((input[64] & 0x4) >> 2) | ((input[64] & 0x8) >> 2)); //3-1-input  Yes
+            byte auxDown = Convert.ToByte(input[31] | (input[64] & 0x1) | (input[64] & 0x2)); //2-2-input  Yes
+            byte auxDur = Convert.ToByte(input[33] | ((input[64] & 0x10) >> 4) | ((input[64] & 0x20) >> 4)); //4-4-input
+            dataList.Add(auxOn);
+            dataList.Add(auxDown);
+            dataList.Add(auxDur);
             dataList.Add(Convert.ToByte(input[23] & 0x08));//z1_s1
             dataList.Add(Convert.ToByte(input[23] & 0x10));//z2_s1
             dataList.Add(Convert.ToByte(input[23] & 0x20));//z3_s1
@@ -466,8 +465,8 @@ namespace WelteRex.Device
             dataList.Add(input[41]); // j8
             dataList.Add(Convert.ToByte((input[63] & 0x40) >> 6)); //z_type15
             dataList.Add(Convert.ToByte((input[63] & 0x80) >> 6)); //z_type16
-            byte Four= Convert.ToByte(((input[64] & 0x40) >> 6) | (((input[64] & 0x80)) >> 6)) ;
-            dataList.Add(Four); //New
+            byte aipOnBpsOn= Convert.ToByte(((input[64] & 0x40) >> 6) | (((input[64] & 0x80)) >> 6)) ;
+            dataList.Add(aipOnBpsOn); //New
             dataList.Add(part2_kge_new);
             dataList.Add(part3_kge_new);
             int A = 85;
@@ -553,7 +552,7 @@ namespace WelteRex.Device
             byte[] answer = device.SendCommand(cmd);
             // Reply byte 2 holds the number of log entries. It is used as a byte-sized index, so
             // it can be at most 255 entries.
-            int Num = Convert.ToInt16(answer[2]);
+            int Num = answer[2];
             Num -= 1;
             while (Num >= 0)
                 {
@@ -719,8 +718,7 @@ namespace WelteRex.Device
             string hexcode = "";
             for (int i = bytePos; i < bytePos + length; i++)
             {
-                byte tempbyte = Convert.ToByte(data[i]);
-                hexcode=hexcode + tempbyte.ToString("x2");
+                hexcode=hexcode + data[i].ToString("x2");
             }
             result = CommonFuncs.GetUnicodeValue(hexcode);
         }
