@@ -8,6 +8,7 @@ using System.Collections.Generic;
 
 using log4net;
 
+using WelteRex.Device;
 using WelteRex.Interface;
 using WelteRex.Language;
 using WelteRex.USB;
@@ -161,16 +162,16 @@ namespace WelteRex.Communication
         }
 
         /// <summary>
-        /// These Tag values are the media codes used by GetConnectionProperties,
+        /// These Tag values are the media codes (TTCommunicationType) used by GetConnectionProperties,
         /// CommunicationData.CommType and the saved interface data. They must stay stable even when
         /// tabs are removed.
         /// </summary>
         private void _InitTabTags()
         {
-            tpRS232.Tag = 0;
-            tpModem.Tag = 1;
-            tpUSB.Tag = 2;
-            tpTcp.Tag = 3;
+            tpRS232.Tag = (int)TTCommunicationType.RS232;
+            tpModem.Tag = (int)TTCommunicationType.MODEM;
+            tpUSB.Tag = (int)TTCommunicationType.USB;
+            tpTcp.Tag = (int)TTCommunicationType.TCP;
         }
 
         private void AddCommPorts()
@@ -419,7 +420,7 @@ namespace WelteRex.Communication
             // 3 TCP.
             switch ((Int32)tcComm.SelectedTab.Tag)
             {
-                case 0:
+                case (int)TTCommunicationType.RS232:
                     { 
                         type.Value = "RS232";  
                         com = xdoc.CreateAttribute("COM");
@@ -437,7 +438,7 @@ namespace WelteRex.Communication
 
                         break;
                     }
-                case 1:
+                case (int)TTCommunicationType.MODEM:
                     { 
                         type.Value = "MODEM";
                         com = xdoc.CreateAttribute("COM");
@@ -459,7 +460,7 @@ namespace WelteRex.Communication
 
                         break;
                     }
-                case 2:
+                case (int)TTCommunicationType.USB:
                     { 
                         type.Value = "USB";
                         
@@ -485,7 +486,7 @@ namespace WelteRex.Communication
                         }
                         break;
                     }
-                case 3:
+                case (int)TTCommunicationType.TCP:
                     { 
                         type.Value = "TCP";
                         host = xdoc.CreateAttribute("HOST");
