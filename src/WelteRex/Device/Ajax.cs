@@ -113,26 +113,38 @@ namespace WelteRex.Device
         }
 
         /// <summary>
+        /// Sends the command up to RetryCount times and stops at the answer whose byte 3 is
+        /// answerCode. A try that throws (no answer) is retried, and the last try's exception is
+        /// passed on. Gives the last answer, or null when nothing was sent.
+        /// </summary>
+        static byte[] SendForAnswer(TTDevice device, byte[] command, byte answerCode)
+        {
+            byte[] ans = null;
+            for (int i=0; i<device.RetryCount; i++)
+            {
+                try { ans = device.SendCommand(command); }
+                catch { if (i + 1 >= device.RetryCount) throw; ans = null; }
+                if ((ans != null) && (ans[3] == answerCode))
+                {
+                    break;
+                }
+            }
+            return ans;
+        }
+
+        /// <summary>
         /// Reads the event log newest first: 0x83 gives the record count, 0x84 gives the current
         /// position, then one 0x85 request per record. Each step tries RetryCount times; a
-        /// RetryCount of 0 or less sends nothing and returns. A try that throws (no answer) is
-        /// retried, and the last try's exception is passed on. If a step still gets a wrong
-        /// answer, the method returns with whatever rows were already appended and no closing tag.
+        /// RetryCount of 0 or less sends nothing and returns. If a step still gets a wrong answer
+        /// (SendForAnswer), the method returns with whatever rows were already appended and no
+        /// closing tag.
         /// </summary>
         public static void CA62SE_LOG(TTDevice device, StringBuilder result)
         {
             byte[] command = new byte[1];
             byte[] ans = null;
             command[0] = 0x83;
-            for (int i=0; i<device.RetryCount; i++)
-            {
-                try { ans = device.SendCommand(command); }
-                catch { if (i + 1 >= device.RetryCount) throw; ans = null; }
-                if ((ans != null) && (ans[3] == 0xC3))
-                {
-                    break;
-                }
-            }
+            ans = SendForAnswer(device, command, 0xC3);
             if ((ans == null) || (ans[3] != 0xC3))
             {
                 return;
@@ -144,15 +156,7 @@ namespace WelteRex.Device
 
             command = new byte[1];
             command[0] = 0x84;
-            for (int i=0; i<device.RetryCount; i++)
-            {
-                try { ans = device.SendCommand(command); }
-                catch { if (i + 1 >= device.RetryCount) throw; ans = null; }
-                if ((ans != null) && (ans[3] == 0xC4))
-                {
-                    break;
-                }
-            }
+            ans = SendForAnswer(device, command, 0xC4);
             if ((ans == null) || (ans[3] != 0xC4))
             {
                 return;
@@ -180,15 +184,7 @@ namespace WelteRex.Device
                 command = new byte[3];
                 command[0] = 0x85;
                 Array.Copy(BitConverter.GetBytes(lastRecord), 0, command, 1, 2);
-                for (int j=0; j<device.RetryCount; j++)
-                {
-                    try { ans = device.SendCommand(command); }
-                    catch { if (j + 1 >= device.RetryCount) throw; ans = null; }
-                    if ((ans != null) && (ans[3] == 0xC5))
-                    {
-                        break;
-                    }
-                }
+                ans = SendForAnswer(device, command, 0xC5);
                 if ((ans == null) || (ans[3] != 0xC5))
                 {
                     return;
