@@ -1,8 +1,6 @@
 using log4net;
-using Microsoft.Win32.SafeHandles;
 using System;
 using System.IO.Ports;
-using System.Reflection;
 using System.Threading;
 
 namespace WelteRex.Device.UI
@@ -130,16 +128,6 @@ namespace WelteRex.Device.UI
         #endregion
 
         #region Privates Methods
-        /// <summary>
-        /// The native COM handle the bridge's GPIO calls need (.NET Framework SerialPort internals).
-        /// </summary>
-        private static IntPtr ComHandle(SerialPort myPort)
-        {
-            object serialStream = typeof(SerialPort).GetField("internalSerialStream", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(myPort);
-            SafeFileHandle fh = (SafeFileHandle)serialStream.GetType().GetField("_handle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(serialStream);
-            return fh.DangerousGetHandle();
-        }
-
         private static byte[] Address(uint value)
         {
             return new byte[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value };

@@ -1,6 +1,8 @@
 using log4net;
+using Microsoft.Win32.SafeHandles;
 using System;
 using System.IO.Ports;
+using System.Reflection;
 using System.Runtime.InteropServices;
 
 namespace WelteRex.Device.UI
@@ -22,6 +24,16 @@ namespace WelteRex.Device.UI
 
         [DllImport("CP210xRuntime.dll")]
         private static extern int CP210xRT_WriteLatch(IntPtr cyHandle, ushort mask, ushort latch);
+
+        /// <summary>
+        /// The native COM handle the bridge's GPIO calls need (.NET Framework SerialPort internals).
+        /// </summary>
+        protected static IntPtr ComHandle(SerialPort myPort)
+        {
+            object serialStream = typeof(SerialPort).GetField("internalSerialStream", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(myPort);
+            SafeFileHandle fh = (SafeFileHandle)serialStream.GetType().GetField("_handle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(serialStream);
+            return fh.DangerousGetHandle();
+        }
 
         /// <summary>
         /// Sets GPIO pin (0 RESET, 1 BOOT, 2 as STM32L031Flash.restoreRestart uses it) of the bridge behind comHandle to level.

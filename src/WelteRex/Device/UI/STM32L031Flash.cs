@@ -1,9 +1,7 @@
 using log4net;
-using Microsoft.Win32.SafeHandles;
 using System;
 using System.IO.Ports;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 
 namespace WelteRex.Device.UI
@@ -143,9 +141,7 @@ namespace WelteRex.Device.UI
             Thread.Sleep(2000);
 
             // GPIO - RESET/BOOT - exit bootloader
-            object serialStream = typeof(SerialPort).GetField("internalSerialStream", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(myPort);
-            SafeFileHandle fh = (SafeFileHandle)serialStream.GetType().GetField("_handle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(serialStream);
-            IntPtr comHandle = fh.DangerousGetHandle();
+            IntPtr comHandle = ComHandle(myPort);
 
             Thread.Sleep(2000);
             SetGPIO(comHandle, 1, false);
@@ -319,9 +315,7 @@ namespace WelteRex.Device.UI
         /// </summary>
         public override void GPIOForFinish(SerialPort myPort)
         {
-            object serialStream = typeof(SerialPort).GetField("internalSerialStream", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(myPort);
-            SafeFileHandle fh = (SafeFileHandle)serialStream.GetType().GetField("_handle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(serialStream);
-            IntPtr comHandle = fh.DangerousGetHandle();
+            IntPtr comHandle = ComHandle(myPort);
 
             // 3rd phase : set flash mode and start application
             SetGPIO(comHandle, 1, true);
@@ -347,9 +341,7 @@ namespace WelteRex.Device.UI
                 myPort.Open();
             }
             // GPIO - RESET/BOOT - exit bootloader
-            object serialStream = typeof(SerialPort).GetField("internalSerialStream", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(myPort);
-            SafeFileHandle fh = (SafeFileHandle)serialStream.GetType().GetField("_handle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(serialStream);
-            IntPtr comHandle = fh.DangerousGetHandle();
+            IntPtr comHandle = ComHandle(myPort);
 
             SetGPIO(comHandle, 1, true);   // Boot= 1b
             Thread.Sleep(1000); // 50ms min duration
